@@ -291,8 +291,9 @@ namespace LORVETEC.Utils.Coordinates
 
             // Zone 0 means compute it. A given zone forces its own central meridian, even for a
             // point outside that zone.
+            // The central meridian comes from the same 6-degree column as the zone number below.
             if (timeZone == 0)
-                meridCentralHusoRad = (signoLambda*((huso*((Math.PI/180)*6)) + ((Math.PI/180)*3)));
+                meridCentralHusoRad = (Math.Floor(lambdaRad/DegreesToRadians(6.0))*6 + 3)*Math.PI/180;
             else
             {
                 // The central meridian of zone z is 6z - 183 degrees: zone 30 gives -3 and zone 31
