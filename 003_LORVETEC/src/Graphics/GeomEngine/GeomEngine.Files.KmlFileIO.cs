@@ -317,7 +317,7 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 		{
 			// Elements removed by DeleteElement are null in the list; those and elements flagged
 			// as virtually deleted are not written.
-			if (oElement != null && (0 == (oElement.State & eElementStateFlags.VirtualDeleted)))
+			if (oElement != null && (0 == (oElement.State & eGeometryStates.VirtualDeleted)))
 			{
 				idFeature = oElement.idFeature;
 				oFIDElements = null;
@@ -523,7 +523,7 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 			if (oElement.Type == eGeometryTypes.TcPoint2D)
 			{
 				// Is this a text-based placemark?
-				if(((oElement.State & eElementStateFlags.TextBased) != 0) && (oElement.GetProperty("text") != null))
+				if(((oElement.State & eGeometryStates.TextBased) != 0) && (oElement.GetProperty("text") != null))
 				{                    
 					// Only a point flagged as text-based and having a "text" property is labelled
 					// with that text and given the text style.

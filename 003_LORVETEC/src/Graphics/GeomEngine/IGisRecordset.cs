@@ -1022,7 +1022,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
         #region Common DataBase Methods:
 
-        internal static bool CreateTable(cFieldsDef oTableDef, IDbConnection oDbConnection, string sTableName, string sPrimaryKey, bool bAutonumericKey, bool bIgnoreGeometry, string[] pIndexesNames)
+        internal static bool CreateTable(cFieldsDef oTableDef, IDbConnection oDbConnection, string sTableName, string sPrimaryKey, bool bAutonumericKey, bool bIgnoreGeometry, params string[] pIndexesNames)
         {
             cFieldDef Field;
             bool bAtLeastOneField = false;

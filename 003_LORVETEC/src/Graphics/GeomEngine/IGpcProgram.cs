@@ -321,12 +321,12 @@ namespace LORVETEC.Graphics.GeomEngine
 		{
 			cElement oElement = oFeatureCursor.GetElement(index, true);
 			if (oElement.Geometry.NumPoints <= 0 || oElement.Geometry.pPoints == null ||
-				(oElement.State & eElementState.HasBeenDeleted) != 0)
+				(oElement.State & eGeometryStates.HasBeenDeleted) != 0)
 				return null;
 
 			if (bForceNonTransformed && oFeatureCursor.m_oGisFile != null &&
-				(oFeatureCursor.m_oGisFile.State & eGisFileState.UsingTransforms) != 0 &&
-				(oElement.State & eElementState.InCacheGeometry) != 0)
+				(oFeatureCursor.m_oGisFile.State & eGeometryStates.UsingTransforms) != 0 &&
+				(oElement.State & eGeometryStates.InCacheGeometry) != 0)
 					oFeatureCursor.m_oGisFile.ResetTransformToElement(oElement);
 
 			// Expects InitObject to have run first, because m_oGpcContext is dereferenced here.

@@ -105,6 +105,15 @@ namespace LORVETEC.Graphics.GeomEngine
 		LineM			= 23,
 		PolygonM		= 25,
 		MultiPointM		= 28,
-		MultiPatch		= 31
+		MultiPatch		= 31,
+		Null			= NullShape,
+		PolyLine		= Line,
+		PolyLineZ		= LineZ,
+		SFT_POINT		= Point,
+		SFT_POINT_Z		= PointZ,
+		SFT_ARC			= Line,
+		SFT_ARC_Z		= LineZ,
+		SFT_POLYGON		= Polygon,
+		SFT_POLYGON_Z	= PolygonZ
 	}
 }

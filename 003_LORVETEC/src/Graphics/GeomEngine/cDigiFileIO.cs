@@ -23,7 +23,7 @@ namespace LORVETEC.Graphics.GeomEngine
         private BinaryWriter m_oFwriter  = null;
 		private ArrayList  m_mElmsIpos   = null;
 		private cExtent    m_oExtent     = null;
-		private tPoint3D   m_oOrgToUOR   = null;
+		private tPoint3D   m_oOrgToUOR   = tPoint3D.Empty;
         private double     m_dDivToUOR   = 0;
 		/// <summary>
 		/// Each attribute row is a 2-byte key, a 4-byte int and a 6-byte value: 2+4+6 = 12.

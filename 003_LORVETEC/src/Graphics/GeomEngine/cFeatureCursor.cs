@@ -510,7 +510,7 @@ public void ReleaseElements()
 
 					// The previous element is released only when its points were loaded and it is
 					// not in the bound state. Bound elements stay in memory.
-					if (m_bReleaseMemory && oElement != null && oElement.Geometry.pPoints != null && ((oElement.State & cElementState.ccBound) == 0))
+					if (m_bReleaseMemory && oElement != null && oElement.Geometry.pPoints != null && ((oElement.State & eGeometryStates.ccBound) == 0))
 							m_oFeatureCursor.ReleaseElement(m_iCurrentPos);
 					
 					if (m_iCurrentPos % 1000 == 0)

@@ -1695,7 +1695,7 @@ namespace LORVETEC.Graphics.GeomEngine
 						m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex));
 
 						// Verifica que no sea uno eliminado
-						if ((oElement = oFeatureCursor.GetElement(m_iRecordIndex, true)) != null && (oElement.State & eElementState.Deleted)==0)
+						if ((oElement = oFeatureCursor.GetElement(m_iRecordIndex, true)) != null && (oElement.State & eGeometryStates.Deleted)==0)
 							pElements.Add(oElement);
 					}
 				}
@@ -1704,7 +1704,7 @@ namespace LORVETEC.Graphics.GeomEngine
 						m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex));
 
 						// Obtiene el polígono
-						if ((oElement = this.ReadElement(m_iRecordIndex)) != null && (oElement.State & eElementState.Deleted)==0)
+						if ((oElement = this.ReadElement(m_iRecordIndex)) != null && (oElement.State & eGeometryStates.Deleted)==0)
 							pElements.Add(oElement);
 					}
 				}

@@ -562,14 +562,14 @@ public class cGpcJunction : IGeoProcessorNode
 		cElement element = oFeatureCursor .GetElement (index,true) ;
 		
 		if (element.Geometry.NumPoints <= 0 || element.Geometry .pPoints == null ||
-		    ((element.State & cElement.tState.Deleted) != 0)){
+		    ((element.State & eGeometryStates.Deleted) != 0)){
 			return null ;                          			
 		}
 		
 		if (bForceNonTransformed && oFeatureCursor.m_oGisFile != null)
 		{
-			if ( ((oFeatureCursor .m_oGisFile.State & cGisFile.tFileState.Transformed) != 0) &&
-			    ((element.State & cElement.tState.Transformed) != 0)) {
+			if ( ((oFeatureCursor .m_oGisFile.State & eGeometryStates.Transformed) != 0) &&
+			    ((element.State & eGeometryStates.Transformed) != 0)) {
 				oFeatureCursor .m_oGisFile .ResetTransformToElement (element) ;
 			}
 		}

@@ -138,7 +138,7 @@ namespace LORVETEC.Graphics.GeomEngine.GpcPrograms
 
 				// The temporary shape file must accept appends element by element, so its geometry
 				// state is switched on.
-				if((int)this.m_oTemprsData.GisFile.SourceType == (int)cGisFile.ksfShapeFiles) 
+				if((int)this.m_oTemprsData.GisFile.SourceType == (int)eSourceTypes.ShapeFile) 
 				{
 					/// In this special case (a nonGpc source), this class has to assume own shape responsabilitys
 					/// I.e.: addEntities has to be able to write in this resource in increment mode
