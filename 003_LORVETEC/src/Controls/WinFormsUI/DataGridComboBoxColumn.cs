@@ -6,6 +6,8 @@ using System.Windows.Forms;
 
 namespace LORVETEC.Controls.WinFormsUI
 {
+    using Graphics = System.Drawing.Graphics;
+
     /// <summary>
     /// A plain ComboBox that serves as the in-cell editor for the column.
     /// </summary>

@@ -5,9 +5,6 @@ using System.Web;
 using System.Drawing;
 
 
-using System.WinControls;
-using System.WinControls.Grids;
-using System.WinControls.Grids.Controls;
 
 using LORVETEC.Data;
 

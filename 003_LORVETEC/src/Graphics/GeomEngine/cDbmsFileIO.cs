@@ -6,7 +6,6 @@ using System.Collections.Generic; // IEnumerable
 using System.Data;
 using LORVETEC.Graphics;
 using LORVETEC.Data;
-using LORVETEC.Versioning;
 
 #endregion
 

@@ -10,10 +10,7 @@ using System.Data;
 using System.Data.OleDb;
 
 using LORVETEC.Data;
-using LORVETEC.Types;
-using LORVETEC.Geographic;
 using LORVETEC.Graphics;
-using LORVETEC.Graphics.Design;
 using LORVETEC.Graphics.GeomEngine;
 
 namespace LORVETEC.Graphics.GeomEngine

@@ -4,12 +4,8 @@ using System.Web;
 using System.Drawing;
 
 
-using System.WinControls;
-using System.WinControls.Grids;
-using System.WinControls.Grids.Controls;
 
 using LORVETEC.Data;
-using LORVETEC.Data.DataLayer;
 
 namespace LORVETEC.Graphics.GeomEngine
 {

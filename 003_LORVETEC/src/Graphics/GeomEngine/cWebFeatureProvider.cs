@@ -13,15 +13,10 @@ using System.Web.Services;
 using System.Windows.Forms;
 
 using LORVETEC.Utils;
-using LORVETEC.SQL;
-using LORVETEC.MVC;
 using LORVETEC.Data;
-using LORVETEC.Data.SQL;
-using LORVETEC.AuthenticationService;
 
 using LORVETEC.Graphics;
 
-using TcGeoSQLHandler;
 
 #endregion
 

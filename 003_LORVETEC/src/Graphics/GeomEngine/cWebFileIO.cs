@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using LORVETEC.Graphics.GeomEngine.es.selrevel.seldavo;
 using LORVETEC.Utils;
-using LORVETEC.Graphics.GeomEngine.GeoSQL;
 
 using LORVETEC.Graphics.GeomEngine;
 

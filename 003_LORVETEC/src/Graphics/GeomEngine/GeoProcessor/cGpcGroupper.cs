@@ -8,8 +8,6 @@ using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml ;
-using System.ALComponents ;
-using System.SMComponents ;
 using System.Configuration.Assemblies;
 
 namespace LORVETEC.Graphics.GeomEngine.GeoProcessor

@@ -7,7 +7,6 @@ using System.Data.OleDb;
 
 using LORVETEC.Data;
 using LORVETEC.Graphics.GeomEngine;
-using LORVETEC.Geographic.Spatial;
 using LORVETEC.Catalog.GeoModel;
 
 namespace LORVETEC.Graphics.GeomEngine.GpcPrograms 
