@@ -103,10 +103,13 @@ namespace System
 
 		/// <summary>
 		/// Devuelve un array del mismo tipo con la nueva longitud. Con bKeepAtEnd el contenido anterior queda al final
-		/// del nuevo array (el espacio nuevo queda delante); si no, queda al principio.
+		/// del nuevo array (el espacio nuevo queda delante); si no, queda al principio. Un array null cuenta como un
+		/// byte[] vacío (el buffer de cabecera de una tabla DBF nueva crece así desde null).
 		/// </summary>
 		public static Array Realloc(Array p, int iNewLength, bool bKeepAtEnd = false)
 		{
+			if (p == null)
+				return new byte[iNewLength];
 			Array pNew = Array.CreateInstance(p.GetType().GetElementType(), iNewLength);
 			int iCount = Math.Min(p.Length, iNewLength);
 			if (bKeepAtEnd)

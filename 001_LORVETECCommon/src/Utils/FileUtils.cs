@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace LORVETEC.Utils
 {
 	/// <summary>
-	/// Utilidades de lectura de archivos.
+	/// Utilidades de lectura y borrado de archivos.
 	/// </summary>
 	public static class FileUtils
 	{
@@ -27,6 +27,35 @@ namespace LORVETEC.Utils
 			finally
 			{
 				hBuffer.Free();
+			}
+		}
+
+		/// <summary>
+		/// Borra los archivos que corresponden a una ruta con comodines en el nombre ("dir\*.lis");
+		/// se admiten los dos separadores. Los archivos que no se pueden borrar se dejan.
+		/// </summary>
+		public static void DeleteFiles(string sPattern)
+		{
+			if (string.IsNullOrEmpty(sPattern))
+				return;
+			sPattern = sPattern.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
+			string sDirectory = Path.GetDirectoryName(sPattern);
+			if (string.IsNullOrEmpty(sDirectory))
+				sDirectory = ".";
+			if (!Directory.Exists(sDirectory))
+				return;
+			foreach (string sFileName in Directory.GetFiles(sDirectory, Path.GetFileName(sPattern)))
+			{
+				try
+				{
+					File.Delete(sFileName);
+				}
+				catch (IOException)
+				{
+				}
+				catch (UnauthorizedAccessException)
+				{
+				}
 			}
 		}
 	}

@@ -8,7 +8,6 @@ namespace LORVETEC.Graphics.GeomEngine
 	using LORVETEC.Data;
 	using LORVETEC.Catalog.GeoModel;
 
-	using LORVETEC.Resources.SxConvSpi;
 	using LORVETEC.Graphics.GeomEngine.GeoProcessor;
 	using LORVETEC.Graphics.GeomEngine.GpcPrograms;
 
