@@ -389,5 +389,7 @@ namespace LORVETEC.Graphics.GeomEngine
 		}
 
 		#endregion
+		// SKELETON (issue 5: the triangulator input)
+		public object ToGpcElement() { throw new NotImplementedException(); }
 	}
 }

@@ -1,0 +1,24 @@
+// SKELETON
+using System;
+using System.Collections;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+using LORVETEC.Graphics.GeomEngine;
+using LORVETEC.Catalog.GeoSQL;
+using LORVETEC.Catalog.GeoModel;
+using LORVETEC.Graphics.GeomEngine.GpcPrograms;
+using LORVETEC.Graphics.GeomEngine.GeoProcessor;
+using System.Reflection;
+
+namespace LORVETEC.Graphics.GeomEngine
+{
+	public class cGpcNodes : ArrayList
+	{
+		public IGeoProcessorNode GetNode(int id) {  throw new NotImplementedException(); }
+		public cGpcLink GetLink(int id) {  throw new NotImplementedException(); }
+		public cGpcLink[] GetLinksAt(Point pt, bool bRight) {  throw new NotImplementedException(); }
+	}
+}

@@ -1,0 +1,26 @@
+// SKELETON
+using System;
+using System.Collections;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+using LORVETEC.Graphics.GeomEngine;
+using LORVETEC.Catalog.GeoSQL;
+using LORVETEC.Catalog.GeoModel;
+using LORVETEC.Graphics.GeomEngine.GpcPrograms;
+using LORVETEC.Graphics.GeomEngine.GeoProcessor;
+using System.Reflection;
+
+namespace LORVETEC.Graphics.GeomEngine
+{
+	public class cMeshFile : IDisposable
+	{
+		public cMeshFile(string s) {  }
+		public cMeshFile(cMesh o) {  }
+		public cMesh ObjectMesh;
+		public bool SaveAs(string s, tPoint3D.ApplyTransformEventHandler fn) {  throw new NotImplementedException(); }
+		public void Dispose() {  throw new NotImplementedException(); }
+	}
+}
