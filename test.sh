@@ -17,6 +17,7 @@ fi
 
 export MONO_IOMAP=all
 dotnet build tests/LORVETEC.Tests/LORVETEC.Tests.csproj -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
+dotnet build example/LORVETEC.Example.csproj -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 
 OUT=tests/LORVETEC.Tests/bin/Release/net48
 RUNNER=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
