@@ -324,7 +324,8 @@ public class cGpcJunction : IGeoProcessorNode
 		{
 			foreach (cGpcLink pLink in RightLinks)
 			{
-				if (pLink.RightLink .IsLinkedTo (oGpcNode))
+				// A branch still being drawn has no right end yet.
+				if (pLink.RightLink != null && pLink.RightLink .IsLinkedTo (oGpcNode))
 				{
 					return true ;
 				}
