@@ -778,7 +778,8 @@ namespace LORVETEC.Graphics.GeomEngine
                 {
 					char chval=(Convert.ToBoolean(oValue)? 'T' : 'F');
 					m_pRecordBuffer[m_pFieldsOffset[index]]=(byte)chval;
-					m_pRecordBuffer[m_pFieldsOffset[index]+1]=0x00;
+					// A width-1 field (the dBase norm) has no room for the terminator.
+					if(oFdef.Width>1) m_pRecordBuffer[m_pFieldsOffset[index]+1]=0x00;
 					break;
 				}
 				

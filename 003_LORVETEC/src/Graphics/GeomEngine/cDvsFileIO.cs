@@ -329,7 +329,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			if (oFile != null) {
 				oUseProperties = FixElemProperties(oFile, oElement, oUseProperties);
 				int iRet = oFile.AppendElement(oElement, oUseProperties);
-				m_mElmsIpos.Add(m_iRecordCount++, new _cItemIpos(oFile.GetRecordCount(), oFile));
+				m_mElmsIpos.Add(m_iRecordCount++, new _cItemIpos(oFile.GetRecordCount() - 1, oFile));
 				return iRet;
 			}
 			return -1;

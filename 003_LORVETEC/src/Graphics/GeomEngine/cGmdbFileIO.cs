@@ -873,7 +873,7 @@ namespace LORVETEC.Graphics.GeomEngine
 						ClassHelper.Copy(pBuffer, iOffset, pPoints2D, 0, oElement.Geometry.NumPoints * 16);
 
 						// Verifica
-						if (eShape == eShapeFileType.MultiPointM || eShape == eShapeFileType.MultiPointM) {
+						if (eShape == eShapeFileType.MultiPointZ || eShape == eShapeFileType.MultiPointM) {
 							pMeasure = new double[iNumPoints];
 
 							// Lee las medidas
