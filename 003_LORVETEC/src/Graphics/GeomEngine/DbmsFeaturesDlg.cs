@@ -1,25 +1,39 @@
-// SKELETON
-using System;
-using System.Collections;
-using System.Data;
-using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
-using System.Xml;
-using LORVETEC.Graphics.GeomEngine;
-using LORVETEC.Catalog.GeoSQL;
-using LORVETEC.Catalog.GeoModel;
-using LORVETEC.Graphics.GeomEngine.GpcPrograms;
-using LORVETEC.Graphics.GeomEngine.GeoProcessor;
-using System.Reflection;
+using LORVETEC.Forms;
 
 namespace LORVETEC.Graphics.GeomEngine
 {
-	public class DbmsFeaturesDlg : Form
+	/// <summary>
+	/// Diálogo de elección de una capa (feature class) de la base de datos: las capas versionadas
+	/// ("base/version") cuelgan de su tabla base.
+	/// </summary>
+	public class DbmsFeaturesDlg : ListItemsDlg
 	{
-		public DbmsFeaturesDlg(IWin32Window o) {  }
-		public Label Message;
-		public void AddItems(string[] p, bool b) {  throw new NotImplementedException(); }
-		public string Selected;
+		/// <summary>
+		/// oOwner es la ventana sobre la que se centra el diálogo (la de la conexión).
+		/// </summary>
+		public DbmsFeaturesDlg(IWin32Window oOwner)
+		{
+			this.Name = "DbmsFeaturesDlg";
+			this.Text = "Capas";
+			Control oOwnerCtrl = oOwner as Control;
+			if (oOwnerCtrl != null && oOwnerCtrl.TopLevelControl is Form)
+			{
+				this.Owner = (Form)oOwnerCtrl.TopLevelControl;
+				this.StartPosition = FormStartPosition.CenterParent;
+			}
+		}
+
+		/// <summary>La etiqueta del mensaje sobre la lista.</summary>
+		public Label Message
+		{
+			get { return lblMessage; }
+		}
+
+		/// <summary>El nombre de la capa elegida ("base/version" si es una versión), o null.</summary>
+		public string Selected
+		{
+			get { return this.SelectedItem; }
+		}
 	}
 }

@@ -1,22 +1,11 @@
-// SKELETON
-using System;
-using System.Collections;
-using System.Data;
-using System.Drawing;
-using System.IO;
-using System.Windows.Forms;
-using System.Xml;
-using LORVETEC.Graphics.GeomEngine;
-using LORVETEC.Catalog.GeoSQL;
-using LORVETEC.Catalog.GeoModel;
-using LORVETEC.Graphics.GeomEngine.GpcPrograms;
-using LORVETEC.Graphics.GeomEngine.GeoProcessor;
-using System.Reflection;
-
 namespace LORVETEC.Graphics.GeomEngine
 {
+	/// <summary>
+	/// Objeto que se edita con páginas de propiedades (ver cPropertySheet).
+	/// </summary>
 	public interface IPropertyPageFactory
 	{
+		/// <summary>Las páginas que editan el objeto, nuevas en cada llamada.</summary>
 		IPropertyPage[] GetPropertyPages();
 	}
 }
