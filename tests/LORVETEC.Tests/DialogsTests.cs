@@ -109,10 +109,11 @@ namespace LORVETEC.Tests
 		[Fact]
 		public void JunctionPage_EditsDescriptionAndOneFilterPerBranchInPlace()
 		{
-			cGpcJunction oJunction = new cGpcJunction((cGeoProcessorCtrl)null);
+			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
+			cGpcJunction oJunction = new cGpcJunction(oCtrl);
 			oJunction.Description = "Reparto";
-			oJunction.RightLinks.Add(new cGpcLink());
-			oJunction.RightLinks.Add(new cGpcLink());
+			oJunction.RightLinks.Add(new cGpcLink(oCtrl));
+			oJunction.RightLinks.Add(new cGpcLink(oCtrl));
 			oJunction.Filters.Add("tipo = 1");
 			ArrayList pFilters = oJunction.Filters;
 
