@@ -66,9 +66,11 @@ namespace LORVETEC.Graphics.GeomEngine
 
         public static eSourceTypes TypeOfSource(string sSourceName)
         {
-            string sExtension = sSourceName.ToLower();
+            // Padded so the longest extension test (".dxfv2000", 9 characters) never starts before
+            // the name; a short name such as "a.dxf" would otherwise throw.
+            string sExtension = sSourceName.ToLower().PadLeft(9);
             int iLenName = sExtension.Length;
-            if (iLenName < 4) return eSourceTypes.Unknown;
+            if (sSourceName.Length < 4) return eSourceTypes.Unknown;
 
 			if (sExtension.IndexOf(".shp", iLenName - 4) != -1) return eSourceTypes.ShapeFile;
 			if (sExtension.IndexOf(".dvs", iLenName - 4) != -1) return eSourceTypes.DvssFile;

@@ -73,11 +73,10 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			// Leer fichero info geográfica. 
 		   
-			string sOrgPath = Path.GetDirectoryName( sSourceName );
-			// The sidecar holds the x, y and z origin and the divisor, one per line. Close writes
-			// m_sFileName+"org", which names the same file only for a ".bin" extension: "a.bin"
-			// gives "a.binorg".
-			string orgFile = sOrgPath + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension( sSourceName ) + ".binorg";
+			// The sidecar holds the x, y and z origin and the divisor, one per line. It is the name
+			// Close writes, the file name with "org" appended: "a.bin" gives "a.binorg", and the
+			// MDT subclass's "a.mdt" gives "a.mdtorg".
+			string orgFile = sSourceName + "org";
 			if ( File.Exists( orgFile ) )
 			{
 				// A missing or malformed sidecar keeps the defaults, but values parsed before the

@@ -1,39 +1,51 @@
-// SKELETON
 using System;
-using System.Collections;
-using System.Data;
-using System.Drawing;
-using System.IO;
-using System.Windows.Forms;
-using System.Xml;
-using LORVETEC.Graphics.GeomEngine;
-using LORVETEC.Catalog.GeoSQL;
-using LORVETEC.Catalog.GeoModel;
-using LORVETEC.Graphics.GeomEngine.GpcPrograms;
-using LORVETEC.Graphics.GeomEngine.GeoProcessor;
-using System.Reflection;
 
 namespace LORVETEC.Graphics.GeomEngine
 {
-	public class cMdtFileIO : IGisRecordset
+	/// <summary>
+	/// Recordset sobre modelos digitales del terreno MDTop DIGI (MDT): el formato binario DIGI de
+	/// cDigiFileIO con el terreno como triángulos 3D, cada uno un anillo cerrado de 4 puntos con la
+	/// cota en cada vértice (el último repite el primero, como los escribe cMesh). El origen y el
+	/// divisor van, como en DIGI, al fichero del mismo nombre terminado en "org" ("a.mdtorg").
+	/// </summary>
+	internal class cMdtFileIO : cDigiFileIO
 	{
-		public override bool Open(string sSourceName, bool bReadOnly) {  throw new NotImplementedException(); }
-		public override bool Create(string sSourceName, IGisRecordset oSeedRecordset, Hashtable oUserParameters) {  throw new NotImplementedException(); }
-		public override void Close() {  throw new NotImplementedException(); }
-		public override bool IsOpen() {  throw new NotImplementedException(); }
-		public override string GetSourceName() {  throw new NotImplementedException(); }
-		public override string GetTableName() {  throw new NotImplementedException(); }
-		public override cFieldsDef GetTableDef() {  throw new NotImplementedException(); }
-		public override int GetRecordCount() {  throw new NotImplementedException(); }
-		public override object GetFieldValue(int index) {  throw new NotImplementedException(); }
-		public override void MoveTo(int index) {  throw new NotImplementedException(); }
-		public override eShapeFileType GetShapeType() {  throw new NotImplementedException(); }
-		public override bool LoadFposArray(ref int[] ppFposArray, bool bAssignMemory) {  throw new NotImplementedException(); }
-		public override bool GetElementDef(int index, cElement oElement) {  throw new NotImplementedException(); }
-		public override bool GetElement(int index, cElement oElement, bool bReadingProperties) {  throw new NotImplementedException(); }
-		public override cExtent GetExtent() {  throw new NotImplementedException(); }
-		public override int AppendElement(cElement oElement, cProperty[] oUseProperties) {  throw new NotImplementedException(); }
-		public override int UpdateElement(int index, cElement oElement, cProperty[] oUseProperties) {  throw new NotImplementedException(); }
-		public override bool DeleteElement(int index) {  throw new NotImplementedException(); }
+		public override eShapeFileType GetShapeType()
+		{
+			return eShapeFileType.PolygonZ;
+		}
+
+		/// <summary>
+		/// Añade un registro DIGI por triángulo del elemento; cualquier otra geometría se rechaza.
+		/// </summary>
+		public override int AppendElement(cElement oElement, cProperty[] oUseProperties)
+		{
+			CheckTriangles(oElement);
+			return base.AppendElement(oElement, oUseProperties);
+		}
+
+		public override int UpdateElement(int index, cElement oElement, cProperty[] oUseProperties)
+		{
+			// Checked before the base marks the old record deleted, so a rejected element leaves
+			// the file as it was.
+			CheckTriangles(oElement);
+			return base.UpdateElement(index, oElement, oUseProperties);
+		}
+
+		/// <summary>
+		/// Comprueba que el elemento es un polígono cuyas partes son todas triángulos: anillos
+		/// cerrados de 4 puntos.
+		/// </summary>
+		private void CheckTriangles(cElement oElement)
+		{
+			bool bValid = (oElement.Type == eGeometryTypes.Polygon && oElement.Geometry.NumPoints > 0);
+			for (int i = 0, n = oElement.Geometry.GetSafeNumParts(); bValid && i < n; ++i)
+			{
+				cPart oPart = new cPart(oElement, i);
+				bValid = (oPart.NumPoints == 4 && oPart.IsClosed());
+			}
+			if (!bValid)
+				throw new Exception(string.Format("El MDT '{0}' sólo admite triángulos 3D (anillos cerrados de 4 puntos)", GetSourceName()));
+		}
 	}
 }
