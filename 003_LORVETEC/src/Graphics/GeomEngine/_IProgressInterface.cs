@@ -1,22 +1,11 @@
-// SKELETON
 using System;
-using System.Collections;
-using System.Data;
-using System.Drawing;
-using System.IO;
-using System.Windows.Forms;
-using System.Xml;
-using LORVETEC.Graphics.GeomEngine;
-using LORVETEC.Catalog.GeoSQL;
-using LORVETEC.Catalog.GeoModel;
-using LORVETEC.Graphics.GeomEngine.GpcPrograms;
-using LORVETEC.Graphics.GeomEngine.GeoProcessor;
-using System.Reflection;
 
 namespace LORVETEC.Graphics.GeomEngine
 {
+	/// <summary>Receptor del avance del triangulador (GpcHelper.Triangulate).</summary>
 	public interface _IProgressInterface
 	{
+		/// <summary>Se han tratado iItemDone de iItemCount elementos; la última llamada lleva los dos iguales.</summary>
 		void PercentDone(int iItemDone, int iItemCount);
 	}
 }

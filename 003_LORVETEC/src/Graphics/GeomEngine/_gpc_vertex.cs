@@ -1,20 +1,10 @@
-// SKELETON
 using System;
-using System.Collections;
-using System.Data;
-using System.Drawing;
-using System.IO;
-using System.Windows.Forms;
-using System.Xml;
-using LORVETEC.Graphics.GeomEngine;
-using LORVETEC.Catalog.GeoSQL;
-using LORVETEC.Catalog.GeoModel;
-using LORVETEC.Graphics.GeomEngine.GpcPrograms;
-using LORVETEC.Graphics.GeomEngine.GeoProcessor;
-using System.Reflection;
+using System.Runtime.InteropServices;
 
 namespace LORVETEC.Graphics.GeomEngine
 {
+	/// <summary>Vértice de entrada o salida del triangulador (GpcHelper.Triangulate): tres doubles seguidos.</summary>
+	[StructLayout(LayoutKind.Sequential)]
 	public struct _gpc_vertex
 	{
 		public double x;

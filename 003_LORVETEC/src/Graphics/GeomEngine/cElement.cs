@@ -389,7 +389,37 @@ namespace LORVETEC.Graphics.GeomEngine
 		}
 
 		#endregion
-		// SKELETON (issue 5: the triangulator input)
-		public object ToGpcElement() { throw new NotImplementedException(); }
+		#region Triangulación
+
+		/// <summary>
+		/// El elemento como entrada del triangulador (un _gpc_polygon en caja): sus puntos y el final de cada parte;
+		/// las partes de un polígono son anillos, las de una línea líneas de ruptura y las demás puntos sueltos. La
+		/// clave queda a -1: la pone quien agrupa las líneas de ruptura (cMesh.CreateMesh).
+		/// </summary>
+		public object ToGpcElement()
+		{
+			_gpc_polygon oPolygon = new _gpc_polygon();
+			oPolygon.type = Type == eGeometryTypes.Polygon ? _gpc_polygon.RINGS : Type == eGeometryTypes.Line ? _gpc_polygon.BREAKLINES : _gpc_polygon.POINTS;
+			oPolygon.key = -1;
+			cPart[] pParts = GetParts();
+			oPolygon.num_contours = pParts.Length;
+			oPolygon.contour = new int[pParts.Length];
+			for (int i = 0, n = 0; i < pParts.Length; i++)
+				oPolygon.contour[i] = n += pParts[i].NumPoints;
+			oPolygon.vertex = new _gpc_vertex[pParts.Length > 0 ? oPolygon.contour[pParts.Length - 1] : 0];
+			foreach (cPart oPart in pParts)
+				for (int i = 0; i < oPart.NumPoints; i++)
+				{
+					tPoint3D p = oPart.pElmPoints[oPart.StartIndex + i];
+					_gpc_vertex v = new _gpc_vertex();
+					v.x = p.x;
+					v.y = p.y;
+					v.z = p.z;
+					oPolygon.vertex[oPolygon.num_vertices++] = v;
+				}
+			return oPolygon;
+		}
+
+		#endregion
 	}
 }
