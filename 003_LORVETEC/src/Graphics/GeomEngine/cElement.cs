@@ -55,15 +55,19 @@ namespace LORVETEC.Graphics.GeomEngine
 
 		#region Estado y copia
 
+		/// <summary>
+		/// Verdadero si están todos los estados de e (cGisFile.Save la usa con CREATED | DELETED para los
+		/// elementos creados y borrados antes de guardar).
+		/// </summary>
 		public bool HasFlagState(eGeometryStates e)
 		{
-			return (State & e) != 0;
+			return (State & e) == e;
 		}
 
 		/// <summary>Verdadero si hay cambios pendientes de volcar al origen.</summary>
 		public bool IsModified()
 		{
-			return HasFlagState(m_eModifiedStates);
+			return (State & m_eModifiedStates) != 0;
 		}
 
 		/// <summary>Olvida los cambios pendientes (tras volcarlos o descargarlos).</summary>

@@ -462,6 +462,10 @@ namespace LORVETEC.Graphics.GeomEngine
 						for (i = f ; i >= 0 ; i--)
 							oElements.RemoveAt((int)oDeletedIndexes[i]);
 					}
+					// The spatial indexes follow the removed slots, so later elements keep their ids there.
+					int[] pRemoved = (int[])oDeletedIndexes.ToArray(typeof(int));
+					if (m_oFeatureCursor.TempTree != null) m_oFeatureCursor.TempTree.RedefineIndexes(pRemoved, pRemoved.Length);
+					if (m_oFeatureCursor.QuadTree != null) m_oFeatureCursor.QuadTree.RedefineIndexes(pRemoved, pRemoved.Length);
 				}
 
 				State &= (~eGeometryStates.GEOMSTATE_FLUSHABLE);
