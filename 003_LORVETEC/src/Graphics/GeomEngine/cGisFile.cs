@@ -415,8 +415,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
 						// An element created and then deleted before saving never reached the
 						// source. It is only removed from memory and is not sent as a delete.
-						// Both flags must be set (HasFlagState answers for any of them).
-						if (oElement.HasFlagState(eGeometryStates.GEOMSTATE_DELETED) && oElement.HasFlagState(eGeometryStates.GEOMSTATE_CREATED))
+						if ((oElement.HasFlagState(eGeometryStates.GEOMSTATE_DELETED | eGeometryStates.GEOMSTATE_CREATED)))
 						{
 							/* Elemento Borrado, y Creado */
 							oDeletedIndexes.Add(i);
