@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
@@ -39,7 +40,8 @@ namespace System
 
 		/// <summary>
 		/// El tipo registrado en COM para el ProgID o, si no hay COM o no está registrado, la clase de
-		/// un ensamblado cargado con ese [ProgId] (sin distinguir mayúsculas). Null si no hay ninguno.
+		/// un ensamblado cargado, o de la carpeta de esta biblioteca, con ese [ProgId] (sin distinguir
+		/// mayúsculas). Null si no hay ninguno.
 		/// </summary>
 		private static Type GetTypeFromProgID(string sProgID)
 		{
@@ -62,7 +64,7 @@ namespace System
 				oType = (Type)ms_oProgIDTypes[sProgID];
 				if (oType != null)
 					return oType;
-				foreach (Assembly oAssembly in AppDomain.CurrentDomain.GetAssemblies())
+				foreach (Assembly oAssembly in GetCandidateAssemblies())
 				{
 					Type[] pTypes;
 					try
@@ -87,6 +89,41 @@ namespace System
 				}
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// Los ensamblados cargados y, tras ellos, uno a uno, los .dll aún no cargados de la carpeta de esta
+		/// biblioteca, que se cargan al llegar a ellos: los componentes instalados a su lado hacen aquí de los
+		/// registrados en COM.
+		/// </summary>
+		private static IEnumerable<Assembly> GetCandidateAssemblies()
+		{
+			HashSet<string> oLoaded = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			foreach (Assembly oAssembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				oLoaded.Add(oAssembly.GetName().Name);
+				yield return oAssembly;
+			}
+			string sCodeBase = typeof(cComObject).Assembly.CodeBase;
+			if (string.IsNullOrEmpty(sCodeBase))
+				yield break;
+			foreach (string sFile in IO.Directory.GetFiles(IO.Path.GetDirectoryName(new Uri(sCodeBase).LocalPath), "*.dll"))
+			{
+				Assembly oAssembly = null;
+				try
+				{
+					if (!oLoaded.Contains(AssemblyName.GetAssemblyName(sFile).Name))
+						oAssembly = Assembly.LoadFrom(sFile);
+				}
+				catch (BadImageFormatException)
+				{
+				}
+				catch (IO.FileLoadException)
+				{
+				}
+				if (oAssembly != null)
+					yield return oAssembly;
+			}
 		}
 
 		/// <summary>Llama por nombre a un miembro del objeto (método, o propiedad según eFlags).</summary>

@@ -132,9 +132,13 @@ namespace LORVETEC.Data
             return this.m_oFdataset.Tables[this.m_nTable].Columns[value].Ordinal;
         }
 
+        /// <summary>
+        /// One row per column of the current table (ColumnName, ColumnOrdinal, ColumnSize, DataType,
+        /// AllowDBNull...), as DataTableReader gives it.
+        /// </summary>
         public DataTable GetSchemaTable()
         {
-            return this.m_oFdataset.Tables[this.m_nTable];
+            return new DataTableReader(this.m_oFdataset.Tables[this.m_nTable]).GetSchemaTable();
         }
 
         public string GetString(int i)

@@ -122,38 +122,11 @@ namespace LORVETEC.Data
         //==========================================================================================
         public cXlRange GetRange(int iRow, int iCol)
         {
-            // The address stays null only if no branch below assigns it, and it is then passed on
-            // to Range as is.
-            string sWorkSheetCellAddress = null;
-
-            // Columns are 1-based: 1 gives "A" and 26 gives "Z", so a row of 5 with column 26
-            // yields "Z5".
-            if (iCol >= 27)
-            {
-                int i = 20;
-                int baseNumber = 0;
-
-                // The search runs from the largest base down and stops at the first base not above
-                // iCol. For iCol 27 that is i = 0 with base 27, giving letters 'A' and 'A' and the
-                // address "AA" plus the row.
-                for (; i >= 0; i--)
-                {
-                    baseNumber = 27 + i * 26;
-                    if (iCol >= baseNumber)
-                    {
-                        sWorkSheetCellAddress
-                            = string.Format(
-                                "{0}{1}{2}",
-                                Convert.ToChar(iCol / baseNumber + (64 + i)),
-                                Convert.ToChar(iCol % baseNumber + 65),
-                                iRow);
-                        break;
-                    }
-                }
-            }
-            else
-                sWorkSheetCellAddress
-                    = string.Format("{0}{1}", Convert.ToChar(iCol + 64), iRow);
+            // Columns are 1-based letters counted in base 26 without a zero: 1 gives "A", 26 "Z",
+            // 27 "AA" and 703 "AAA", so a row of 5 with column 26 yields "Z5".
+            string sWorkSheetCellAddress = iRow.ToString();
+            for (int i = iCol; i > 0; i = (i - 1) / 26)
+                sWorkSheetCellAddress = Convert.ToChar(65 + (i - 1) % 26) + sWorkSheetCellAddress;
 
             return GetRange(sWorkSheetCellAddress);
         }
