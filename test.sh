@@ -5,7 +5,7 @@ set -o pipefail
 cd "$(dirname "$0")"
 
 # Debian packages the build and the tests need.
-PACKAGES="mono-complete xvfb xauth"
+PACKAGES="mono-complete xvfb xauth libproj-dev gcc"
 MISSING=""
 for p in $PACKAGES; do
 	dpkg -s "$p" >/dev/null 2>&1 || MISSING="$MISSING $p"
@@ -18,6 +18,12 @@ fi
 export MONO_IOMAP=all
 dotnet build tests/LORVETEC.Tests/LORVETEC.Tests.csproj -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 dotnet build example/LORVETEC.Example.csproj -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
+# The native stand-ins (stubs/*.c) and the ustation stand-in, beside LORVETEC.dll.
+for D in tests/LORVETEC.Tests/bin/Release/net48 example/bin/Release/net48; do
+	gcc -shared -fPIC -O2 -o "$D/libEvneZo.so" stubs/EvneZo.c -lm &&
+	gcc -shared -fPIC -O2 -o "$D/libTcMgrInteropHelper.so" stubs/TcMgrInteropHelper.c -lproj -lm &&
+	install -m 755 stubs/ustation.sh "$D/ustation.exe" || { echo "0 passed, 1 failed"; exit 1; }
+done
 
 OUT=tests/LORVETEC.Tests/bin/Release/net48
 RUNNER=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

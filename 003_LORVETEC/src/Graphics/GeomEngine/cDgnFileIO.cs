@@ -342,7 +342,9 @@ namespace LORVETEC.Graphics.GeomEngine
 					DGNClose(m_oFstream);
 					m_oFstream = IntPtr.Zero;
 				}
-				if (sSeedFile.Length>0 && File.Exists(sSeedFile))
+				// ONLY THE TEMPORARY COPY IS REMOVED, NEVER THE SEED RECORDSET'S OWN FILE:
+				if (sSeedFile.Length>0 && File.Exists(sSeedFile) &&
+					!(oSeedRecordset is cDgnFileIO && sSeedFile == oSeedRecordset.GetSourceName()))
 					File.Delete(sSeedFile);
 			}
 
@@ -913,7 +915,7 @@ namespace LORVETEC.Graphics.GeomEngine
 									{
 										// ELIMINATING PREVIOUS RESERVED
 
-										if (bSetFeatureHardEncod || bFeatureOnAttribs || xAttributes[index+2]!=2)
+										if (bSetFeatureHardEncod || bFeatureOnAttribs || xAttributes[index+3]!=2)
 										{
 											bSetFeatureHardEncod = false;
 											index+=4;
@@ -945,8 +947,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			for(int i=index=0; i<iLength; i+=2, index++)
 			{
 				int iValue = (int)pElemAttribsList[index];
-				pElemAttribs[i]		= (byte)( iValue % 0x100 );
-				pElemAttribs[i+1]	= (byte)( iValue / 0x100 );
+				pElemAttribs[i]		= (byte)( iValue & 0xFF );
+				pElemAttribs[i+1]	= (byte)( (iValue >> 8) & 0xFF );
 			}
 			
 			#endregion

@@ -371,8 +371,8 @@ namespace LORVETEC.Graphics.GeomEngine
 				case 13 : return oAttribs.justification;
 				case 14 : return oAttribs.rgbcolor;
 				case 15 : return oAttribs.symbol.Trim();
-				case 16 : return oAttribs.yscale;
-				case 17 : return oAttribs.xscale;
+				case 16 : return oAttribs.xscale;
+				case 17 : return oAttribs.yscale;
 				case 18 : return oAttribs.idfont;
 				case 19 : return oAttribs.mstable;
 			}
@@ -665,12 +665,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			if (pElement != IntPtr.Zero) 
 			{
 				// The id comes back through the struct passed by ref and becomes the new record's
-				// entry.
+				// entry; the new record's index is returned.
 				this.m_mElmsFpos.Add(pAttribs.id);
-				// Returns the record count after the append, which is one more than the new
-				// record's index. For example, with 10 records the new one sits at index 10 and 11
-				// is returned.
-				iElement = ++this.m_iRecordCount;
+				iElement = this.m_iRecordCount++;
 				// The extent only grows. Updates and deletes never shrink it.
 				this.m_oExtent.Add(oElement.GetExtent());
 				this.m_bNeedFlushing = true;
@@ -723,7 +720,7 @@ namespace LORVETEC.Graphics.GeomEngine
 					}
 				}
 				#endregion
-				if(DGNV8UpdateElement(pElement,oElement.Geometry.NumPoints,IGisRecordset.BUFFER_POINTS,(ixParts != null?ixParts.GetLength(0):0),ixParts,ref pAttribs) != 0) 
+				if(DGNV8UpdateElement(pElement,numPts,IGisRecordset.BUFFER_POINTS,(ixParts != null?ixParts.GetLength(0):0),ixParts,ref pAttribs) != 0) 
 				{
 					// The id read back after the update replaces the stored one, because the
 					// element may be given a new id.
