@@ -37,7 +37,8 @@ namespace LORVETEC.Graphics.GeomEngine
 
         /// <summary>
         /// Only the breaklines and boundary are copied; vertex and index arrays are the same
-        /// instances as the source, so Translate or a transform on either mesh moves both.
+        /// instances as the source, so Translate or a transform on either mesh moves the vertices
+        /// of both (the boundary only of the one called).
         /// </summary>
         public cMesh(cMesh oSrcMesh)
         {
@@ -130,13 +131,14 @@ namespace LORVETEC.Graphics.GeomEngine
             get { return m_eGeomType; }
         }
     #region Auxliary methods to convert a mesh to a set of element
+        // Both take the element with its Type already set: "shape" holds that type.
 
         static cProperty[] GetDummyProperties(cElement oElement, int index)
         {
             oElement.id = index;
             oElement.idFeature = 9999;
             cProperty[] oProperties;
-            cProperty[] oDummyProperties = new cProperty[]{new cProperty("shape", ePropertyTypes.geometry, eGeometryTypes.polygon),
+            cProperty[] oDummyProperties = new cProperty[]{new cProperty("shape", ePropertyTypes.geometry, oElement.Type),
                 new cProperty("feature", ePropertyTypes.integer, oElement.idFeature),
                 new cProperty("mslink", ePropertyTypes.integer, 9999)};
 
@@ -150,7 +152,7 @@ namespace LORVETEC.Graphics.GeomEngine
             oElement.idFeature = 9999;
 
             cProperty[] oProperties;
-            cProperty[] oDummyProperties = new cProperty[]{new cProperty("shape", ePropertyTypes.geometry, eGeometryTypes.polygon),
+            cProperty[] oDummyProperties = new cProperty[]{new cProperty("shape", ePropertyTypes.geometry, oElement.Type),
                 new cProperty("feature", ePropertyTypes.integer, oElement.idFeature),
                 new cProperty("mslink", ePropertyTypes.integer, 9999),
                 new cProperty("indexes", ePropertyTypes.integer_array, m_pIndexes)};
@@ -167,6 +169,8 @@ namespace LORVETEC.Graphics.GeomEngine
         /// </summary>
         public void AddVertex(tPoint3D[] vertices, Int32[] indexes)
         {
+            // The cached extent may no longer hold the new vertices; GetExtent rebuilds it.
+            this.m_oExtent = null;
             if (this.m_pVertices!=null)
             {
                 ArrayList oMyVertices = new ArrayList(this.m_pVertices);
@@ -195,6 +199,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
         public void AddVertex(tPoint3D[] vertices)
         {
+            this.m_oExtent = null;
             if (this.m_pVertices != null)
             {
                 ArrayList oMyVertices = new ArrayList(this.m_pVertices);
@@ -217,13 +222,12 @@ namespace LORVETEC.Graphics.GeomEngine
         }
 
         /// <summary>
-        /// The new indexes start at the current index count, not the vertex count. They match the
-        /// new vertices only while every vertex has exactly one index; after one triangle (3
-        /// vertices, 3 indexes) the next gets 3, 4, 5.
+        /// The three points are appended as new vertices and the new indexes point at them, so they
+        /// start at the current vertex count.
         /// </summary>
         public void AddTriangle(tPoint3D pt1, tPoint3D pt2, tPoint3D pt3)
         {
-            Int32 iIx = this.NumIndexes;
+            Int32 iIx = this.NumVertices;
 
             tPoint3D[] oPoints= new tPoint3D[3];
 
@@ -278,12 +282,12 @@ namespace LORVETEC.Graphics.GeomEngine
         }
 
         /// <summary>
-        /// Same numbering rule as AddTriangle: the two new indexes start at the current index
+        /// Same numbering rule as AddTriangle: the two new indexes start at the current vertex
         /// count.
         /// </summary>
         public void AddSegment(tPoint3D pt1, tPoint3D pt2)
         {
-            Int32 iIx = this.NumIndexes;
+            Int32 iIx = this.NumVertices;
 
             tPoint3D[] oPoints = new tPoint3D[2];
 
@@ -334,8 +338,8 @@ namespace LORVETEC.Graphics.GeomEngine
         #endregion
 
 		/// <summary>
-		/// The extent is cached and rebuilt only when missing or dummy; a copy is returned so
-		/// callers cannot change the cache.
+		/// The extent is cached and rebuilt only when missing (added vertices drop it) or dummy; a
+		/// copy is returned so callers cannot change the cache.
 		/// </summary>
 		public virtual cExtent GetExtent()
 		{
@@ -437,7 +441,8 @@ namespace LORVETEC.Graphics.GeomEngine
         }
 
         /// <summary>
-        /// The cached extent is moved with the vertices so it stays valid without a rebuild.
+        /// The cached extent and the boundary are moved with the vertices so they stay valid
+        /// without a rebuild.
         /// </summary>
         public void Translate(tPoint3D oOffset)
         {
@@ -449,14 +454,29 @@ namespace LORVETEC.Graphics.GeomEngine
             {
                 this.m_oExtent.Translate(oOffset);
             }
+            if (this.Boundary != null)
+            {
+                for (int i = 0, j = this.Boundary.Geometry.NumPoints; i < j; i++)
+                {
+                    this.Boundary.Geometry.pPoints[i].Translate(oOffset);
+                }
+                this.Boundary.pExtent = null;
+            }
         }
 
         /// <summary>
-        /// Always reports 3D, whatever the z values.
+        /// True when some vertex has a z other than 0, as cElement.Is3D.
         /// </summary>
         public bool Is3D()
         {
-            return true;
+            for (int i = 0, j = this.NumVertices; i < j; i++)
+            {
+                if (this.m_pVertices[i].z != 0)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
         #endregion
         #region Conversion methods
@@ -640,10 +660,24 @@ namespace LORVETEC.Graphics.GeomEngine
 
             // The result is always a polygon mesh, whatever the input type.
             _oMesh = new cMesh(eGeometryTypes.polygon, pPoints, oTriMesh.indexes);
-            // Breaklines are carried over only from line input and are copied, though their
-            // Indexes array is shared.
-            _oMesh.Breaklines = (oMesh.Breaklines != null && oMesh.GeometryType == eGeometryTypes.line) ? 
-                new cMesh._cBreaklines(oMesh.Breaklines) : null;
+            // Breaklines are carried over only from line input: the groups are copied, and each
+            // triangle side gets the group of the input pair it lies on (the triangulator's
+            // breakcode is the pair's number), or -1.
+            _oMesh.Breaklines = null;
+            if (oMesh.Breaklines != null && oMesh.GeometryType == eGeometryTypes.line)
+            {
+                Int32[] pGroups = oMesh.Breaklines.Indexes;
+
+                _oMesh.Breaklines = new cMesh._cBreaklines(oMesh.Breaklines);
+                _oMesh.Breaklines.Indexes = new Int32[oTriMesh.breakcodes.Length];
+
+                for (i = 0, j = oTriMesh.breakcodes.Length; i < j; i++)
+                {
+                    int iPair = oTriMesh.breakcodes[i];
+
+                    _oMesh.Breaklines.Indexes[i] = (pGroups != null && iPair >= 0 && iPair < pGroups.Length) ? pGroups[iPair] : -1;
+                }
+            }
 
             // A boundary element is built only when the triangulator returned both a count and the
             // boundary points.
@@ -863,7 +897,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
         /// <summary>
         /// Converts vertices in place between the given reference systems, and the cached extent
-        /// with them so it stays consistent.
+        /// and the boundary with them so they stay consistent.
         /// </summary>
         public void ApplyGorgTransform(int eInputSRS, int eOutputSRS, tPoint3D oOrgWorld)
         {
@@ -875,10 +909,16 @@ namespace LORVETEC.Graphics.GeomEngine
             {
                 this.m_oExtent.ApplyGorgTransform(eInputSRS, eOutputSRS, oOrgWorld);
             }
+            if (this.Boundary != null)
+            {
+                this.Boundary.ApplyGorgTransform(eInputSRS, eOutputSRS, oOrgWorld);
+                this.Boundary.pExtent = null;
+            }
         }
 
         /// <summary>
-        /// Reverse of ApplyGorgTransform with the same arguments, also updating the cached extent.
+        /// Reverse of ApplyGorgTransform with the same arguments, also updating the cached extent
+        /// and the boundary.
         /// </summary>
         public void ResetGorgTransform(int eInputSRS, int eOutputSRS, tPoint3D oOrgWorld)
         {
@@ -889,6 +929,11 @@ namespace LORVETEC.Graphics.GeomEngine
             if (this.m_oExtent != null)
             {
                 this.m_oExtent.ResetGorgTransform(eInputSRS, eOutputSRS, oOrgWorld);
+            }
+            if (this.Boundary != null)
+            {
+                this.Boundary.ResetGorgTransform(eInputSRS, eOutputSRS, oOrgWorld);
+                this.Boundary.pExtent = null;
             }
         }
         #endregion
