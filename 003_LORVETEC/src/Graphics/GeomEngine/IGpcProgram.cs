@@ -369,25 +369,21 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			if (m_pParameters != null)
 			{
-				foreach (cProperty prp in m_pParameters)
+				// Attributes have to be written before any child node, so the simple values go in a
+				// first pass and the complex ones in a second.
+				for (int iPass = 0; iPass < 2; iPass++)
 				{
-					// Attributes have to be written before any child node. If a complex value
-					// comes before a simple one, the write order fails.
-					if (prp.Value != null && string.Compare(prp.Name, "EcfObject", true) != 0)
+					foreach (cProperty prp in m_pParameters)
 					{
-						switch (prp.Type)
+						if (prp.Value == null || string.Compare(prp.Name, "EcfObject", true) == 0 || IsSimpleParameter(prp) != (iPass == 0))
+							continue;
+						if (iPass == 0)
+							oXwriter.WriteAttributeString(prp.Name, prp.Value.ToString());
+						else
 						{
-							case ePropertyTypes.NT_STRING:
-							case ePropertyTypes.NT_REAL:
-							case ePropertyTypes.NT_INTEGER:
-							case ePropertyTypes.NT_BOOLEAN:
-								oXwriter.WriteAttributeString(prp.Name, prp.Value.ToString());
-								break;
-							default:
-								StringReader sr = new StringReader(XmlSerializer.Serialize(prp.Value, prp.Name));
-								XmlTextReader xrd = new XmlTextReader(sr);
-								oXwriter.WriteNode(xrd, false);
-								break;
+							StringReader sr = new StringReader(XmlSerializer.Serialize(prp.Value, prp.Name));
+							XmlTextReader xrd = new XmlTextReader(sr);
+							oXwriter.WriteNode(xrd, false);
 						}
 					}
 				}
@@ -397,47 +393,55 @@ namespace LORVETEC.Graphics.GeomEngine
 				oXwriter.WriteEndElement();
 		}
 
+		private static bool IsSimpleParameter(cProperty prp)
+		{
+			switch (prp.Type)
+			{
+				case ePropertyTypes.NT_STRING:
+				case ePropertyTypes.NT_REAL:
+				case ePropertyTypes.NT_INTEGER:
+				case ePropertyTypes.NT_BOOLEAN:
+					return true;
+			}
+			return false;
+		}
+
 		/// <summary>
-		/// Reads what Serialize wrote. It stops at the first end element, and unknown attribute
-		/// names are ignored.
+		/// Reads what Serialize wrote, with the reader on the GpcParameters element or on the element
+		/// that holds it. It stops at the first end element, and unknown attribute names are ignored.
 		/// </summary>
 		public virtual void Serialize(XmlTextReader oXreader)
 		{
-			if (!oXreader.IsEmptyElement)
+			ReadSimpleParameters(oXreader);
+			if (oXreader.IsEmptyElement)
+				return;
+			oXreader.Read();
+			while (!oXreader.EOF && oXreader.NodeType != XmlNodeType.EndElement)
 			{
-				while (oXreader.Read())
+				if (oXreader.NodeType == XmlNodeType.Element && string.Compare(oXreader.LocalName, "ObjectPersistency", true) == 0)
 				{
-					if (oXreader.NodeType == XmlNodeType.EndElement)
-						break;
-					if (string.Compare(oXreader.LocalName, "ObjectPersistency", true) == 0)
-					{
-						string sValue;
-						string sName = oXreader.GetAttribute("Name").ToString();
-						// ReadOuterXml moves the reader past the node, so the next sibling's Name
-						// is read after each value.
-						while((sValue=oXreader.ReadOuterXml()) != null && sValue.Length > 0)
-						{
-							object oObject = XmlSerializer.DeSerialize(sValue, sName);
-							ReplaceParameter(sName, oObject);
-							if (oXreader.NodeType == XmlNodeType.EndElement)
-								break;
-							sName = oXreader.GetAttribute("Name").ToString();
-						}
-					}
-					else
-					{
-						if (oXreader.HasAttributes && string.Compare(oXreader.LocalName, "GpcParameters", true) == 0)
-						{
-							while (oXreader.MoveToNextAttribute())
-							{
-								cProperty prp = GetParameter(oXreader.Name);
-								if (prp!=null)
-									prp.Value = cFieldDef.ToPropertyValue(prp.Type, oXreader.Value);
-							}
-						}
-					}
+					// ReadOuterXml leaves the reader on the node after the value: no Read here.
+					string sName = oXreader.GetAttribute("Name");
+					ReplaceParameter(sName, XmlSerializer.DeSerialize(oXreader.ReadOuterXml(), sName));
+					continue;
 				}
+				ReadSimpleParameters(oXreader);
+				oXreader.Read();
 			}
+		}
+
+		/// <summary>The attributes of a GpcParameters element; the reader stays on the element.</summary>
+		private void ReadSimpleParameters(XmlTextReader oXreader)
+		{
+			if (oXreader.NodeType != XmlNodeType.Element || string.Compare(oXreader.LocalName, "GpcParameters", true) != 0)
+				return;
+			while (oXreader.MoveToNextAttribute())
+			{
+				cProperty prp = GetParameter(oXreader.Name);
+				if (prp != null)
+					prp.Value = cFieldDef.ToPropertyValue(prp.Type, oXreader.Value);
+			}
+			oXreader.MoveToElement();
 		}
 
 		internal static void SerializeEmpty(XmlTextWriter oXwriter)

@@ -175,7 +175,7 @@ public class cGpcGroupper : IGeoProcessorNode
 		base.Serialize (oXreader) ;
 		
 		
-		Description = oXreader.GetAttribute ("Description") ;
+		Description = oXreader.GetAttribute ("Description") ?? string.Empty ;
 		m_iRightID = Convert.ToInt32 (oXreader.GetAttribute ("RightLink")) ;
 		
 		// links

@@ -214,7 +214,7 @@ public class cGpcJunction : IGeoProcessorNode
 		// base
 		base.Serialize (oXreader) ;
 		
-		Description = oXreader.GetAttribute ("Description") ;
+		Description = oXreader.GetAttribute ("Description") ?? string.Empty ;
 		m_iLeftID = Convert.ToInt32 (oXreader.GetAttribute ("LeftLink")) ;
 		
 		

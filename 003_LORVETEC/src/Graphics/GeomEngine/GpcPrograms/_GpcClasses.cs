@@ -334,9 +334,9 @@ namespace LORVETEC.Graphics.GeomEngine.GpcPrograms
 				iLen = this.m_oMemElements.Count;
 				for(i = 0; i < iLen ; i++)
 				{
-					// Ids are rewritten as 0..n-1 on copies when any element's id differs from the
-					// buffer id, and their error records move with them.
-					if(this.m_oMemElements[i].id != this.id)
+					// Ids are rewritten as 0..n-1 on copies when any element's id is not its place
+					// in the buffer, and their error records move with them.
+					if(this.m_oMemElements[i].id != i)
 					{
 						bReassignIds = true;
 						break;

@@ -1,0 +1,304 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using LORVETEC.Catalog.GeoModel;
+using LORVETEC.Data;
+using LORVETEC.Graphics.GeomEngine;
+using LORVETEC.Graphics.GeomEngine.GeoProcessor;
+using LORVETEC.Graphics.GeomEngine.GpcPrograms;
+using Xunit;
+
+namespace LORVETEC.Tests
+{
+	public class GeoProcessingRunTests
+	{
+		#region Helpers
+
+		private static readonly cFieldsDef ms_oDef = new cFieldsDef(new cFieldDef("tipo", ePropertyTypes.Integer, 9), new cFieldDef("nombre", ePropertyTypes.String, 20));
+
+		/// <summary>A layer in memory: one point per "tipo", named e0, e1...; a null tipo is a deleted element.</summary>
+		private static cGpcResult Input(params int?[] pTipos)
+		{
+			cElements oList = new cElements();
+			for (int i = 0; i < pTipos.Length; i++)
+			{
+				cElement o = new cElement();
+				o.Type = eGeometryTypes.Point;
+				o.id = i;
+				o.Geometry.Add(new[] { new tPoint3D(i, 10 * i, 0) }, true);
+				o.pProperties = ms_oDef.ToProperties();
+				o.SetProperty("tipo", pTipos[i] ?? 0);
+				o.SetProperty("nombre", "e" + i);
+				if (pTipos[i] == null)
+					o.State |= eGeometryStates.Deleted;
+				oList.Add(o);
+			}
+			return new cGpcResult(new cGisFile(oList, true, ms_oDef, false), "/tmp/salida/", "capa", null);
+		}
+
+		/// <summary>"id:nombre" of each element of the result.</summary>
+		private static string Names(cGpcResult oResult)
+		{
+			cFeatureCursor fc = oResult.GisFile.FeatureCursor;
+			return string.Join(",", Enumerable.Range(0, fc.NumElements).Select(i => fc.GetElement(i, true)).Select(o => o.id + ":" + o.GetProperty("nombre").Value));
+		}
+
+		private static cEcfConfiguration OpenEcf()
+		{
+			cEcfConfiguration oEcf = new cEcfConfiguration();
+			Assert.True(oEcf.Open(1, new[] { "1;1;1;0;0;Calle" }));
+			return oEcf;
+		}
+
+		private static int Errors(cEcfConfiguration oEcf, cGpcResult oResult, int index)
+		{
+			return oEcf.ErrorsHandler.GetErrors(oResult.GisFile.FeatureCursor.GetElement(index, true)).Length;
+		}
+
+		/// <summary>A plug-in's program: keeps the elements whose "tipo" is in Codigos and at least Minimo.</summary>
+		private class cFilterProgram : IGpcProgram
+		{
+			public cGpcProgressDlg ProgressDlg;
+			public List<int> Progress = new List<int>();
+			public bool Finalized;
+
+			public override string GetCategoryName() { return "Pruebas"; }
+			public override string GetTitle() { return "Filtro"; }
+			public override IPropertyPage[] GetPropertyPages() { return new IPropertyPage[0]; }
+			public override void OnFinalize() { Finalized = true; }
+
+			public override cFieldsDef GetParametersDef()
+			{
+				return new cFieldsDef(new cFieldDef("Codigos", ePropertyTypes.NT_INTEGERS), new cFieldDef("Minimo", ePropertyTypes.NT_INTEGER),
+					new cFieldDef("Factor", ePropertyTypes.NT_REAL), new cFieldDef("Campo", ePropertyTypes.NT_STRING), new cFieldDef("Activo", ePropertyTypes.NT_BOOLEAN),
+					new cFieldDef("Capas", ePropertyTypes.NT_STRINGS), new cFieldDef("EcfObject", ePropertyTypes.NT_STRING));
+			}
+
+			public override void InitializeParameters()
+			{
+				GetParameter("Campo").Value = "tipo";
+			}
+
+			public override cGpcResult[] DoProcess(cGpcResult[] pGpcResults, cEcfConfiguration oEcfContext, cGpcProgressDlg oProgressDlg)
+			{
+				ProgressDlg = oProgressDlg;
+				return DoBruteProcess(pGpcResults, oEcfContext, oProgressDlg, new object[] { GetParameter("Codigos").Value, GetParameter("Minimo").Value }, true);
+			}
+
+			/// <summary>Without a Campo it has no check of its own, as a program that forgot it.</summary>
+			protected override bool CheckBruteElement(cElement oElement, cGisFile oOwnerFile, object[] pParameters)
+			{
+				if (GetParameter("Campo").Value == null)
+					return base.CheckBruteElement(oElement, oOwnerFile, pParameters);
+				Progress.Add(ProgressDlg.PercentDone);
+				int iTipo = (int)oElement.GetProperty((string)GetParameter("Campo").Value).Value;
+				bool bKept = ((int[])pParameters[0]).Contains(iTipo) && iTipo >= (int)pParameters[1];
+				if (bKept)
+					ReportMessage(ReportFromElement(oElement));
+				return bKept;
+			}
+		}
+
+		private static cFilterProgram NewProgram(cGeoProcessorCtrl oCtrl)
+		{
+			cFilterProgram oProgram = new cFilterProgram();
+			oProgram.InitObject(oCtrl, null);
+			return oProgram;
+		}
+
+		#endregion
+
+		[Fact]
+		public void Junction_SendsEachElementToTheBranchWhoseFilterItMeets_InMemory()
+		{
+			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
+			oCtrl.EcfContext = OpenEcf();
+			cGpcJunction j = new cGpcJunction(oCtrl, new Rectangle(0, 0, 40, 40));
+			j.Filters.AddRange(new[] { "tipo = 1", "tipo = 2", "[resto]" });
+			cGpcResult[] pIn = { Input(1, 2, 3, 1), Input(3, 2) };
+			cElement oWithError = pIn[0].GisFile.FeatureCursor.GetElement(3, true);
+			oCtrl.EcfContext.ErrorsHandler.AppendError(oWithError, 0, cEcfConfiguration.cErrorsHandler.eErrorStates.Normal);
+
+			// One result per input, the "rest" with what no other filter takes; ids are each
+			// element's place in its result, also for one that came from place 1 of the second input.
+			string[][] pExpected = { new[] { "0:e0,1:e3", "" }, new[] { "0:e1", "0:e1" }, new[] { "0:e2", "0:e0" } };
+			for (int f = 0; f < 3; f++)
+			{
+				cGpcResult[] r = j.MyProcess(pIn, f, false, false, null);
+				Assert.Equal(pExpected[f], r.Select(Names));
+				Assert.Equal(new[] { "capa", "capa" }, r.Select(o => o.OutputFeature));
+				Assert.Equal(pIn.Select(o => o.GisFile.SourceName), r.Select(o => o.OriginalSourceName));
+				if (f == 0)
+				{
+					// Renumbered as copies, with the error records moved to them.
+					Assert.NotSame(oWithError, r[0].GisFile.FeatureCursor.GetElement(1, true));
+					Assert.Equal(1, Errors(oCtrl.EcfContext, r[0], 1));
+					Assert.Empty(oCtrl.EcfContext.ErrorsHandler.GetErrors(oWithError));
+				}
+			}
+			j.Dispose();
+		}
+
+		[Fact]
+		public void Junction_BuffersToATemporaryShapefile_ThatGoesWithTheJunction()
+		{
+			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
+			cEcfConfiguration oEcf = oCtrl.EcfContext = OpenEcf();
+			cGpcJunction j = new cGpcJunction(oCtrl, new Rectangle(0, 0, 40, 40));
+			j.Filters.AddRange(new[] { "tipo = 1", "nombre LIKE 'e%'" });
+			cGpcResult[] pIn = { Input(1, 2, 3, 1) };
+			oEcf.ErrorsHandler.AppendError(pIn[0].GisFile.FeatureCursor.GetElement(3, true), 0, cEcfConfiguration.cErrorsHandler.eErrorStates.Normal);
+
+			cGpcResult[] r = j.MyProcess(pIn, 0, true, true, null);
+			string sTemp = r[0].GisFile.SourceName;
+			Assert.Equal(".shp", Path.GetExtension(sTemp));
+			Assert.Equal("0:e0,1:e3", Names(r[0]));
+			cGisFile oRead = new cGisFile();
+			Assert.True(oRead.Open(sTemp, true, false));
+			Assert.Equal(new[] { "shape", "tipo", "nombre" }, oRead.Recordset.GetTableDef().GetFieldNames());
+			Assert.Equal("0:e0,1:e3", Names(new cGpcResult(oRead, (cGpcResult)null)));
+			oRead.Close();
+
+			// The errors wait under the temporary source until its elements take them back.
+			Assert.Equal(0, Errors(oEcf, r[0], 1));
+			oEcf.ErrorsHandler.ReassignsErrorsAsNormal(r[0].GisFile);
+			Assert.Equal(new[] { 0, 1 }, new[] { Errors(oEcf, r[0], 0), Errors(oEcf, r[0], 1) });
+
+			// The input is still whole for the next branch, which gets a file of its own.
+			cGpcResult[] r2 = j.MyProcess(pIn, 1, true, false, null);
+			Assert.Equal("0:e0,1:e1,2:e2,3:e3", Names(r2[0]));
+			string sTemp2 = r2[0].GisFile.SourceName;
+			Assert.True(sTemp2 != sTemp && File.Exists(sTemp) && File.Exists(sTemp2));
+
+			j.Dispose();
+			Assert.False(File.Exists(sTemp) || File.Exists(Path.ChangeExtension(sTemp, ".dbf")) || File.Exists(sTemp2));
+		}
+
+		[Fact]
+		public void Junction_ClonerGivesEveryBranchEveryElement_SaveDeletedAndEmptyOnes()
+		{
+			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
+			cGpcJunction j = new cGpcJunction(oCtrl, new Rectangle(0, 0, 40, 40));
+			j.Filters.AddRange(new[] { "tipo = 1", "[Clonar]" });
+			cGpcResult oIn = Input(1, null, 2, 3);
+			oIn.GisFile.FeatureCursor.GetElement(3, true).Geometry = new cParts();
+
+			// Whatever the branch asked for.
+			Assert.Equal("0:e0,1:e2", Names(j.MyProcess(new[] { oIn }, 0, false, false, null)[0]));
+			Assert.Equal("0:e0,1:e2", Names(j.MyProcess(new[] { oIn }, 7, false, false, null)[0]));
+			j.Dispose();
+		}
+
+		[Fact]
+		public void Program_ParametersRoundTripAsGpcParametersXml()
+		{
+			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
+			cFilterProgram p = NewProgram(oCtrl);
+			p.GetParameter("Codigos").Value = new[] { 2, 3 };
+			p.GetParameter("Minimo").Value = 3;
+			p.GetParameter("Factor").Value = 2.5;
+			p.GetParameter("Capas").Value = new[] { "a b", "c;d" };
+			p.GetParameter("EcfObject").Value = "no se guarda";
+
+			// A complex value first in the list, indented, inside the element of its node.
+			StringWriter oText = new StringWriter();
+			using (XmlTextWriter w = new XmlTextWriter(oText))
+			{
+				w.Formatting = Formatting.Indented;
+				w.WriteStartElement("GpcNode");
+				p.Serialize(w, true);
+				w.WriteElementString("Siguiente", "x");
+				w.WriteEndElement();
+			}
+			XmlElement oParams = (XmlElement)new XmlDocument { InnerXml = oText.ToString() }.SelectSingleNode("/GpcNode/GpcParameters");
+			Assert.Equal("Minimo=3 Factor=2.5 Campo=tipo", string.Join(" ", oParams.Attributes.Cast<XmlAttribute>().Select(a => a.Name + "=" + a.Value)));
+			Assert.Equal(new[] { "Codigos", "Capas" }, oParams.SelectNodes("ObjectPersistency/@Name").Cast<XmlNode>().Select(a => a.Value));
+
+			// Read from the node's element or from GpcParameters itself; it stops at its end.
+			foreach (string sStart in new[] { "GpcNode", "GpcParameters" })
+			{
+				cFilterProgram q = NewProgram(oCtrl);
+				q.GetParameter("Campo").Value = null;
+				XmlTextReader r = new XmlTextReader(new StringReader(oText.ToString()));
+				r.ReadToFollowing(sStart);
+				q.Serialize(r);
+				Assert.Equal(new object[] { new[] { 2, 3 }, 3, 2.5, "tipo", null, new[] { "a b", "c;d" }, null },
+					Enumerable.Range(0, 7).Select(i => q.GetParameter(i).Value));
+				Assert.True(r.NodeType == XmlNodeType.EndElement && r.Name == "GpcParameters");
+			}
+		}
+
+		[Fact]
+		public void Program_DoProcessKeepsTheCheckedElements_ReportingMessagesAndProgress()
+		{
+			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
+			List<string> pEvents = new List<string>();
+			oCtrl.OnReportMessage += (oSender, sMessage) => pEvents.Add(oSender.GetTitle());
+			cFilterProgram p = NewProgram(oCtrl);
+			p.GetParameter("Codigos").Value = new[] { 2, 3 };
+			p.GetParameter("Minimo").Value = 3;
+			cGpcResult[] r;
+			using (cGpcProgressDlg oDlg = new cGpcProgressDlg(false, true))
+			{
+				oDlg.Show();
+				r = p.MyProcess(new[] { Input(1, 2, 3, 3), Input(3) }, false, false, null, oDlg);
+				Assert.Equal(ResourceHelper.GetString("GeoProcessing.PromptFinalFinished"), oDlg.Message);
+				Assert.Equal(100, oDlg.PercentDone);
+			}
+			// Each layer's slots, one per input element, close up around the elements left out.
+			Assert.Equal(new[] { "0:e2,1:e3", "0:e0" }, r.Select(Names));
+			Assert.Equal(new[] { 0, 0, 25, 50, 75 }, p.Progress);
+			Assert.Equal(new[] { "e2", "e3", "e0" }.Select(s => "Filtro:  tipo=3          nombre=" + s.PadRight(10)), oCtrl.Messages.Cast<string>());
+			Assert.Equal(3, pEvents.Count);
+
+			p.MyFinalize();
+			Assert.True(p.Finalized);
+		}
+
+		[Fact]
+		public void Program_RejectsAnEmptyInput_AndABruteRunWithoutItsCheck()
+		{
+			cFilterProgram p = NewProgram(new cGeoProcessorCtrl());
+			p.GetParameter("Codigos").Value = new[] { 1 };
+			p.GetParameter("Minimo").Value = 0;
+			Exception e = Assert.Throws<Exception>(() => p.MyProcess(new cGpcResult[0], false, false, null, null));
+			Assert.Equal(ResourceHelper.GetString("GeoProcessing.InvalidInput"), e.Message);
+
+			p.GetParameter("Campo").Value = null;
+			using (cGpcProgressDlg oDlg = new cGpcProgressDlg(false, false))
+			{
+				e = Assert.Throws<Exception>(() => p.MyProcess(new[] { Input(1) }, false, false, null, oDlg));
+				Assert.Equal(ResourceHelper.GetString("GeoProcessing.PromptBruteElement"), e.Message);
+				Assert.Equal(100, oDlg.PercentDone);
+			}
+		}
+
+		[Fact]
+		public void Render_DrawsTheNodesReadWithoutDescription_AndTheCatalogueWhileItsEcfIsOpen()
+		{
+			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
+			oCtrl.EcfContext = OpenEcf();
+			oCtrl.Serialize(new XmlTextReader(new StringReader("<GeoProcessor GridSize='10'>"
+				+ "<GpcNode Type='Grouper' id='4' Rect='120;20;40;40' LeftLinks='-9999;' RightLink='6'/>"
+				+ "<GpcNode Type='Junction' id='5' Rect='200;20;40;40' LeftLink='6' RightLinks='7;' Filters_5='tipo = 1;'/>"
+				+ "<GpcNode Type='Link' id='6' From='160;40' To='200;40'/><GpcNode Type='Link' id='7' From='240;40' To='280;80'/>"
+				+ "<GpcNode Type='Output' id='8' Rect='280;60;60;40' LeftLink='7' Description='Salida'/></GeoProcessor>")));
+			oCtrl.Size = new Size(360, 120);
+			using (Bitmap oBitmap = new Bitmap(360, 120))
+			{
+				oCtrl.DrawToBitmap(oBitmap, new Rectangle(0, 0, 360, 120));
+				// Catalogue, groupper, junction, output; a free connector red, a linked one green.
+				Assert.Equal(new[] { Color.LightPink, Color.LightBlue, Color.LightGray, Color.LightGreen, Color.Red, Color.Green }.Select(c => c.ToArgb()),
+					new[] { new Point(35, 42), new Point(125, 30), new Point(232, 30), new Point(290, 70), new Point(120, 40), new Point(240, 40) }
+					.Select(pt => oBitmap.GetPixel(pt.X, pt.Y).ToArgb()));
+
+				oCtrl.EcfContext.Close();
+				oCtrl.DrawToBitmap(oBitmap, new Rectangle(0, 0, 360, 120));
+				Assert.Equal(Color.White.ToArgb(), oBitmap.GetPixel(35, 42).ToArgb());
+			}
+		}
+	}
+}
