@@ -18,6 +18,7 @@ fi
 export MONO_IOMAP=all
 dotnet build tests/LORVETEC.Tests/LORVETEC.Tests.csproj -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 dotnet build example/LORVETEC.Example.csproj -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
+dotnet build stubs/FeatureServer/FeatureServer.csproj -c Release -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 # The native stand-ins (stubs/*.c) and the ustation stand-in, beside LORVETEC.dll.
 for D in tests/LORVETEC.Tests/bin/Release/net48 example/bin/Release/net48; do
 	gcc -shared -fPIC -O2 -o "$D/libEvneZo.so" stubs/EvneZo.c -lm &&

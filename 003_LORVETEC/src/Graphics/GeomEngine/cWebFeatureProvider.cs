@@ -206,16 +206,21 @@ namespace LORVETEC.Graphics.GeomEngine
 			}
 
 			// element properties
-			oWebElement.pProperties = new es.selrevel.seldavo.cProperty[oElement.pProperties.GetLength(0)];
-			// Each property is converted one by one; a null properties array on the element throws
-			// here.
-			for (int i = 0; i < oElement.pProperties.GetLength(0); i++)
+			// Each property is converted one by one; an element without properties (a search
+			// element) goes without them.
+			if (oElement.pProperties != null)
 			{
-				oWebElement.pProperties[i] = ToWebProperty(oElement.pProperties[i]);
+				oWebElement.pProperties = new es.selrevel.seldavo.cProperty[oElement.pProperties.GetLength(0)];
+				for (int i = 0; i < oElement.pProperties.GetLength(0); i++)
+				{
+					oWebElement.pProperties[i] = ToWebProperty(oElement.pProperties[i]);
+				}
 			}
 
 			// element geometry
 
+			// A new web element holds no geometry, so it gets its own.
+			oWebElement.Geometry = new es.selrevel.seldavo.cParts();
 			oWebElement.Geometry.NumParts = oElement.Geometry.NumParts;
 			// The part index array is shared by reference with the engine geometry, not copied, so
 			// changing one changes the other.
@@ -229,11 +234,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			{
 			    for (int i = 0; i < oElement.Geometry.NumPoints; i++)
 				{
-					// Coordinates are written into the new array's own slots, copying each of x, y
-					// and z by hand.
-					oWebElement.Geometry.pPoints[i].x = oElement.Geometry.pPoints[i].x;
-					oWebElement.Geometry.pPoints[i].y = oElement.Geometry.pPoints[i].y;
-					oWebElement.Geometry.pPoints[i].z = oElement.Geometry.pPoints[i].z;
+					// Web points are objects: each slot gets a new one.
+					oWebElement.Geometry.pPoints[i] = ToWebPoint(oElement.Geometry.pPoints[i]);
 				}
 			}
 
@@ -367,10 +369,14 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			// element properties
 
-			oElement.pProperties = new cProperty[oWebElement.pProperties.GetLength(0)];
-			for (int i = 0; i < oWebElement.pProperties.GetLength(0); i++)
+			// A web element sent without properties stays without them.
+			if (oWebElement.pProperties != null)
 			{
-				oElement.pProperties[i] = ToProperty(oWebElement.pProperties[i]);
+				oElement.pProperties = new cProperty[oWebElement.pProperties.GetLength(0)];
+				for (int i = 0; i < oWebElement.pProperties.GetLength(0); i++)
+				{
+					oElement.pProperties[i] = ToProperty(oWebElement.pProperties[i]);
+				}
 			}
 
 			// element geometry

@@ -60,9 +60,11 @@ namespace LORVETEC.Graphics.GeomEngine
 				// resolves to the engine's own extent type, not the service's.
 				LORVETEC.Graphics.GeomEngine.es.selrevel.seldavo.cExtent oExtent;
 				// One call returns the type, field definitions, extent and record count. The
-				// record count sizes the element cache below.
-				this.mi_oFeatureServer.GetRecordsetDef(sFeatureName,out eFeatureType,out pFieldsDefArray,out oExtent,out this.m_iRecordCount);
-					this.m_oExtent = cWebFeatureProvider.ToExtent(oExtent);
+				// record count sizes the element cache below. A server that declines the feature
+				// answers false, and the layer is not opened.
+				if(!this.mi_oFeatureServer.GetRecordsetDef(sFeatureName,out eFeatureType,out pFieldsDefArray,out oExtent,out this.m_iRecordCount))
+					throw new Exception(string.Format("El servidor no ofrece la entidad {0}",sFeatureName));
+				this.m_oExtent = cWebFeatureProvider.ToExtent(oExtent);
 				m_oFields = new cFieldsDef(pFieldsDefArray);
 				// An enum cast does no range check, so an unknown type code from the server is
 				// kept as a number with no named member.
@@ -80,7 +82,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			catch(Exception e)
 			{
 				// Every failure, including ones from the server calls, is rethrown as a plain
-				// Exception carrying the source name and the original message.
+				// Exception carrying the source name and the original message. The layer is left
+				// closed, so the instance can open another.
+				this.mi_oFeatureServer = null;
 				throw new Exception(string.Format("No ha sido posible abrir el fichero RMT ({0})\nError={1}",sSourceName,e.Message));
 			}
 			return true;
@@ -259,10 +263,12 @@ namespace LORVETEC.Graphics.GeomEngine
 			{
 				// index is not range checked; anything outside 0 to record count minus one throws
 				// IndexOutOfRangeException. The cache is never trimmed, so reading every record
-				// keeps all of them in memory until Close.
+				// keeps all of them in memory until Close. An index the server sends no element for
+				// is not read: it stays uncached and the current element does not change.
 				if(m_pBuffElements[index]==null)
 				{
 					m_pBuffElements[index] = cWebFeatureProvider.ToElement(mi_oFeatureServer.GetElement(this.m_sFeatureName,index));
+					if(m_pBuffElements[index]==null) return false;
 				}
 				m_oCurrElement = m_pBuffElements[index];
 				m_iRecordIndex = index;
