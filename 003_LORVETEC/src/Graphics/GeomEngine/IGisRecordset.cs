@@ -1102,28 +1102,23 @@ namespace LORVETEC.Graphics.GeomEngine
             byte[] pGeometrydata = null;
             if (bAddingRecord)
             {
-                // name fields:
-                sFieldText += string.Format("INSERT INTO [{0}] (", sTableName);
-                for (iIndex = 0; iIndex < iCount; ++iIndex)
-                {
-                    Property = pProperties[iIndex]; if (Property.Value == null) continue;
-                    sFieldText += string.Format("[{0}], ", Property.Name);
-                }
-                sFieldText = sFieldText.Substring(0, sFieldText.Length - 2) + ") VALUES (";
-
-                // value fields:
+                // name and value fields, the same ones (system fields and other types are not written):
+                string sNamesText = string.Empty, sValuesText = string.Empty;
                 for (iIndex = 0; iIndex < iCount; ++iIndex)
                 {
                     Property = pProperties[iIndex]; if (Property.Value == null) continue;
                     switch (Property.Type)
                     {
-                        case ePropertyTypes.System: continue;
-                        case ePropertyTypes.Integer: sFieldText += string.Format("{0}, ", Property.Value); bIsDirtyElement = true; break;
-                        case ePropertyTypes.Double: sFieldText += string.Format(ClassHelper.EngCultureInfo, "{0}, ", Property.Value); bIsDirtyElement = true; break;
-                        case ePropertyTypes.String: sFieldText += string.Format("'{0}', ", Property.Value.ToString().Replace("'", "''")); bIsDirtyElement = true; break;
-                        case ePropertyTypes.Geometry: sFieldText += "?, "; pGeometrydata = (Byte[])Property.Value; bIsDirtyElement = true; break;
+                        case ePropertyTypes.Integer: sValuesText += string.Format("{0}, ", Property.Value); break;
+                        case ePropertyTypes.Double: sValuesText += string.Format(ClassHelper.EngCultureInfo, "{0}, ", Property.Value); break;
+                        case ePropertyTypes.String: sValuesText += string.Format("'{0}', ", Property.Value.ToString().Replace("'", "''")); break;
+                        case ePropertyTypes.Geometry: sValuesText += "?, "; pGeometrydata = (Byte[])Property.Value; break;
+                        default: continue;
                     }
+                    sNamesText += string.Format("[{0}], ", Property.Name); bIsDirtyElement = true;
                 }
+                if (bIsDirtyElement)
+                    sFieldText = string.Format("INSERT INTO [{0}] (", sTableName) + sNamesText.Substring(0, sNamesText.Length - 2) + ") VALUES (" + sValuesText;
             }
             else
             {

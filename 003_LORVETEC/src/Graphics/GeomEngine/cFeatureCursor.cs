@@ -254,10 +254,11 @@ public void ReleaseElements()
 						m_oGisFile.LoadExtent(oElement, i);
 
 					// Only elements whose idFeature still holds -9999 are fully loaded to read
-					// their id.
-					if (bBuildIdFeaturesArray && oElement.idFeature == -9999 && !IsMemSession())
+					// their id; a known id is taken as it is.
+					if (bBuildIdFeaturesArray)
 					{
-						m_oGisFile.LoadElement(oElement, i, true);
+						if (oElement.idFeature == -9999 && !IsMemSession())
+							m_oGisFile.LoadElement(oElement, i, true);
 						aIdFeatures[i] = oElement.idFeature;
 					}
 
@@ -348,9 +349,10 @@ public void ReleaseElements()
 					if (oElement.pExtent == null && !IsMemSession())
 						m_oGisFile.LoadExtent(oElement, i);
 
-					if (bBuildIdFeaturesArray && oElement.idFeature == -9999 && !IsMemSession())
+					if (bBuildIdFeaturesArray)
 					{
-						m_oGisFile.LoadElement(oElement, i, true);
+						if (oElement.idFeature == -9999 && !IsMemSession())
+							m_oGisFile.LoadElement(oElement, i, true);
 						aIdFeatures[i] = oElement.idFeature;
 					}
 

@@ -30,6 +30,8 @@ namespace LORVETEC.Graphics.GeomEngine
 		protected eSourceTypes m_eSourceType;
 		protected cExtent m_oBounds;
 		private bool m_bReadOnly = true;
+		/// <summary>The index file was written in this session (see Close).</summary>
+		private bool m_bSavedIndex = false;
 		protected Hashtable m_oFilterDLGs = null;
 	
 
@@ -63,7 +65,9 @@ namespace LORVETEC.Graphics.GeomEngine
 
 		~cGisFile()
 		{
-			this.Dispose();
+			// A file never closed is closed here; its recordset's own streams may be finalized
+			// already, and an exception must not escape the finalizer thread.
+			try { this.Dispose(); } catch { }
 			m_oFeatureCursor = null;
 		}
 
@@ -285,6 +289,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				m_oBounds = new cExtent(m_oRecordset.GetExtent());
 				m_eSourceType = eSourceType;
 				m_oFeatureCursor.InitInfo(this, m_oRecordset.GetRecordCount());
+				SRS = m_oRecordset.GetSRS(sSourceName);
 				// A new file gets a temporary tree so the index can grow as elements are appended.
 				// Save turns it into the quadtree.
 				if (this.CanGetIndexFileName()) m_oFeatureCursor.TempTree = new cTempTree(m_oFeatureCursor);
@@ -345,10 +350,20 @@ namespace LORVETEC.Graphics.GeomEngine
 
 		public virtual void Close()
 		{
+			// Closing a file source may write it after Save wrote its index. An index saved in this
+			// session that still matches the elements is dated after that write, so the next Open
+			// loads it instead of taking it for older than the source.
+			String sIxFileName = null;
+			cQuadRoot oQuadTree = (m_oFeatureCursor != null) ? m_oFeatureCursor.QuadTree : null;
+			if (m_bSavedIndex && oQuadTree != null && !oQuadTree.Invalid && !oQuadTree.Modified && m_oFeatureCursor.TempTree == null && this.CanGetIndexFileName())
+				sIxFileName = this.GetIndexFileName();
+			m_bSavedIndex = false;
 			if (m_oRecordset != null) {
 				m_oRecordset.Close();
 				m_oRecordset = null;
 			}
+			if (sIxFileName != null && sIxFileName.Length > 0 && File.Exists(sIxFileName))
+				try { File.SetLastWriteTime(sIxFileName, DateTime.Now); } catch { }
 			if (m_oFeatureCursor != null) m_oFeatureCursor.Dispose();
 			if (m_oFilterDLGs != null)
 			{
@@ -506,7 +521,8 @@ namespace LORVETEC.Graphics.GeomEngine
 		public void SaveAs(String sOutputName, Hashtable oUserParameters, bool bCreateSpatialIndexes, AddedElementEventHandler OnSavedElementEvent)
 		{
 			cGisFile oOutputFile = new cGisFile();
-			oOutputFile.Create(sOutputName, this.m_oRecordset, oUserParameters);
+			if (!oOutputFile.Create(sOutputName, this.m_oRecordset, oUserParameters))
+				throw new Exception(String.Format("No ha sido posible crear el origen de datos {0}", sOutputName));
 			oOutputFile.DeleteQuadTree();
 			// Message pumping is allowed only in interactive sessions. Services and other
 			// non-interactive hosts have no message loop.
@@ -997,12 +1013,20 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			m_oRecordset.PrepareFeatureID(oElement, this);
 
+			// A replaced element that was created and not yet written passes that state on, so the
+			// new one is appended (by Save or here) instead of updating a record that does not exist.
+			cElement oReplaced = m_oFeatureCursor.m_oElements[index];
+			if (oReplaced != null && oReplaced != oElement)
+				oElement.State |= (oReplaced.State & (eGeometryStates.GEOMSTATE_CREATED | eGeometryStates.GEOMSTATE_UPDATED));
 			m_oFeatureCursor.m_oElements[index] = oElement;
 			oElement.id = index;	/* Asignar el Índice en el Vector de Elementos */
 
 			if (bFlushToDisk)
 			{
-				this.MyFlushUpdateElement(index, oElement, false);
+				if ((oElement.State & eGeometryStates.GEOMSTATE_CREATED) != 0)
+					this.MyFlushAppendElement(index, oElement, false);
+				else
+					this.MyFlushUpdateElement(index, oElement, false);
 				oElement.State |= (eGeometryStates.GEOMSTATE_MODIFIED);
 				State |= eGeometryStates.GEOMSTATE_MODIFIED;
 			}
@@ -1398,7 +1422,8 @@ namespace LORVETEC.Graphics.GeomEngine
 
 		internal IGorgObject ResetTransform(IGorgObject oObject)
 		{
-			if (this.OnResetTransform == null) return null;
+			// Without a handler the coordinates are already the source's: the object is returned as is.
+			if (this.OnResetTransform == null) return oObject;
 			return this.OnResetTransform(oObject);
 		}
 
@@ -1812,6 +1837,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				oStream.Close();
 				oWriter = null;
 				oStream = null;
+				m_bSavedIndex = true;
 				return true;
 			}
 			catch (UnauthorizedAccessException) {
@@ -2302,15 +2328,30 @@ namespace LORVETEC.Graphics.GeomEngine
 		public cElements Search(cElement oSrcElement, eSearchingModes eSearchingMode, String sSQLWhere, Hashtable mConvAttrToFdNames)
 		{
 			if (oSrcElement == null) return Search(sSQLWhere, mConvAttrToFdNames);
-			// A point flagged as an ellipse with a radius property is searched as a circle.
-			// Without a radius, it returns nothing.
+			// A point flagged as an ellipse (MakeCircle, MakeEllipse) is searched as the shape its
+			// "xscale" and "yscale" (or "radius") and "rotation" give: a circle, or the outline of the
+			// ellipse. Without a size, it returns nothing.
 			if (oSrcElement.Type == eGeometryTypes.GEOM_POINT && (oSrcElement.State & eGeometryStates.GEOMSTATE_ELLIPSE) != 0)
 			{
-				int iradius = oSrcElement.IndexOfProperty("radius");
-				if (iradius == -1 || oSrcElement.Geometry.NumPoints <= 0)
+				tPoint3D c;
+				double a, b, s, e;
+				cEllipse.GetArcDef(oSrcElement, null, out c, out a, out b, out s, out e);
+				if (a <= 0 || oSrcElement.Geometry.NumPoints <= 0)
 					return new cElements();
-				cEllipse oCircle = new cEllipse(oSrcElement.Geometry.pPoints[0], (double)oSrcElement.pProperties[iradius].Value);
-				return Search(oCircle, eSearchingMode, sSQLWhere, mConvAttrToFdNames);
+				if (Math.Abs(a - b) <= 1e-9 * a)
+					return Search(new cEllipse(c, a), eSearchingMode, sSQLWhere, mConvAttrToFdNames);
+				cProperty oRotation = oSrcElement.GetProperty("rotation");
+				double dRotation = Math2.ToRadians(oRotation != null ? ClassHelper.ToDouble(oRotation.Value) : 0);
+				tPoint3D[] pOutline = new tPoint3D[73];
+				for (int i = 0; i < 72; i++)
+				{
+					double t = i * Math.PI / 36, u = a * Math.Cos(t), v = b * Math.Sin(t);
+					pOutline[i] = new tPoint3D(c.x + u * Math.Cos(dRotation) - v * Math.Sin(dRotation), c.y + u * Math.Sin(dRotation) + v * Math.Cos(dRotation), c.z);
+				}
+				pOutline[72] = pOutline[0];
+				oSrcElement = new cElement();
+				oSrcElement.Type = eGeometryTypes.GEOM_POLYGON;
+				oSrcElement.Geometry.Add(pOutline, true);
 			}
 			// Returns early when the search area misses the file bounds, avoiding any load.
 			if (!m_oBounds.Overlaps2D(oSrcElement.GetExtent()))
@@ -2678,9 +2719,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			bool bAllPoints = true;
 			for (int i = 0, c = oElement.Geometry.NumPoints ; i < c ; i++)
 			{	
-				// The result reflects only the last point. An earlier point with no containing
-				// polygon keeps z = 0 in the array and does not make the call fail.
-				bAllPoints = false;
+				// A point with no containing polygon keeps z = 0 in the array and makes the call
+				// fail; the other points still get their heights.
+				bool bFound = false;
 				oPoint = oElement.Geometry.pPoints[i];
 				for (int j = 0, d = oElements.Count ; j < d ; j++)
 				{
@@ -2688,10 +2729,11 @@ namespace LORVETEC.Graphics.GeomEngine
 					if (oIntersectEl.Type == eGeometryTypes.GEOM_POLYGON && oIntersectEl.IsPointContained(oPoint))
 					{
 						zCoords[i] = oIntersectEl.GetZproject(oPoint);
-						bAllPoints = true;
+						bFound = true;
 						break;
 					}
 				}
+				bAllPoints &= bFound;
 			}
 			return bAllPoints;
 		}
@@ -2701,7 +2743,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			zCoords = null;
 			if (m_oRecordset == null || !m_oRecordset.IsOpen()) return false;
 			zCoords = new double[oElement.Geometry.NumPoints];
-			cExtent oSearchExtent = (cExtent)fnApplyTransform(oElement.GetExtent());
+			// A copy is transformed, so the element keeps its own extent.
+			cExtent oSearchExtent = (cExtent)fnApplyTransform(oElement.GetExtent().Clone());
 			tPoint3D oPoint;
 			cElement oIntersectEl;
 			cElements oElements = this.Search(oSearchExtent, eSearchingModes.INTERSECTS, String.Empty);
@@ -2709,7 +2752,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			bool bAllPoints = true;
 			for (int i = 0 , c = oElement.Geometry.NumPoints ; i < c ; i++)
 			{
-				bAllPoints = false;
+				bool bFound = false;
 				oPoint = (tPoint3D)fnApplyTransform(oElement.Geometry.pPoints[i]);
 				for (int j = 0 , d = oElements.Count ; j < d ; j++)
 				{
@@ -2717,10 +2760,11 @@ namespace LORVETEC.Graphics.GeomEngine
 					if (oIntersectEl.Type == eGeometryTypes.GEOM_POLYGON && oIntersectEl.IsPointContained(oPoint))
 					{
 						zCoords[i] = oIntersectEl.GetZproject(oPoint);
-						bAllPoints = true;
+						bFound = true;
 						break;
 					}
 				}
+				bAllPoints &= bFound;
 			}
 			return bAllPoints;
 		}
