@@ -403,23 +403,25 @@ namespace LORVETEC.Tests
 		[Fact]
 		public void Shapefile_SavedAsIntoAnotherSrs()
 		{
-			string sSource = PathOf("geo.shp"), sOutput = PathOf("utm.shp");
+			// A KML target is in EPSG:4326, so SaveAs projects the UTM shapefile's points into it.
+			string sSource = PathOf("utm.shp"), sOutput = PathOf("geo.kml");
 			using (cShpFileIO oShp = new cShpFileIO())
 			{
 				Assert.True(oShp.Create(sSource, eShapeFileType.Point));
 				oShp.AddField("Codigo", ePropertyTypes.Integer, 9, 0);
-				oShp.AppendElement(Elem(eGeometryTypes.Point, 0, 1, new[] { Pts(0, -3.7, 40.4) }, "Codigo", 7), null);
+				oShp.AppendElement(Elem(eGeometryTypes.Point, 0, 1, new[] { Pts(0, 440598.08, 4472390.03) }, "Codigo", 7), null);
 			}
 			cGisFile oFile = Open(sSource);
-			oFile.SRS = 4326;
-			oFile.SaveAs(sOutput, new Hashtable { { "SRS", 25830 } }, false);
+			oFile.SRS = 25830;
+			oFile.SaveAs(sOutput, null, false);
 			oFile.Close();
 
 			oFile = Open(sOutput);
+			Assert.Equal(4326, oFile.SRS);
 			cElement o = oFile.ToElements()[0];
-			Assert.Equal(440598.08, o.Geometry.pPoints[0].x, 2);
-			Assert.Equal(4472390.03, o.Geometry.pPoints[0].y, 2);
-			Assert.Equal(7, o.GetProperty("Codigo").Value);
+			Assert.Equal(-3.7, o.Geometry.pPoints[0].x, 6);
+			Assert.Equal(40.4, o.Geometry.pPoints[0].y, 6);
+			Assert.Equal(7, ClassHelper.ToInt32(o.GetProperty("Codigo").Value));
 			oFile.Close();
 		}
 
