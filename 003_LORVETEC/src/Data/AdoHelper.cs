@@ -19,7 +19,7 @@ namespace LORVETEC.Data
 		/// </summary>
 		public static IDbConnection OpenConnection(string sConnection)
 		{
-			IDbConnection oConnection = DbProviderFactories.GetFactory(GetProviderName(sConnection)).CreateConnection();
+			IDbConnection oConnection = GetFactory(GetProviderName(sConnection)).CreateConnection();
 			try
 			{
 				oConnection.ConnectionString = sConnection;
@@ -31,6 +31,36 @@ namespace LORVETEC.Data
 				throw;
 			}
 			return oConnection;
+		}
+
+		/// <summary>
+		/// La fábrica del proveedor: la registrada con ese nombre en la sección system.data de la
+		/// configuración (DbProviderFactories pone delante sus propios OleDb, SqlClient... y descarta
+		/// los configurados con el mismo nombre) o, si no la hay o no se puede cargar, la del sistema.
+		/// </summary>
+		private static DbProviderFactory GetFactory(string sInvariantName)
+		{
+			DataSet oSection = System.Configuration.ConfigurationManager.GetSection("system.data") as DataSet;
+			DataTable oFactories = oSection != null ? oSection.Tables["DbProviderFactories"] : null;
+			if (oFactories != null && oFactories.Columns.Contains("InvariantName"))
+			{
+				foreach (DataRow oRow in oFactories.Rows)
+				{
+					if (string.Compare(Convert.ToString(oRow["InvariantName"]), sInvariantName, true) != 0)
+						continue;
+					try
+					{
+						return DbProviderFactories.GetFactory(oRow);
+					}
+					catch (InvalidOperationException)
+					{
+					}
+					catch (ArgumentException)
+					{
+					}
+				}
+			}
+			return DbProviderFactories.GetFactory(sInvariantName);
 		}
 
 		/// <summary>

@@ -671,7 +671,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			// Verifica
 			if (pBuffer.GetLength(0)>=4) {
-				eShapeFileType eShape = this.FixTopologyType(System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 0));
+				eShapeFileType eShape = this.FixTopologyType(BitConverter.ToInt32(pBuffer, 0));
 
 				// Añade los parámetros básicos
 				double[] xybuffer, zbuffer, bbox, zbox;
@@ -733,7 +733,7 @@ namespace LORVETEC.Graphics.GeomEngine
 						oElement.pExtent.yHigh = bbox[3];
 
 						oElement.Geometry.NumParts = 0;
-						oElement.Geometry.NumPoints = System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 36);
+						oElement.Geometry.NumPoints = BitConverter.ToInt32(pBuffer, 36);
 						if (oElement.Geometry.NumPoints < 0 || !HasBufferRange(pBuffer, 40, 16L*oElement.Geometry.NumPoints))
 							return false;
 
@@ -772,8 +772,8 @@ namespace LORVETEC.Graphics.GeomEngine
 						oElement.pExtent.yLow = bbox[1];
 						oElement.pExtent.yHigh = bbox[3];
 
-						oElement.Geometry.NumParts = System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 36);
-						oElement.Geometry.NumPoints = System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 40);
+						oElement.Geometry.NumParts = BitConverter.ToInt32(pBuffer, 36);
+						oElement.Geometry.NumPoints = BitConverter.ToInt32(pBuffer, 40);
 						if (oElement.Geometry.NumParts < 0 || oElement.Geometry.NumPoints < 0 ||
 							!HasBufferRange(pBuffer, 44, 4L*oElement.Geometry.NumParts+16L*oElement.Geometry.NumPoints))
 							return false;
@@ -829,7 +829,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				if (iNumPoints>0 && oElement.Geometry.pPoints==null)
 					oElement.Geometry.pPoints = new tPoint3D[iNumPoints];
 
-				eShapeFileType eShape = this.FixTopologyType(System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 0));
+				eShapeFileType eShape = this.FixTopologyType(BitConverter.ToInt32(pBuffer, 0));
 				
 				// Añade los parámetros básicos
 				double[] xybuffer, zbuffer;
@@ -982,6 +982,8 @@ namespace LORVETEC.Graphics.GeomEngine
 					((cProperty)oFieldUpdateList[iIndex]).Value = oElement.GetArea();
 			}
 
+			this.AddExtentProperties(oFieldUpdateList);
+
 			// Resuelve el tipo de geometría
 			eShapeFileType eShapeType = m_eShapeType;
 			if (eShapeType == eShapeFileType.MultiPatch)
@@ -1038,6 +1040,8 @@ namespace LORVETEC.Graphics.GeomEngine
 					((cProperty)oFieldUpdateList[iIndex]).Value = oElement.GetArea();
 			}
 			
+			this.AddExtentProperties(oFieldUpdateList);
+
 			// Resuelve el tipo de geometría
 			eShapeFileType eShapeType = m_eShapeType;
 			if (eShapeType == eShapeFileType.MultiPatch)
@@ -1495,6 +1499,11 @@ namespace LORVETEC.Graphics.GeomEngine
 				oSeedFieldsDef.Add(new cFieldDef("emaxx", ePropertyTypes.Double));
 			if (oSeedFieldsDef["emaxy"] == null)
 				oSeedFieldsDef.Add(new cFieldDef("emaxy", ePropertyTypes.Double));
+			// The geometry field is the blob column, also when the seed lists it as another type
+			// (a shapefile's record index) or not at all.
+			if (oSeedFieldsDef[m_sFdShapeName] == null)
+				oSeedFieldsDef.Add(new cFieldDef(m_sFdShapeName, ePropertyTypes.Geometry));
+			oSeedFieldsDef[m_sFdShapeName].Type = ePropertyTypes.Geometry;
 
 			// Prepara las propiedades.
 			cFieldDef oFieldDef = oSeedFieldsDef["ObjectID"];
@@ -1560,6 +1569,17 @@ namespace LORVETEC.Graphics.GeomEngine
 			return false;
 		}
 		
+		/// <summary>
+		/// Añade las columnas de la extensión que tenga la tabla (eminx, eminy, emaxx, emaxy), que
+		/// UpdateDbProperties rellena con la del elemento y leen las búsquedas espaciales.
+		/// </summary>
+		private void AddExtentProperties(ArrayList oFieldUpdateList)
+		{
+			foreach (string sName in new string[] { "eminx", "eminy", "emaxx", "emaxy" })
+				if (m_oFields != null && m_oFields[sName] != null && cProperty.IndexOfProperty(sName, oFieldUpdateList) == -1)
+					oFieldUpdateList.Add(new cProperty(sName, ePropertyTypes.Double, 0.0));
+		}
+
 		// Verifica que el rango solicitado esté dentro del buffer
 		private static bool HasBufferRange(byte[] pBuffer, long lOffset, long lLength)
 		{
