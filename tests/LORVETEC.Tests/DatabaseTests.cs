@@ -2,9 +2,11 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xml.Linq;
 using LORVETEC.Data;
 using LORVETEC.Graphics.GeomEngine;
@@ -15,6 +17,7 @@ namespace LORVETEC.Tests
 	public class DatabaseTests : IDisposable
 	{
 		private readonly string m_sFolder = Path.Combine(Path.GetTempPath(), "db_" + Guid.NewGuid().ToString("N"));
+		private readonly CultureInfo m_oCulture = Thread.CurrentThread.CurrentCulture;
 
 		/// <summary>
 		/// The runner (-noappdomain) reads its own configuration, not this assembly's app.config: the
@@ -43,6 +46,7 @@ namespace LORVETEC.Tests
 		public void Dispose()
 		{
 			Environment.SetEnvironmentVariable("LORVETEC_SQLSERVER_FOLDER", null);
+			Thread.CurrentThread.CurrentCulture = m_oCulture;
 			Directory.Delete(m_sFolder, true);
 		}
 
@@ -99,6 +103,25 @@ namespace LORVETEC.Tests
 				Assert.Equal(oProperty.Value, oRead.GetProperty(oProperty.Name).Value);
 		}
 
+		/// <summary>A geodatabase class "Parcelas" with the elements; returns its source name.</summary>
+		private string Geodatabase(string sName, params cElement[] pElements)
+		{
+			string sSource = cGmdbFileIO.GetFeatureConnectionName(Path.Combine(m_sFolder, sName + ".mdb"), "Parcelas");
+			using (cShpFileIO oSeed = Seed(eShapeFileType.Polygon))
+			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
+			{
+				Assert.True(oGmdb.Create(sSource, oSeed, null));
+				foreach (cElement oElement in pElements)
+					Assert.True(oGmdb.AppendElement(oElement, null) > 0);
+			}
+			return sSource;
+		}
+
+		private static object[] Codes(IGisRecordset oRecordset)
+		{
+			return Enumerable.Range(0, oRecordset.GetRecordCount()).Select(i => Read(oRecordset, i).GetProperty("Codigo").Value).OrderBy(o => o).ToArray();
+		}
+
 		/// <summary>Runs the statements on the database of the connection string.</summary>
 		private static void Execute(string sConnection, params string[] pSQL)
 		{
@@ -111,24 +134,28 @@ namespace LORVETEC.Tests
 				}
 		}
 
+		/// <summary>A closed 10 x 10 square from (x, 0).</summary>
+		private static cElement Square(int iCode, double x)
+		{
+			return Element(eGeometryTypes.Polygon, iCode, Pts(0, x, 0, x, 10, x + 10, 10, x + 10, 0, x, 0));
+		}
+
+		/// <summary>The geodatabase template as the SQL Server catalog of an ArcSDE database.</summary>
+		private void SdeCatalog(string sServer, string sCatalog)
+		{
+			Directory.CreateDirectory(Path.Combine(m_sFolder, sServer));
+			Assert.True(ResourceHelper.SaveFile("GmdbTemplate.mdb", Path.Combine(m_sFolder, sServer, sCatalog + ".db")));
+		}
+
 		#endregion
+
+		#region One test per job
 
 		[Fact]
 		public void PersonalGeodatabase_CreatesAppendsReadsUpdatesDeletesAndSearches()
 		{
-			string sDatabase = Path.Combine(m_sFolder, "datos.mdb");
-			string sSource = cGmdbFileIO.GetFeatureConnectionName(sDatabase, "Parcelas");
-			cElement[] pElements = {
-				Element(eGeometryTypes.Polygon, 1, Pts(0, 0, 0, 0, 10, 10, 10, 10, 0, 0, 0)),
-				Element(eGeometryTypes.Polygon, 2, Pts(0, 100, 100, 100, 110, 110, 110, 100, 100), Pts(0, 200, 200, 200, 210, 210, 210, 200, 200)) };
-			using (cShpFileIO oSeed = Seed(eShapeFileType.Polygon))
-			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
-			{
-				Assert.True(oGmdb.Create(sSource, oSeed, null));
-				foreach (cElement oElement in pElements)
-					Assert.True(oGmdb.AppendElement(oElement, null) > 0);
-			}
-
+			cElement[] pElements = { Square(1, 0), Element(eGeometryTypes.Polygon, 2, Pts(0, 100, 100, 100, 110, 110, 110, 100, 100), Pts(0, 200, 200, 200, 210, 210, 210, 200, 200)) };
+			string sSource = Geodatabase("datos", pElements);
 			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
 			{
 				Assert.True(oGmdb.Open(sSource, false));
@@ -136,7 +163,7 @@ namespace LORVETEC.Tests
 				Assert.Equal(eShapeFileType.Polygon, oGmdb.GetShapeType());
 				for (int i = 0; i < 2; i++)
 					AssertSame(pElements[i], Read(oGmdb, i));
-				Assert.Equal(new[] { "Parcelas" }, cGmdbFileIO.AvailableFeatures(sDatabase));
+				Assert.Equal(new[] { "Parcelas" }, cGmdbFileIO.AvailableFeatures(Path.Combine(m_sFolder, "datos.mdb")));
 				Assert.Equal(new object[] { "elemento 1", "elemento 2" }, oGmdb.GetDistinctFieldValues("Nombre").ToArray());
 				Assert.Equal(new object[] { 2 }, oGmdb.GetDistinctFieldValues("Codigo", "> 1", null).ToArray());
 
@@ -196,7 +223,112 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
-		public void CommonDatabaseMethods_CreateTableWriteUpdateDeleteAndDistinctValues()
+		public void SdeLayer_WritesThroughTheShapeCodecReadsBackAndLists()
+		{
+			SdeCatalog("srv", "car");
+			string sSource = cDbmsFileIO.GetFeatureConnectionName("srv", "car", "usuario", "clave", "car.parcelas");
+			// The first ring of the second element is left open: the layer closes it, at the start
+			// of the ring it writes reversed (D C B A D, read back as D A B C D).
+			cElement[] pElements = { Element(eGeometryTypes.Polygon, 1, Pts(0, 500000, 4400000, 500000, 4400010, 500010, 4400010, 500010, 4400000, 500000, 4400000)),
+				Element(eGeometryTypes.Polygon, 2, Pts(0, 500100, 4400000, 500100, 4400010, 500110, 4400010, 500110, 4400000), Pts(0, 500200, 4400000, 500200, 4400010, 500210, 4400010, 500200, 4400000)) };
+			double[] pZ = { 600, 601.5, 603, 604.5, 606, 607.5, 609, 606 };
+			for (int i = 0; i < pZ.Length; i++)
+				pElements[1].Geometry.pPoints[i].z = pZ[i];
+			using (cShpFileIO oSeed = Seed(eShapeFileType.PolygonZ))
+			using (cDbmsFileIO oDbms = new cDbmsFileIO())
+			{
+				Assert.True(oDbms.Create(sSource, oSeed, null));
+				foreach (cElement oElement in pElements)
+					Assert.True(oDbms.AppendElement(oElement, null) > 0);
+			}
+			pElements[1].Geometry = new cParts();
+			pElements[1].Geometry.Add(Pts(0, 500110, 4400000, 500100, 4400000, 500100, 4400010, 500110, 4400010, 500110, 4400000), true);
+			pElements[1].Geometry.Add(Pts(0, 500200, 4400000, 500200, 4400010, 500210, 4400010, 500200, 4400000), true);
+			pZ = new[] { 604.5, 600, 601.5, 603, 604.5, 606, 607.5, 609, 606 };
+			for (int i = 0; i < pZ.Length; i++)
+				pElements[1].Geometry.pPoints[i].z = pZ[i];
+
+			using (cDbmsFileIO oDbms = new cDbmsFileIO())
+			{
+				Assert.True(oDbms.Open(sSource, true));
+				Assert.Equal(2, oDbms.GetRecordCount());
+				for (int i = 0; i < 2; i++)
+					AssertSame(pElements[i], Read(oDbms, i));
+			}
+			Assert.Equal(new[] { "car.parcelas" }, cDbmsFileIO.AvailableFeatures("srv", "car", "usuario", "clave"));
+		}
+
+		[Fact]
+		public void VersionedTable_ChildEditedReadAndCombinedWithParent()
+		{
+			string sBase = Geodatabase("versiones", Square(1, 0), Square(2, 20));
+			string sChild = IGisRecordset.ReplaceTableName(sBase, "Parcelas/Revision");
+			using (cGmdbFileIO oBase = new cGmdbFileIO())
+			{
+				Assert.True(oBase.Open(sBase, false));
+				Assert.True(Versioning.CreateVersionedRecordset(sChild, oBase, new Hashtable { { "Description", "Revisión de campo" } }));
+				Assert.Equal(new[] { "Parcelas", "Parcelas/Revision" }, oBase.AvailableVersions(false));
+			}
+
+			cGvrsFileIO oChild = (cGvrsFileIO)IGisRecordset.RcstOfSource(sChild);
+			Assert.True(oChild.Open(sChild, false));
+			Assert.Equal(new object[] { 1, 2 }, Codes(oChild));
+			cElement oChanged = Read(oChild, 0);
+			oChanged.SetProperty("Codigo", 10);
+			Assert.True(oChild.UpdateElement(0, oChanged, null) >= 0);
+			Assert.True(oChild.DeleteElement(1));
+			Assert.True(oChild.AppendElement(Square(3, 40), null) >= 0);
+			Assert.Equal(new object[] { 3, 10 }, Codes(oChild));
+			using (cGmdbFileIO oBase = new cGmdbFileIO())
+			{
+				Assert.True(oBase.Open(sBase, true));
+				Assert.Equal(new object[] { 1, 2 }, Codes(oBase));
+			}
+
+			Assert.True(oChild.CombineVersioningWithParent(false));
+			oChild.Close();
+			using (cGmdbFileIO oBase = new cGmdbFileIO())
+			{
+				Assert.True(oBase.Open(sBase, true));
+				Assert.Equal(new object[] { 3, 10 }, Codes(oBase));
+			}
+		}
+
+		[Fact]
+		public void LinkedTable_PropertiesReadAndWrittenThroughTheKey()
+		{
+			string sSource = Geodatabase("principal", Square(1, 0));
+			string sLinked = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(m_sFolder, "titulares.mdb") + ";";
+			Assert.True(ResourceHelper.SaveFile("MdbTemplate.mdb", Path.Combine(m_sFolder, "titulares.mdb")));
+			Execute(sLinked, "CREATE TABLE [Titulares] ([Clave] INTEGER, [Titular] VARCHAR(40), PRIMARY KEY ([Clave]))", "INSERT INTO [Titulares] VALUES (1, 'Ana')");
+			cRelGeoDBInfo oLink = new cRelGeoDBInfo { AttrbName = "Codigo", FieldName = "Clave", TableName = "Titulares", LkDatabase = sLinked };
+			cRelGeoDBInfo.CreateLkConnection(oLink);
+			Assert.NotNull(oLink.GetTableDef()["Titular"]);
+
+			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
+			{
+				Assert.True(oGmdb.Open(sSource, false));
+				cElement oElement = Read(oGmdb, 0);
+				oLink.LoadLkElementProps(oElement);
+				Assert.Equal("Ana", oElement.GetProperty("Titular").Value);
+				oElement.SetProperty("Titular", "Luis");
+				oLink.UpdateElementProps(oElement, oGmdb, false);
+
+				cElement oNew = Square(2, 50);
+				oNew.pProperties = oNew.pProperties.Concat(new[] { new cProperty("Titular", ePropertyTypes.String, "Eva") }).ToArray();
+				Assert.True(oGmdb.AppendElement(oNew, null) > 0);
+				oLink.UpdateElementProps(oNew, oGmdb, true);
+			}
+			using (IDbConnection oConnection = AdoHelper.OpenConnection(sLinked))
+			using (IDataReader oReader = AdoHelper.OpenRecordset(oConnection, "SELECT [Clave], [Titular] FROM [Titulares] ORDER BY [Clave]"))
+			{
+				Assert.Equal(new[] { "1 Luis", "2 Eva" }, Enumerable.Range(0, 2).Select(i => oReader.Read() ? oReader.GetInt32(0) + " " + oReader.GetString(1) : null));
+				Assert.False(oReader.Read());
+			}
+		}
+
+		[Fact]
+		public void CommonDatabaseMethods_CreateTableInsertUpdateAndDelete()
 		{
 			string sDatabase = Path.Combine(m_sFolder, "tabla.mdb");
 			Assert.True(ResourceHelper.SaveFile("MdbTemplate.mdb", sDatabase));
@@ -210,7 +342,7 @@ namespace LORVETEC.Tests
 				for (int i = 0; i < 3; i++)
 				{
 					pKeys[i] = new cProperty("Clave", ePropertyTypes.Integer, null);
-					cProperty[] pRow = { pKeys[i], new cProperty("Nombre", ePropertyTypes.String, i == 2 ? "O'Donnell" : "Ana"),
+					cProperty[] pRow = { pKeys[i], new cProperty("Nombre", ePropertyTypes.String, i == 2 ? "O'Donnell" : "¿Ana?"),
 						new cProperty("Valor", ePropertyTypes.Double, i + 0.5), new cProperty("Forma", ePropertyTypes.Geometry, new byte[] { 1, 2, (byte)i }) };
 					Assert.True(IGisRecordset.UpdateDbProperties(pRow, null, oConnection, true, "Datos", "Clave", pKeys[i], out sError), sError);
 					Assert.Equal(i + 1, pKeys[i].Value);
@@ -221,12 +353,130 @@ namespace LORVETEC.Tests
 				using (IDataReader oReader = AdoHelper.OpenRecordset(oConnection, "SELECT * FROM [Datos] ORDER BY [Clave]"))
 				{
 					Assert.True(oReader.Read());
-					Assert.Equal(new object[] { 1, "Ana", 9.75, new byte[] { 7 } }, Enumerable.Range(0, 4).Select(oReader.GetValue));
+					Assert.Equal(new object[] { 1, "¿Ana?", 9.75, new byte[] { 7 } }, Enumerable.Range(0, 4).Select(oReader.GetValue));
 					Assert.True(oReader.Read());
 					Assert.Equal(2, oReader.GetInt32(0));
 					Assert.False(oReader.Read());
 				}
 			}
 		}
+
+		#endregion
+
+		#region Rules and error paths
+
+		[Fact]
+		public void Geodatabase_HoldsSeveralClassesAndMultiPointsWithZ()
+		{
+			string sDatabase = Path.Combine(m_sFolder, "varias.mdb");
+			cElement oWells = Element(eGeometryTypes.Point, 3, Pts(0, 1, 2, 3, 4, 5, 6));
+			for (int i = 0; i < 3; i++)
+				oWells.Geometry.pPoints[i].z = 100 + i;
+			// Each class makes its key index: index names are per table in Jet, per database in SQLite.
+			using (cShpFileIO oSeed = Seed(eShapeFileType.Polygon))
+			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
+				Assert.True(oGmdb.Create(cGmdbFileIO.GetFeatureConnectionName(sDatabase, "Parcelas"), oSeed, null));
+			using (cShpFileIO oSeed = Seed(eShapeFileType.MultiPointZ))
+			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
+			{
+				Assert.True(oGmdb.Create(cGmdbFileIO.GetFeatureConnectionName(sDatabase, "Pozos"), oSeed, null));
+				Assert.True(oGmdb.AppendElement(oWells, null) > 0);
+			}
+			Assert.Equal(new[] { "Parcelas", "Pozos" }, cGmdbFileIO.AvailableFeatures(sDatabase));
+
+			// ShapeType 2 is how ESRI registers a multipoint class.
+			Execute("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sDatabase, "UPDATE [GDB_GeomColumns] SET ShapeType = 2, HasZ = 1 WHERE TableName = 'Pozos'");
+			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
+			{
+				Assert.True(oGmdb.Open(cGmdbFileIO.GetFeatureConnectionName(sDatabase, "Pozos"), false));
+				Assert.Equal(eShapeFileType.MultiPointZ, oGmdb.GetShapeType());
+				AssertSame(oWells, Read(oGmdb, 0));
+				Assert.True(oGmdb.AppendElement(oWells, null) > 0);
+				AssertSame(oWells, Read(oGmdb, 1));
+			}
+		}
+
+		[Fact]
+		public void Geodatabase_SearchSkipsRowsAnotherUserAppended()
+		{
+			string sSource = cGmdbFileIO.GetFeatureConnectionName(Path.Combine(m_sFolder, "compartida.mdb"), "Parcelas");
+			using (cShpFileIO oSeed = Seed(eShapeFileType.Point))
+			using (cGmdbFileIO oMine = new cGmdbFileIO())
+			using (cGmdbFileIO oTheirs = new cGmdbFileIO())
+			{
+				Assert.True(oMine.Create(sSource, oSeed, null));
+				Assert.True(oMine.AppendElement(Element(eGeometryTypes.Point, 1, Pts(0, 5, 5)), null) > 0);
+				Assert.True(oTheirs.Open(sSource, false));
+				Assert.True(oTheirs.AppendElement(Element(eGeometryTypes.Point, 2, Pts(0, 6, 6)), null) > 0);
+				Assert.Equal(new object[] { 1 }, oMine.ResolveQuerySQL(null, "[Codigo] > 0", null).Cast<cElement>().Select(o => o.GetProperty("Codigo").Value));
+			}
+		}
+
+		[Fact]
+		public void Versioning_RegistersTheChildWithItsParentsOwnerAndTheDate()
+		{
+			// A Spanish short date (13/12/2025) is no date literal to the engine.
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
+			string sBase = Geodatabase("registro", Square(1, 0));
+			using (cGmdbFileIO oBase = new cGmdbFileIO())
+			{
+				Assert.True(oBase.Open(sBase, false));
+				Assert.True(Versioning.CreateVersionedRecordset(IGisRecordset.ReplaceTableName(sBase, "Parcelas/Hija"), oBase, null));
+				Assert.True(Versioning.CreateVersionedRecordset(IGisRecordset.ReplaceTableName(sBase, "Parcelas/Hija/Nieta"), oBase, null));
+			}
+			using (IDbConnection oConnection = AdoHelper.OpenConnection(sBase.Substring(0, sBase.IndexOf("GmdbFeature"))))
+			using (IDataReader oReader = AdoHelper.OpenRecordset(oConnection, "SELECT name, owner, parent_name, parent_owner, parent_version_id, creation_time FROM GDB_FeatureVersions ORDER BY version_id"))
+			{
+				string sOwner = System.ApplicationHelper.UserDomainName;
+				foreach (object[] pExpected in new[] { new object[] { "Parcelas", "", 0 }, new object[] { "Hija", "Parcelas", 1 }, new object[] { "Nieta", "Hija", 2 } })
+				{
+					Assert.True(oReader.Read());
+					Assert.Equal(new object[] { pExpected[0], sOwner, pExpected[1], pExpected[1].Equals("") ? "" : sOwner, pExpected[2] }, Enumerable.Range(0, 5).Select(oReader.GetValue));
+					Assert.Equal(DateTime.Today, oReader.GetDateTime(5).Date);
+				}
+				oReader.Close();
+				Assert.Equal(new[] { "Parcelas/Hija/Nieta", "Parcelas/Hija", "Parcelas" }, Versioning.AvailableVersions(oConnection, "Nieta", true));
+			}
+		}
+
+		[Fact]
+		public void SdeLayer_VersionStateIsReadFromTheAttributeTable()
+		{
+			SdeCatalog("srv", "versionado");
+			string sSource = cDbmsFileIO.GetFeatureConnectionName("srv", "versionado", "usuario", "clave", "versionado.calles");
+			using (cShpFileIO oSeed = Seed(eShapeFileType.Line))
+			using (cDbmsFileIO oDbms = new cDbmsFileIO())
+			{
+				oSeed.AddField(Versioning.STATE_FDID, ePropertyTypes.Integer, 9, 0);
+				Assert.True(oDbms.Create(sSource, oSeed, null));
+				foreach (Versioning.eVersionStates eState in new[] { Versioning.eVersionStates.Appened, Versioning.eVersionStates.Deleted })
+				{
+					cElement oElement = Element(eGeometryTypes.Line, 1, Pts(0, 500000, 4400000, 500010, 4400010));
+					Versioning.RedefineVersionedElement(oElement, eState);
+					Assert.True(oDbms.AppendElement(oElement, null) > 0);
+				}
+			}
+			using (cDbmsFileIO oDbms = new cDbmsFileIO())
+			{
+				oDbms.UseVersionState = true;
+				Assert.True(oDbms.Open(sSource, true));
+				int[] pPositions = null;
+				Assert.True(oDbms.LoadFposArray(ref pPositions, true));
+				Assert.Equal(new[] { 1, -2 }, pPositions);
+			}
+		}
+
+		[Fact]
+		public void Databases_MissingOnesAreNotCreated()
+		{
+			string sDatabase = Path.Combine(m_sFolder, "falta.mdb");
+			using (cGmdbFileIO oGmdb = new cGmdbFileIO())
+				Assert.Contains("falta.mdb", Assert.ThrowsAny<Exception>(() => oGmdb.Open(cGmdbFileIO.GetFeatureConnectionName(sDatabase, "Parcelas"), true)).Message);
+			Assert.False(File.Exists(sDatabase));
+			using (cDbmsFileIO oDbms = new cDbmsFileIO())
+				Assert.Contains("'nada'", Assert.ThrowsAny<Exception>(() => oDbms.Open(cDbmsFileIO.GetFeatureConnectionName("srv", "nada", "u", "c", "nada.capa"), true)).Message);
+		}
+
+		#endregion
 	}
 }

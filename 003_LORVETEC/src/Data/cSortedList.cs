@@ -86,9 +86,9 @@ namespace LORVETEC.Data
 		}
 		public virtual int IndexOfKey(object key)
 		{
-			// An absent key gives null from the hash table, and the unboxing cast then throws
-			// rather than returning -1.
-			return (int)this.m_oHashIndex[key];
+			// An absent key gives -1.
+			object oIndex = this.m_oHashIndex[key];
+			return oIndex == null ? -1 : (int)oIndex;
 		}
 		public bool ContainsKey(object key)
 		{

@@ -172,22 +172,37 @@ namespace LORVETEC.Graphics.GeomEngine
 					iNextVersionID = 1 + AdoHelper.GetMaxFieldValue(oDbCommand, "GDB_FeatureVersions", "version_id");
 				}
 
-				oDbCommand.CommandText = 
-					string.Format("INSERT INTO [GDB_FeatureVersions] (name, owner, version_id, status, state_id, description, " +
-									"parent_name, parent_owner, parent_version_id, creation_time) VALUES " +
-									"('{0}', '{1}', {2}, 1, 0, '{7}', '{3}', '{4}', {5}, \"{6}\");",
-					sDbmsFeature.Replace("'", "''"), Convert.ToString(System.ApplicationHelper.UserDomainName).Replace("'", "''"), iNextVersionID, 
-					((oParent != null) ? oParent.TableName.Replace("'", "''") : string.Empty),
-					((oParent != null && oParent.Parent!=null) ? oParent.Parent.TableName.Replace("'", "''") : string.Empty),
-					((oParent != null) ? oParent.id : 0), 
-					DateTime.Now.ToShortDateString(),
-					((sDescription.Length>64) ? sDescription.Substring(0,64) : sDescription )
-					);
+				// The parent's owner is the owner of the parent's own register row.
+				string sParentOwner = string.Empty;
+				if (oParent != null)
+				{
+					oDbCommand.CommandText = "SELECT owner FROM [GDB_FeatureVersions] WHERE version_id = ?;";
+					AddParameter(oDbCommand, "version_id", oParent.id);
+					sParentOwner = Convert.ToString(oDbCommand.ExecuteScalar());
+					oDbCommand.Parameters.Clear();
+				}
+
+				oDbCommand.CommandText = "INSERT INTO [GDB_FeatureVersions] (name, owner, version_id, status, state_id, description, " +
+					"parent_name, parent_owner, parent_version_id, creation_time) VALUES (?, ?, ?, 1, 0, ?, ?, ?, ?, ?);";
+				AddParameter(oDbCommand, "name", sDbmsFeature);
+				AddParameter(oDbCommand, "owner", Convert.ToString(System.ApplicationHelper.UserDomainName));
+				AddParameter(oDbCommand, "version_id", iNextVersionID);
+				AddParameter(oDbCommand, "description", (sDescription.Length>64) ? sDescription.Substring(0,64) : sDescription);
+				AddParameter(oDbCommand, "parent_name", (oParent != null) ? oParent.TableName : string.Empty);
+				AddParameter(oDbCommand, "parent_owner", sParentOwner);
+				AddParameter(oDbCommand, "parent_version_id", (oParent != null) ? oParent.id : 0);
+				AddParameter(oDbCommand, "creation_time", DateTime.Now);
 				oDbCommand.ExecuteNonQuery();
 
 				oDbCommand.Dispose();
 
 				return new _cFeature( iNextVersionID, sDbmsFeature, oParent);
+			}
+			private static void AddParameter(IDbCommand oDbCommand, string sName, object oValue)
+			{
+				IDataParameter oParameter = AdoHelper.CreateParameter(oDbCommand, sName, oValue.GetType());
+				oParameter.Value = oValue;
+				oDbCommand.Parameters.Add(oParameter);
 			}
 			public static _cFeature CreateVersionedRecordset(string sSourceName, IGisRecordset oSeedRecordset, Hashtable oUserParameters)
 			{

@@ -128,7 +128,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				// so indexes stay stable while the row stays marked deleted.
 				if( UseVersionState == true && m_oFields[Versioning.STATE_FDID] != null)
 				{
-                    oFreader = AdoHelper.OpenRecordset(m_oDbConnection, string.Format("SELECT {0},[{2}] FROM f{1};", m_sFdObjIDName, m_oSdeLayer.id_layer, Versioning.STATE_FDID));
+                    // The state is a field of the attribute table, joined through its shape column.
+                    oFreader = AdoHelper.OpenRecordset(m_oDbConnection, string.Format("SELECT [f{1}].{0},[{3}].[{2}] FROM [f{1}] INNER JOIN [{3}] ON [{3}].[{4}] = [f{1}].{0};",
+                        m_sFdObjIDName, m_oSdeLayer.id_layer, Versioning.STATE_FDID, m_oSdeLayer.TableName, m_oSdeLayer.SpatialColumn));
 					while( oFreader.Read() )
 					{
 						int iElemFpos = oFreader.GetInt32(0);
@@ -304,7 +306,9 @@ namespace LORVETEC.Graphics.GeomEngine
 					// Is new part ?
 					if( numPnts == -1 && deltaY == 0 )
 					{
-						arnNullAt.Add(i);	// Store next pashe start index
+						// A ring found closed above has already stored this start
+						if( arnNullAt.Count == 0 || (int)arnNullAt[arnNullAt.Count-1] != i )
+							arnNullAt.Add(i);	// Store next pashe start index
 					}
 					else
 					{
@@ -435,7 +439,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			oShapeProp.Value = iElemFpos;
 
             int iNumTotPoints = 0;
-			pFldProps.Add(new cProperty("points", ePropertyTypes.Binary, WriteGeometryToBytes(oElement, this.m_oSdeLayer.sr, out iNumTotPoints)));
+			this.PrepareSpatialReference(oElmExt);
+			// The compressed shape is the geometry blob that UpdateDbProperties passes as a parameter.
+			pFldProps.Add(new cProperty("points", ePropertyTypes.Geometry, WriteGeometryToBytes(oElement, this.m_oSdeLayer.sr, out iNumTotPoints)));
 			pFldProps.Add(new cProperty(this.m_sFdObjIDName, ePropertyTypes.Integer, iElemFpos)); 
 			pFldProps.Add(new cProperty("numofpts", ePropertyTypes.Integer, iNumTotPoints));
 			pFldProps.Add(new cProperty("entity", ePropertyTypes.Integer, iEntity));
@@ -573,11 +579,27 @@ namespace LORVETEC.Graphics.GeomEngine
 			try
 			{
 				// Update metadata extent
-				cSdeSpatialReference theSdeSR = this.m_oSdeLayer.sr;
                 theCommand.CommandText = string.Format(ClassHelper.EngCultureInfo, @"UPDATE [SDE_layers] SET minx={0}, miny={1}, maxx={2}, maxy={3} WHERE layer_id = {4};",
 					this.m_oExtent.xLow, this.m_oExtent.yLow, this.m_oExtent.xHigh, this.m_oExtent.yHigh, this.m_oSdeLayer.id_layer);
 				theCommand.ExecuteNonQuery();
+			}
+			finally
+			{
+				theCommand.Dispose();
+			}
+		}
 
+		/// <summary>
+		/// The spatial reference of an empty layer takes the extent of its first element as origin,
+		/// with scale 10000, before that element is encoded with it.
+		/// </summary>
+		private void PrepareSpatialReference(cExtent oExtent)
+		{
+			IDbCommand theCommand = this.m_oDbConnection.CreateCommand();
+			theCommand.CommandType = CommandType.Text;
+			try
+			{
+				cSdeSpatialReference theSdeSR = this.m_oSdeLayer.sr;
 				// check spatial reference is empty  
 				if( this.m_iRecordCount == 0 && (theSdeSR != null) && theSdeSR.OrgOffset.IsEmpty() )
 				{
@@ -594,9 +616,9 @@ namespace LORVETEC.Graphics.GeomEngine
 							double dOffSetZ, dScaleZ;
 
 							// Updates SRS Structure values
-							theSdeSR.OrgOffset.x = dOffSetX = this.m_oExtent.xLow;
-							theSdeSR.OrgOffset.y = dOffSetY = this.m_oExtent.yLow;
-							theSdeSR.OrgOffset.z = dOffSetZ = this.m_oExtent.zLow;
+							theSdeSR.OrgOffset.x = dOffSetX = oExtent.xLow;
+							theSdeSR.OrgOffset.y = dOffSetY = oExtent.yLow;
+							theSdeSR.OrgOffset.z = dOffSetZ = oExtent.zLow;
 
 							theSdeSR.OrgScale.x = theSdeSR.OrgScale.y = 10000.0;
 							// Z scale is 10000 for 3D shape types and 100000 otherwise.
@@ -730,7 +752,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			ms_oSdeLayers = new Hashtable();
 			ms_oSdeSpatialIDs = new cSdeSpatialReferences();
 
-			// remove DB info
+			// The metadata is read from the user's database, where CreateSdeLayer writes it.
 			string[] arrConn = sSdeConnection.Split(';');
 
             cSdeLayer pSdeLayer;
@@ -738,12 +760,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			{
 				string[] arrItems = arrConn[i].Split('=');
 				if( arrItems.GetLength(0) == 2 )
-				{
-					if( string.Compare(arrItems[0], "Initial Catalog", true) == 0 )
-						sSdeAltConn += "Initial Catalog=sde;";
-					else
-						sSdeAltConn += arrConn[i]+";";
-				}
+					sSdeAltConn += arrConn[i]+";";
 			}
 			
 			// Open connnection
@@ -919,8 +936,10 @@ namespace LORVETEC.Graphics.GeomEngine
 			bool bHasNullParts = (theGmtryParts.pIxParts != null);
 
             // The first point is stored relative to the origin offset and every later point as a
-            // delta from its predecessor, including across part boundaries, which is why only part
-            // 0 skips its first point.
+            // delta from the point written before it, including across part boundaries, which is why
+            // only part 0 skips its first point. After an added closing point that is the start of
+            // its part.
+            int iPrvPntId = 0;
             vLocalX = (int)((vPoints[0].x * scaleXY) - (gorgX * scaleXY));
 			vLocalY = (int)((vPoints[0].y * scaleXY) - (gorgY * scaleXY));
 			vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalX, vData, vFrstPos);
@@ -939,10 +958,11 @@ namespace LORVETEC.Graphics.GeomEngine
 					// Each coordinate is scaled before subtracting and then truncated to int, so
 					// sub-unit precision beyond 1/scaleXY is lost; with scale 10000 a step of
 					// 0.00004 encodes as 0.
-					vLocalX = (int)((vPoints[upPntId].x * scaleXY) - (vPoints[upPntId-1].x * scaleXY));
-					vLocalY = (int)((vPoints[upPntId].y * scaleXY) - (vPoints[upPntId-1].y * scaleXY));
+					vLocalX = (int)((vPoints[upPntId].x * scaleXY) - (vPoints[iPrvPntId].x * scaleXY));
+					vLocalY = (int)((vPoints[upPntId].y * scaleXY) - (vPoints[iPrvPntId].y * scaleXY));
 					vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalX, vData, vFrstPos);
 					vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalY, vData, vFrstPos);
+					iPrvPntId = upPntId;
 				}
 
 				// Add closing point in Shape (Oracle style)
@@ -954,6 +974,7 @@ namespace LORVETEC.Graphics.GeomEngine
 					vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalX, vData, vFrstPos);
 					vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalY, vData, vFrstPos);
 					nNumTotPoints++;
+					iPrvPntId = upPntId;
 				}
 				
 				// Write new part marker
@@ -969,6 +990,7 @@ namespace LORVETEC.Graphics.GeomEngine
             {
                 vLocalZ = (int)((vPoints[0].z * scaleZ) - (gorgZ * scaleZ));
                 vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalZ, vData, vFrstPos);
+                iPrvPntId = 0;
 
                 for (nPart = 0, nElmT = theGmtryParts.GetSafeNumParts(); nPart < nElmT; nPart++)
                 {
@@ -980,8 +1002,9 @@ namespace LORVETEC.Graphics.GeomEngine
                     tPntId = pPart.StartIndex + nPartPntCnt;
                     for (; upPntId < tPntId; upPntId++)
                     {
-                        vLocalZ = (int)((vPoints[upPntId].z * scaleZ) - (vPoints[upPntId - 1].z * scaleZ));
+                        vLocalZ = (int)((vPoints[upPntId].z * scaleZ) - (vPoints[iPrvPntId].z * scaleZ));
                         vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalZ, vData, vFrstPos);
+                        iPrvPntId = upPntId;
                     }
 
                     // Add closing point in Shape (Oracle style)
@@ -990,14 +1013,11 @@ namespace LORVETEC.Graphics.GeomEngine
                         upPntId = pPart.StartIndex;
                         vLocalZ = (int)((vPoints[upPntId].z * scaleZ) - (vPoints[upPntId + nPartPntCnt - 1].z * scaleZ));
                         vFrstPos += GpcHelper.ConvertInt32ToBits(vLocalZ, vData, vFrstPos);
+                        iPrvPntId = upPntId;
                     }
 
-                    // Write new part marker
-                    if (bHasNullParts && nPart < nPartCnt - 1)
-                    {
-                        vFrstPos += GpcHelper.ConvertInt32ToBits(-1, vData, vFrstPos);			// Part Slippage start short
-                        vFrstPos += GpcHelper.ConvertInt32ToBits(0, vData, vFrstPos);			// Part Slippage end short
-                    }
+                    // No part markers here: the reader takes one Z per point, in the order of the
+                    // XY pairs.
                 }
             }
 

@@ -303,8 +303,9 @@ namespace LORVETEC.Graphics.GeomEngine
 #endif
 				oFreader = null;
 
-				// Verifica el nombre alternativo del campo ObjectID
-				if (m_oFields[m_sFdObjIDName] == null) {
+				// Verifica el nombre alternativo del campo ObjectID (el fid de una capa SDE es de su
+				// tabla de geometrías, no de esta)
+				if (!(this is cDbmsFileIO) && m_oFields[m_sFdObjIDName] == null) {
 					m_sFdObjIDName = "ObjectID";
 					if (m_oFields[m_sFdObjIDName] == null)
 						m_sFdObjIDName = "OID";
@@ -425,6 +426,13 @@ namespace LORVETEC.Graphics.GeomEngine
 						m_eShapeType = eShapeFileType.PointZ;
 					break;
 				case 2:
+					// ESRI's multipoint classes
+					m_eShapeType = eShapeFileType.MultiPoint;
+					if (bHasM)
+						m_eShapeType = eShapeFileType.MultiPointM;
+					if (bHasZ)
+						m_eShapeType = eShapeFileType.MultiPointZ;
+					break;
 				case 3:
 					m_eShapeType = eShapeFileType.Line;
 					if (bHasM)
@@ -1712,7 +1720,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				// Lee los registros
 				if (oFeatureCursor != null) {
 					while(oFreader.Read()) {
-						m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex));
+						// Rows appended by others after this recordset indexed the table are not its own
+						if ((m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex))) == -1)
+							continue;
 
 						// Verifica que no sea uno eliminado
 						if ((oElement = oFeatureCursor.GetElement(m_iRecordIndex, true)) != null && (oElement.State & eGeometryStates.Deleted)==0)
@@ -1721,7 +1731,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				}
 				else {
 					while(oFreader.Read()) {
-						m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex));
+						// Rows appended by others after this recordset indexed the table are not its own
+						if ((m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex))) == -1)
+							continue;
 
 						// Obtiene el polígono
 						if ((oElement = this.ReadElement(m_iRecordIndex)) != null && (oElement.State & eGeometryStates.Deleted)==0)
