@@ -426,7 +426,7 @@ namespace LORVETEC.Graphics.GeomEngine
 						m_eShapeType = eShapeFileType.PointZ;
 					break;
 				case 2:
-					// ESRI's multipoint classes
+					// Clases multipunto de ESRI
 					m_eShapeType = eShapeFileType.MultiPoint;
 					if (bHasM)
 						m_eShapeType = eShapeFileType.MultiPointM;
@@ -1507,8 +1507,8 @@ namespace LORVETEC.Graphics.GeomEngine
 				oSeedFieldsDef.Add(new cFieldDef("emaxx", ePropertyTypes.Double));
 			if (oSeedFieldsDef["emaxy"] == null)
 				oSeedFieldsDef.Add(new cFieldDef("emaxy", ePropertyTypes.Double));
-			// The geometry field is the blob column, also when the seed lists it as another type
-			// (a shapefile's record index) or not at all.
+			// El campo de geometría es la columna blob, también si la semilla lo da con otro tipo (el
+			// índice de registro de un shapefile) o no lo da
 			if (oSeedFieldsDef[m_sFdShapeName] == null)
 				oSeedFieldsDef.Add(new cFieldDef(m_sFdShapeName, ePropertyTypes.Geometry));
 			oSeedFieldsDef[m_sFdShapeName].Type = ePropertyTypes.Geometry;
@@ -1720,7 +1720,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				// Lee los registros
 				if (oFeatureCursor != null) {
 					while(oFreader.Read()) {
-						// Rows appended by others after this recordset indexed the table are not its own
+						// Las filas que otros añadieron después de indexar la tabla no son de este recordset
 						if ((m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex))) == -1)
 							continue;
 
@@ -1731,7 +1731,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				}
 				else {
 					while(oFreader.Read()) {
-						// Rows appended by others after this recordset indexed the table are not its own
+						// Las filas que otros añadieron después de indexar la tabla no son de este recordset
 						if ((m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex))) == -1)
 							continue;
 
