@@ -303,8 +303,9 @@ namespace LORVETEC.Graphics.GeomEngine
 #endif
 				oFreader = null;
 
-				// Verifica el nombre alternativo del campo ObjectID
-				if (m_oFields[m_sFdObjIDName] == null) {
+				// Verifica el nombre alternativo del campo ObjectID (el fid de una capa SDE es de su
+				// tabla de geometrías, no de esta)
+				if (!(this is cDbmsFileIO) && m_oFields[m_sFdObjIDName] == null) {
 					m_sFdObjIDName = "ObjectID";
 					if (m_oFields[m_sFdObjIDName] == null)
 						m_sFdObjIDName = "OID";
@@ -425,6 +426,13 @@ namespace LORVETEC.Graphics.GeomEngine
 						m_eShapeType = eShapeFileType.PointZ;
 					break;
 				case 2:
+					// Clases multipunto de ESRI
+					m_eShapeType = eShapeFileType.MultiPoint;
+					if (bHasM)
+						m_eShapeType = eShapeFileType.MultiPointM;
+					if (bHasZ)
+						m_eShapeType = eShapeFileType.MultiPointZ;
+					break;
 				case 3:
 					m_eShapeType = eShapeFileType.Line;
 					if (bHasM)
@@ -671,7 +679,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			// Verifica
 			if (pBuffer.GetLength(0)>=4) {
-				eShapeFileType eShape = this.FixTopologyType(System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 0));
+				eShapeFileType eShape = this.FixTopologyType(BitConverter.ToInt32(pBuffer, 0));
 
 				// Añade los parámetros básicos
 				double[] xybuffer, zbuffer, bbox, zbox;
@@ -733,7 +741,7 @@ namespace LORVETEC.Graphics.GeomEngine
 						oElement.pExtent.yHigh = bbox[3];
 
 						oElement.Geometry.NumParts = 0;
-						oElement.Geometry.NumPoints = System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 36);
+						oElement.Geometry.NumPoints = BitConverter.ToInt32(pBuffer, 36);
 						if (oElement.Geometry.NumPoints < 0 || !HasBufferRange(pBuffer, 40, 16L*oElement.Geometry.NumPoints))
 							return false;
 
@@ -772,8 +780,8 @@ namespace LORVETEC.Graphics.GeomEngine
 						oElement.pExtent.yLow = bbox[1];
 						oElement.pExtent.yHigh = bbox[3];
 
-						oElement.Geometry.NumParts = System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 36);
-						oElement.Geometry.NumPoints = System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 40);
+						oElement.Geometry.NumParts = BitConverter.ToInt32(pBuffer, 36);
+						oElement.Geometry.NumPoints = BitConverter.ToInt32(pBuffer, 40);
 						if (oElement.Geometry.NumParts < 0 || oElement.Geometry.NumPoints < 0 ||
 							!HasBufferRange(pBuffer, 44, 4L*oElement.Geometry.NumParts+16L*oElement.Geometry.NumPoints))
 							return false;
@@ -829,7 +837,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				if (iNumPoints>0 && oElement.Geometry.pPoints==null)
 					oElement.Geometry.pPoints = new tPoint3D[iNumPoints];
 
-				eShapeFileType eShape = this.FixTopologyType(System.Runtime.InteropServices.Marshal.ReadInt32(pBuffer, 0));
+				eShapeFileType eShape = this.FixTopologyType(BitConverter.ToInt32(pBuffer, 0));
 				
 				// Añade los parámetros básicos
 				double[] xybuffer, zbuffer;
@@ -982,6 +990,8 @@ namespace LORVETEC.Graphics.GeomEngine
 					((cProperty)oFieldUpdateList[iIndex]).Value = oElement.GetArea();
 			}
 
+			this.AddExtentProperties(oFieldUpdateList);
+
 			// Resuelve el tipo de geometría
 			eShapeFileType eShapeType = m_eShapeType;
 			if (eShapeType == eShapeFileType.MultiPatch)
@@ -1038,6 +1048,8 @@ namespace LORVETEC.Graphics.GeomEngine
 					((cProperty)oFieldUpdateList[iIndex]).Value = oElement.GetArea();
 			}
 			
+			this.AddExtentProperties(oFieldUpdateList);
+
 			// Resuelve el tipo de geometría
 			eShapeFileType eShapeType = m_eShapeType;
 			if (eShapeType == eShapeFileType.MultiPatch)
@@ -1495,6 +1507,11 @@ namespace LORVETEC.Graphics.GeomEngine
 				oSeedFieldsDef.Add(new cFieldDef("emaxx", ePropertyTypes.Double));
 			if (oSeedFieldsDef["emaxy"] == null)
 				oSeedFieldsDef.Add(new cFieldDef("emaxy", ePropertyTypes.Double));
+			// El campo de geometría es la columna blob, también si la semilla lo da con otro tipo (el
+			// índice de registro de un shapefile) o no lo da
+			if (oSeedFieldsDef[m_sFdShapeName] == null)
+				oSeedFieldsDef.Add(new cFieldDef(m_sFdShapeName, ePropertyTypes.Geometry));
+			oSeedFieldsDef[m_sFdShapeName].Type = ePropertyTypes.Geometry;
 
 			// Prepara las propiedades.
 			cFieldDef oFieldDef = oSeedFieldsDef["ObjectID"];
@@ -1560,6 +1577,17 @@ namespace LORVETEC.Graphics.GeomEngine
 			return false;
 		}
 		
+		/// <summary>
+		/// Añade las columnas de la extensión que tenga la tabla (eminx, eminy, emaxx, emaxy), que
+		/// UpdateDbProperties rellena con la del elemento y leen las búsquedas espaciales.
+		/// </summary>
+		private void AddExtentProperties(ArrayList oFieldUpdateList)
+		{
+			foreach (string sName in new string[] { "eminx", "eminy", "emaxx", "emaxy" })
+				if (m_oFields != null && m_oFields[sName] != null && cProperty.IndexOfProperty(sName, oFieldUpdateList) == -1)
+					oFieldUpdateList.Add(new cProperty(sName, ePropertyTypes.Double, 0.0));
+		}
+
 		// Verifica que el rango solicitado esté dentro del buffer
 		private static bool HasBufferRange(byte[] pBuffer, long lOffset, long lLength)
 		{
@@ -1692,7 +1720,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				// Lee los registros
 				if (oFeatureCursor != null) {
 					while(oFreader.Read()) {
-						m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex));
+						// Las filas que otros añadieron después de indexar la tabla no son de este recordset
+						if ((m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex))) == -1)
+							continue;
 
 						// Verifica que no sea uno eliminado
 						if ((oElement = oFeatureCursor.GetElement(m_iRecordIndex, true)) != null && (oElement.State & eGeometryStates.Deleted)==0)
@@ -1701,7 +1731,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				}
 				else {
 					while(oFreader.Read()) {
-						m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex));
+						// Las filas que otros añadieron después de indexar la tabla no son de este recordset
+						if ((m_iRecordIndex = m_mElmsIpos.IndexOfKey(oFreader.GetInt32(elemIDiIndex))) == -1)
+							continue;
 
 						// Obtiene el polígono
 						if ((oElement = this.ReadElement(m_iRecordIndex)) != null && (oElement.State & eGeometryStates.Deleted)==0)
