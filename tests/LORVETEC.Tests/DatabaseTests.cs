@@ -301,7 +301,7 @@ namespace LORVETEC.Tests
 			string sLinked = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + Path.Combine(m_sFolder, "titulares.mdb") + ";";
 			Assert.True(ResourceHelper.SaveFile("MdbTemplate.mdb", Path.Combine(m_sFolder, "titulares.mdb")));
 			Execute(sLinked, "CREATE TABLE [Titulares] ([Clave] INTEGER, [Titular] VARCHAR(40), PRIMARY KEY ([Clave]))", "INSERT INTO [Titulares] VALUES (1, 'Ana')");
-			cRelGeoDBInfo oLink = new cRelGeoDBInfo { AttrbName = "Codigo", FieldName = "Clave", TableName = "Titulares", LkDatabase = sLinked };
+			cRelGeoDBInfo oLink = new cRelGeoDBInfo(sLinked, "Titulares", "Clave", "Codigo");
 			cRelGeoDBInfo.CreateLkConnection(oLink);
 			Assert.NotNull(oLink.GetTableDef()["Titular"]);
 
