@@ -269,6 +269,10 @@ namespace LORVETEC.Catalog.GeoModel
 					while(oEnumerator.MoveNext() == true)
 						if(pDestinyHtb.ContainsKey(oEnumerator.Key) == false)
 							pDestinyHtb.Add(oEnumerator.Key, oEnumerator.Value);
+						else if(type == 4)
+							// A program both define keeps this definition and takes the codes of
+							// the new catalogue's features, which the new program holds.
+							((cProgram)pDestinyHtb[oEnumerator.Key]).AddProgramCodes((cProgram)oEnumerator.Value);
 				}
 				// SourceName collects every merged file, separated by ';'.
 				m_sEcfSourceName += ";" + sEcfSourceName;
@@ -556,9 +560,9 @@ namespace LORVETEC.Catalog.GeoModel
 			int iAttr, iAttrsCount;
 			for(iAttr = 0, iAttrsCount = pAttributes == null ? 0 : pAttributes.GetLength(0); iAttr < iAttrsCount; iAttr++)
 			{
-				// The scan stops once fewer than five entries remain from iAttr. A null array
-				// gives an empty result.
-				if(iAttr + 4 >= pAttributes.GetLength(0))
+				// The scan stops once fewer than six entries remain from iAttr, since a record
+				// reads up to iAttr+5. A null array gives an empty result.
+				if(iAttr + 5 >= pAttributes.GetLength(0))
 					break;
 				if((pAttributes[iAttr] & 4096) != 0)
 				{
@@ -766,9 +770,13 @@ namespace LORVETEC.Catalog.GeoModel
 			if(oXreader.Name != "ExtensionECF")
 				throw new Exception(LORVETEC.Data.ResourceHelper.GetString("EcfHandler.PromptInvalidFormat"));
 			while(oXreader.Read())
-				if(string.Compare(oXreader.LocalName, "Feature", true) == 0)
+				if(oXreader.NodeType == XmlNodeType.Element && string.Compare(oXreader.LocalName, "Feature", true) == 0)
 				{
 					int iFeature = Convert.ToInt32(oXreader.GetAttribute("IdFeature"));
+					// Only start tags open a Feature. An empty <Feature/> has no class, and reading on
+					// from it would give it the next Feature's class.
+					if(oXreader.IsEmptyElement)
+						continue;
 					while(oXreader.Read() && oXreader.NodeType != XmlNodeType.EndElement)
 					{
 						if(string.Compare(oXreader.LocalName, "FeatureClass", true) == 0)
@@ -1067,6 +1075,12 @@ namespace LORVETEC.Catalog.GeoModel
 					m_oCodes.Add(IdFeature, oProgramCode);
 			}
 
+			internal void AddProgramCodes(cProgram oProgram)
+			{
+				foreach(DictionaryEntry oCode in oProgram.m_oCodes)
+					this.AddProgramCode((int)oCode.Key, (LORVETEC.Graphics.GeomEngine.cProperty)oCode.Value);
+			}
+
 			public LORVETEC.Graphics.GeomEngine.cProperty GetProgramCode(int IdFeature)
 			{
 				return (LORVETEC.Graphics.GeomEngine.cProperty)m_oCodes[IdFeature];
@@ -1075,9 +1089,8 @@ namespace LORVETEC.Catalog.GeoModel
 
 
 		/// <summary>
-		/// Program table keyed by KeyName as read from the file. The indexer upper-cases the
-		/// requested key before lookup, so only programs whose KeyName is stored in upper case can
-		/// be found through it.
+		/// Program table keyed by the upper-cased KeyName, the way the indexer looks keys up, so
+		/// program names are found whatever their case.
 		/// </summary>
 		private class _cPrograms:System.Collections.Hashtable
 		{
@@ -1091,8 +1104,9 @@ namespace LORVETEC.Catalog.GeoModel
 			public void Add(cProgram oProgram)
 			{
 				// A duplicate KeyName is ignored, so the first definition stays.
-				if(this.ContainsKey(oProgram.KeyName) == false)
-					base.Add(oProgram.KeyName, oProgram);
+				string sKey = oProgram.KeyName.ToUpper();
+				if(this.ContainsKey(sKey) == false)
+					base.Add(sKey, oProgram);
 			}
 
 			public cProgram this[string sProgramKey]
@@ -1144,10 +1158,11 @@ namespace LORVETEC.Catalog.GeoModel
 			public readonly string					SecondaryEnumTEXT = string.Empty;
 			internal System.Collections.ArrayList	m_oCompComplexID = new System.Collections.ArrayList();
 			private byte[]							m_pMSType				= new byte[48];
-			private byte[]							m_pMSLevel				= new byte[64];
+			// DGN V7 levels run to 63 and V8 level codes beyond it; DGN weights run from 0 to 31.
+			private byte[]							m_pMSLevel				= new byte[1024];
 			private byte[]							m_pMSColor				= new byte[256];
 			private byte[]							m_pMSStyle				= new byte[8];
-			private byte[]							m_pMSWeight				= new byte[16];
+			private byte[]							m_pMSWeight				= new byte[32];
 			private string							m_sMSCell = string.Empty;
 			private byte[]							m_pMSFont				= new byte[256];
 			private byte[]							m_pMSJust				= new byte[16];
@@ -1392,9 +1407,9 @@ namespace LORVETEC.Catalog.GeoModel
 						case LORVETEC.Graphics.GeomEngine.eGeometryTypes.Polygon:if(this.m_pMSType[6] == 0 && this.m_pMSType[14] == 0)return false;break;// SHPT_POLYGON : @index =  6, Polygon; @index = 14, PolygonZ
 					}
 				
-				// Indexing by level, color, style or weight throws if a value is outside its array
-				// size: 64 levels, 256 colors, 8 styles and 16 weights.
-				if((this.m_pMSLevel[iLevel] == 1 || this.IsValidLayer(sOptionalLayer)) && this.m_pMSColor[iColor] == 1 && this.m_pMSStyle[iStyle] == 1 && this.m_pMSWeight[iWeight] == 1)
+				// A value outside its set's size (1024 levels, 256 colors, 8 styles, 32 weights) is
+				// not in the set.
+				if((IsInSet(this.m_pMSLevel, iLevel) || this.IsValidLayer(sOptionalLayer)) && IsInSet(this.m_pMSColor, iColor) && IsInSet(this.m_pMSStyle, iStyle) && IsInSet(this.m_pMSWeight, iWeight))
 					return true;
 				return false;
 			}
@@ -1416,12 +1431,17 @@ namespace LORVETEC.Catalog.GeoModel
 			{
 				if(this.m_pMSType[7] == 0 && this.m_pMSType[17] == 0) // @index = 7, Text; @index = 17, PointZ
 					return false;
-				if((this.m_pMSLevel[iLevel] == 1 || this.IsValidLayer(sOptionalLayer)) && this.m_pMSColor[iColor] == 1 && this.m_pMSStyle[iStyle] == 1 && this.m_pMSWeight[iWeight] == 1)
+				if((IsInSet(this.m_pMSLevel, iLevel) || this.IsValidLayer(sOptionalLayer)) && IsInSet(this.m_pMSColor, iColor) && IsInSet(this.m_pMSStyle, iStyle) && IsInSet(this.m_pMSWeight, iWeight))
 					if(m_dMSHeight == -1 || Math.Abs(m_dMSHeight - dHeight) < 0.001)
-						if(this.m_pMSFont[iFontID] == 1)
-							if(this.m_pMSJust[eJustification] == 1)
+						if(IsInSet(this.m_pMSFont, iFontID))
+							if(IsInSet(this.m_pMSJust, eJustification))
 								return true;
 				return false;
+			}
+
+			private static bool IsInSet(byte[] pSet, int iValue)
+			{
+				return iValue >= 0 && iValue < pSet.Length && pSet[iValue] == 1;
 			}
 
 			/// <summary>
@@ -2199,7 +2219,7 @@ namespace LORVETEC.Catalog.GeoModel
 				{
 					ArrayList oErrorsSubset = new ArrayList();
 					foreach(cErrorItem oErrorItem in oErrorCollection.ErrorList)
-						if(pErrorCodes == null || (oErrorItem.IsAsErrorCode(pErrorCodes, eErrorState) == true))
+						if(oErrorItem.IsAsErrorCode(pErrorCodes, eErrorState) == true)
 							oErrorsSubset.Add(oErrorItem);
 					return (cErrorItem[])oErrorsSubset.ToArray(typeof(cErrorItem));
 				}
@@ -2298,7 +2318,7 @@ namespace LORVETEC.Catalog.GeoModel
 					for(int i = oErrors.Count - 1; i >= 0; --i)
 					{
 						cErrorItem oErrorItem = (cErrorItem)oErrors[i];
-						if(pErrorCodes == null || oErrorItem.IsAsErrorCode(pErrorCodes, eErrorState) == true)
+						if(oErrorItem.IsAsErrorCode(pErrorCodes, eErrorState) == true)
 						{
 							this.m_iTotalErrorsCount--;
 							oErrors.RemoveAt(i);
@@ -2490,8 +2510,8 @@ namespace LORVETEC.Catalog.GeoModel
 
 			/// <summary>
 			/// Rebuilds errors only for rows whose source matches this file, ignoring case. The
-			/// element is looked up by its elerecord position, and rows whose feature is not in the
-			/// catalogue are skipped.
+			/// element is the elerecord-th one that is not deleted, as SaveAs numbers them, and rows
+			/// whose feature is not in the catalogue are skipped.
 			/// </summary>
 			public bool LoadFromFile(LORVETEC.Graphics.GeomEngine.cGisFile oSourceFile, LORVETEC.Graphics.GeomEngine.cGisFile.AddedElementEventHandler OnAddedElementEvent)
 			{
@@ -2502,6 +2522,13 @@ namespace LORVETEC.Catalog.GeoModel
 					LORVETEC.Graphics.GeomEngine.cGisFile oExceptionfile = new LORVETEC.Graphics.GeomEngine.cGisFile();
 					oExceptionfile.AssignTransformers(oSourceFile);
 					oExceptionfile.Open(sPath, true, false);
+					// Deleted elements keep their slot in an open source until it is saved and
+					// opened again, so elerecord is mapped over the slots that are not deleted.
+					ArrayList oRecords = new ArrayList();
+					LORVETEC.Graphics.GeomEngine.cElements oSlots = oSourceFile.FeatureCursor.m_oElements;
+					for(int iSlot = 0, iSlots = oSourceFile.FeatureCursor.NumElements; iSlot < iSlots; iSlot++)
+						if(oSlots[iSlot] == null || (oSlots[iSlot].State & LORVETEC.Graphics.GeomEngine.eGeometryStates.Deleted) == 0)
+							oRecords.Add(iSlot);
 					foreach(LORVETEC.Graphics.GeomEngine.cElement oTmp in oExceptionfile.FeatureCursor)
 					{
 						string sName = oTmp.GetProperty("source").Value.ToString();
@@ -2514,7 +2541,7 @@ namespace LORVETEC.Catalog.GeoModel
 							{
 								LORVETEC.Graphics.GeomEngine.cElement oFigureError, oCloned;
 								LORVETEC.Graphics.GeomEngine.tPoint3D oLocation;
-								oFigureError = oSourceFile.FeatureCursor.GetElement(idTmpException, true);
+								oFigureError = idTmpException >= 0 && idTmpException < oRecords.Count ? oSourceFile.FeatureCursor.GetElement((int)oRecords[idTmpException], true) : null;
 								if(oFigureError != null)
 								{
 									// Busca la localización del error.
@@ -2577,12 +2604,15 @@ namespace LORVETEC.Catalog.GeoModel
 			}
 
 			/// <summary>
-			/// Every bit in eErrorState must be set on the item, so Normal (0) matches any state.
+			/// Every bit in eErrorState must be set on the item, so Normal (0) matches any state. A
+			/// null code list matches any code, so the state still filters when no codes are given.
 			/// </summary>
 			internal bool IsAsErrorCode(int[] pErrorCodes, cErrorsHandler.eErrorStates eErrorState)
 			{
 				if((this.State & eErrorState) != eErrorState)
 					return false;
+				if(pErrorCodes == null)
+					return true;
 				foreach(int iErrorCode in pErrorCodes)
 					if(iErrorCode == this.Code)
 						return true;
@@ -2668,7 +2698,7 @@ namespace LORVETEC.Catalog.GeoModel
 			{
 				ArrayList oErrorsSubset = new ArrayList();
 				foreach(cErrorItem oErrorItem in ErrorList)
-					if(pErrorCodes == null || oErrorItem.IsAsErrorCode(pErrorCodes, eErrorState) == true)
+					if(oErrorItem.IsAsErrorCode(pErrorCodes, eErrorState) == true)
 						oErrorsSubset.Add(oErrorItem);
 				return (cErrorItem[])oErrorsSubset.ToArray(typeof(cErrorItem));
 			}

@@ -1,9 +1,14 @@
 namespace LORVETEC.Graphics.GeomEngine
 {
 	using System;
+	using System.Collections.Generic;
 
 	using LORVETEC.Graphics;
 	using LORVETEC.Catalog.GeoModel;
+	using NetTopologySuite.Geometries;
+	using NetTopologySuite.Index.Strtree;
+	using NetTopologySuite.Operation.Polygonize;
+	using NtsGeometry = NetTopologySuite.Geometries.Geometry;
 
 	/// <summary>
 	/// Groups elements into topology results and moves the groups that qualify from one feature id
@@ -12,9 +17,94 @@ namespace LORVETEC.Graphics.GeomEngine
 	[Serializable]
 	class cTopology
 	{
+		/// <summary>
+		/// The polygons that the boundary lines close around each centroid. The lines (and the rings
+		/// of boundary polygons) are noded where they cross or touch, NetTopologySuite's Polygonizer
+		/// builds every closed face with its holes, and a centroid strictly inside a face takes it: a
+		/// new polygon with the centroid's feature, name and a copy of its properties, its outer ring
+		/// clockwise and its holes counter-clockwise. A face goes to the first centroid inside it;
+		/// centroids in no closed face, and faces with no centroid, give nothing. Null or empty sets
+		/// give an empty result.
+		/// </summary>
 		public cElements CreateTopology(cElements oCentroids, cElements oLines)
 		{
-			return null;
+			cElements oTopology = new cElements();
+			if (oCentroids == null || oLines == null || oCentroids.Count == 0)
+				return oTopology;
+
+			GeometryFactory oFactory = new GeometryFactory();
+			List<NtsGeometry> pLines = new List<NtsGeometry>();
+			foreach (cElement oLine in oLines)
+				if (oLine.Type == eGeometryTypes.Line || oLine.Type == eGeometryTypes.Polygon)
+					foreach (cPart oPart in oLine.Geometry)
+						if (oPart.NumPoints > 1)
+						{
+							bool bClose = oLine.Type == eGeometryTypes.Polygon && !oPart.IsClosed();
+							Coordinate[] pCoords = new Coordinate[oPart.NumPoints + (bClose ? 1 : 0)];
+							for (int i = 0; i < pCoords.Length; i++)
+							{
+								tPoint3D p = oPart.pElmPoints[oPart.StartIndex + i % oPart.NumPoints];
+								pCoords[i] = new CoordinateZ(p.x, p.y, p.z);
+							}
+							pLines.Add(oFactory.CreateLineString(pCoords));
+						}
+			if (pLines.Count == 0)
+				return oTopology;
+
+			// The union nodes the lines, which the Polygonizer needs.
+			Polygonizer oPolygonizer = new Polygonizer();
+			oPolygonizer.Add(oFactory.BuildGeometry(pLines).Union());
+			STRtree<Polygon> oFaces = new STRtree<Polygon>();
+			foreach (NtsGeometry oFace in oPolygonizer.GetPolygons())
+				oFaces.Insert(oFace.EnvelopeInternal, (Polygon)oFace);
+
+			HashSet<Polygon> oTaken = new HashSet<Polygon>();
+			foreach (cElement oCentroid in oCentroids)
+			{
+				if (oCentroid.Geometry.NumPoints <= 0)
+					continue;
+				tPoint3D p = oCentroid.Type == eGeometryTypes.Point ? oCentroid.Geometry.pPoints[0] : oCentroid.GetCentroid(eCentroidSearchingModes.optimal);
+				Point oPoint = oFactory.CreatePoint(new Coordinate(p.x, p.y));
+				foreach (Polygon oFace in oFaces.Query(oPoint.EnvelopeInternal))
+					if (!oTaken.Contains(oFace) && oFace.Contains(oPoint))
+					{
+						oTaken.Add(oFace);
+						oTopology.Add(ToElement(oFace, oCentroid));
+						break;
+					}
+			}
+			return oTopology;
+		}
+
+		private static cElement ToElement(Polygon oFace, cElement oCentroid)
+		{
+			cElement oPolygon = new cElement();
+			oPolygon.Type = eGeometryTypes.Polygon;
+			oPolygon.idFeature = oCentroid.idFeature;
+			oPolygon.Name = oCentroid.Name;
+			if (oCentroid.pProperties != null)
+			{
+				oPolygon.pProperties = new cProperty[oCentroid.pProperties.Length];
+				for (int i = 0; i < oPolygon.pProperties.Length; i++)
+					oPolygon.pProperties[i] = oCentroid.pProperties[i] != null ? new cProperty(oCentroid.pProperties[i]) : null;
+				cProperty oShape = oPolygon.GetProperty("shape");
+				if (oShape != null)
+					oShape.Value = eGeometryTypes.Polygon;
+			}
+			List<LineString> pRings = new List<LineString>(oFace.InteriorRings);
+			pRings.Insert(0, oFace.ExteriorRing);
+			foreach (LineString oRing in pRings)
+			{
+				tPoint3D[] pPoints = new tPoint3D[oRing.NumPoints];
+				for (int i = 0; i < pPoints.Length; i++)
+				{
+					Coordinate c = oRing.GetCoordinateN(i);
+					pPoints[i] = new tPoint3D(c.X, c.Y, double.IsNaN(c.Z) ? 0 : c.Z);
+				}
+				oPolygon.Geometry.Add(pPoints, true);
+			}
+			oPolygon.Geometry.FixCounterClockwiseRings();
+			return oPolygon;
 		}
 
 		public cElements CreateTopology(cElement[] pCentroids, cElement[] pLines)
@@ -44,6 +134,11 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// </summary>
 		public cElements CreateTopology(cElements oElements, IgnoreElementHandler pfMustbeIgnoredHandler)
 		{
+			return CreateTopology(Filter(oElements, pfMustbeIgnoredHandler));
+		}
+
+		private static cElements Filter(cElements oElements, IgnoreElementHandler pfMustbeIgnoredHandler)
+		{
 			cElements oRealElements = new cElements(oElements.Count);
 			cElement oElement;
 			for (int i=0; i<oElements.Count; i++)
@@ -52,7 +147,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				if (!pfMustbeIgnoredHandler(oElement))
 					oRealElements.Add(oElement);
 			}
-			return CreateTopology(oRealElements);
+			return oRealElements;
 		}
 
 		/// <summary>
@@ -121,9 +216,13 @@ namespace LORVETEC.Graphics.GeomEngine
 			}
 			return oTopology;
 		}
+		/// <summary>
+		/// Filters as the handler overload does, then follows the catalogue's rules on the elements
+		/// kept (not on polygons already built from them).
+		/// </summary>
 		public cElements CreateTopology(cElements oElements, cEcfConfiguration oEcfContext, IgnoreElementHandler pfMustbeIgnoredHandler)
 		{
-			oElements = CreateTopology(oElements, pfMustbeIgnoredHandler);
+			oElements = Filter(oElements, pfMustbeIgnoredHandler);
 			return CreateTopology(oElements, oEcfContext);
 		}
 
