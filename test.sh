@@ -29,7 +29,7 @@ done
 OUT=tests/LORVETEC.Tests/bin/Release/net48
 RUNNER=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 LOG=$(mktemp)
-xvfb-run -a mono "$RUNNER" "$OUT/LORVETEC.Tests.dll" -noappdomain -parallel none 2>&1 | tee "$LOG"
+xvfb-run -a mono "$RUNNER" "$OUT/LORVETEC.Tests.dll" -noshadow -parallel none 2>&1 | tee "$LOG"
 RC=${PIPESTATUS[0]}
 
 SUMMARY=$(grep -E 'Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+' "$LOG" | tail -1)

@@ -23,20 +23,6 @@ namespace LORVETEC.Tests
 		/// The runner (-noappdomain) reads its own configuration, not this assembly's app.config: the
 		/// providers that app.config registers are put in the place of the system's ones.
 		/// </summary>
-		static DatabaseTests()
-		{
-			string sConfig = typeof(DatabaseTests).Assembly.Location + ".config";
-			DataTable oTable = (DataTable)typeof(DbProviderFactories).GetMethod("GetProviderTable", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-			foreach (XElement oAdd in XDocument.Load(sConfig).Descendants("DbProviderFactories").Elements("add"))
-			{
-				DataRow oRow = oTable.Rows.Find((string)oAdd.Attribute("invariant"));
-				object[] pItems = oRow.ItemArray;
-				pItems[oTable.Columns.IndexOf("AssemblyQualifiedName")] = (string)oAdd.Attribute("type");
-				oTable.Rows.Remove(oRow);
-				oTable.Rows.Add(pItems);
-			}
-		}
-
 		public DatabaseTests()
 		{
 			Directory.CreateDirectory(m_sFolder);
