@@ -66,11 +66,15 @@ namespace LORVETEC.Forms
 			return oNode;
 		}
 
-		/// <summary>La ruta del elemento elegido, o null si el nodo elegido no es un elemento.</summary>
+		/// <summary>
+		/// La ruta del elemento elegido, o null si el nodo elegido no es un elemento. Se guarda al
+		/// elegir: Mono suelta el nodo elegido del árbol al cerrarse la ventana.
+		/// </summary>
 		protected string SelectedItem
 		{
-			get { return tvwItems.SelectedNode != null ? tvwItems.SelectedNode.Tag as string : null; }
+			get { return m_sSelectedItem; }
 		}
+		private string m_sSelectedItem;
 
 		private static TreeNode FindNode(TreeNodeCollection oNodes, string sName)
 		{
@@ -81,6 +85,7 @@ namespace LORVETEC.Forms
 
 		private void OnAfterSelect(object sender, TreeViewEventArgs e)
 		{
+			m_sSelectedItem = (e.Node != null) ? e.Node.Tag as string : null;
 			cmdAccept.Enabled = (this.SelectedItem != null);
 		}
 

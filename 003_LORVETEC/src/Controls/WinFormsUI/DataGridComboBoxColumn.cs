@@ -404,15 +404,13 @@ namespace LORVETEC.Controls.WinFormsUI
 
         protected override void Edit(CurrencyManager Source, int RowNum, Rectangle Bounds, bool ReadOnly, string InstantText, bool CellIsVisible)
         {
-            // The text is cleared before it is saved as the rollback text, so Abort returns the
-            // combo to an empty state.
+            // The row is not marked as in edit until the entry of the stored code is preselected
+            // below, so neither clearing the text nor the preselection writes to a row.
+            this.m_iCurrentRow     = -1;
             this.Combo.Text = string.Empty;
             this.Combo.RightToLeft = this.DataGridTableStyle.DataGrid.RightToLeft;
 
             Rectangle oRectangle   = Bounds;
-            this.m_sPrevText       = this.Combo.Text;
-            this.m_iCurrentRow     = RowNum;
-            this.m_oCurrentManager = Source;
             
             if (CellIsVisible == true)
             {
@@ -434,8 +432,15 @@ namespace LORVETEC.Controls.WinFormsUI
             }
 
             // Preselects the entry whose code matches the cell. A database null becomes NullText,
-            // which then needs a lookup code equal to that text to select anything.
-            this.Combo.SelectedValue = this.GetText( GetColumnValueAtRow(Source, RowNum));
+            // which then needs a lookup code equal to that text to select anything. The code is
+            // given as stored: its text form matches no entry of a numeric lookup column.
+            object oValue = GetColumnValueAtRow(Source, RowNum);
+            this.Combo.SelectedValue = (oValue == System.DBNull.Value) ? this.NullText : oValue;
+            // The label of the stored code is the rollback text: Abort selects it again, and the
+            // selection handler writes the stored code back.
+            this.m_sPrevText       = this.Combo.Text;
+            this.m_iCurrentRow     = RowNum;
+            this.m_oCurrentManager = Source;
             
             if (InstantText != null)
             {

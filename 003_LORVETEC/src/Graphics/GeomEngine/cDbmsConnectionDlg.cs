@@ -135,9 +135,10 @@ namespace LORVETEC.Graphics.GeomEngine
                 this.m_eAvailableSourceTypes = value;
                 // Only enables or disables the options; the checked option is left as it is.
                 // Assigning after construction also overrides the enabling set up for create mode.
-                this.optDbmsType.Enabled = (eSourceTypes.DbmsFile  & this.m_eAvailableSourceTypes) != 0;
-                this.optGmdbType.Enabled = (eSourceTypes.GmdbFile  & this.m_eAvailableSourceTypes) != 0;
-                this.optGpntType.Enabled = (eSourceTypes.GpntFile  & this.m_eAvailableSourceTypes) != 0;                
+                // eSourceTypes is not a flags enum, so only the option of the given type is enabled.
+                this.optDbmsType.Enabled = this.m_eAvailableSourceTypes == eSourceTypes.DbmsFile;
+                this.optGmdbType.Enabled = this.m_eAvailableSourceTypes == eSourceTypes.GmdbFile;
+                this.optGpntType.Enabled = this.m_eAvailableSourceTypes == eSourceTypes.GpntFile;
             }
             get { return this.m_eAvailableSourceTypes; }
         }

@@ -879,9 +879,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			oElementDef.Geometry.pPoints[3].y = 100; 
 			if (bMustBe3D)
 			{
-				// In 3D only the first two points get z = 100; the others keep the default z.
-				oElementDef.Geometry.pPoints[0].z =
-					oElementDef.Geometry.pPoints[1].z = 100;
+				// In 3D every point gets z = 100, so the ring stays closed.
+				for (int i = 0; i < oElementDef.Geometry.NumPoints; i++)
+					oElementDef.Geometry.pPoints[i].z = 100;
 			}
 
 			// Creamos el parrafo
@@ -1120,6 +1120,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				m_sSeedSourceName = sSeedSourceName;
 			}
 			eSourceTypes eSourceType = ((sSeedSourceName!=null && sSeedSourceName.Length>0) ? IGisRecordset.TypeOfSource(sSeedSourceName) : eSourceTypes.Unknown);
+			// The seed's fields are taken before the format is selected, because selecting it
+			// fills the attributes grid from m_oTableDef.
+			m_oTableDef = (oSeedRecordsetDef!=null ? new cFieldsDef(oSeedRecordsetDef.GetTableDef()) : null);
 			// Without a recognisable seed the dialog starts on the spatial database format.
 			this.SourceType = (eSourceType!=eSourceTypes.Unknown ? eSourceType : eSourceTypes.DbmsFile);
 			this.lstGeometryTypes.SelectedIndex = 0;
@@ -1127,15 +1130,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			// Initial RecordsetDef
 			if (oSeedRecordsetDef!=null)
 			{
-				// Recordset Def.
-				m_oTableDef = new cFieldsDef(oSeedRecordsetDef.GetTableDef());
-
 				// Geometry Tab.
 				this.GeometryType = oSeedRecordsetDef.GetShapeType();
-			}
-			else
-			{
-				m_oTableDef = null;
 			}
 
 			// Extra Option Tip
@@ -1332,7 +1328,6 @@ namespace LORVETEC.Graphics.GeomEngine
 					oElements.Add(oElementDef);
 					oElementDef = CreateElementDef(oTableDef, bMustBe3D);
 					oElementDef.Type = eGeometryTypes.Line;
-					oElements.Add(oElementDef);
 				}
 				oElements.Add(oElementDef);
 

@@ -98,27 +98,29 @@ namespace LORVETEC.Graphics.GeomEngine
 
                 switch (eValueType)
                 {
+                    // Numbers are shown in the grid's culture without group separators: ConvertFrom
+                    // reads them back through cFieldDef.ToPropertyValue, which takes no separators.
                     case ePropertyTypes.ptLong:
                     {
-                        return string.Format("{0:#,##0}", value, culture);
+                        return string.Format(culture, "{0:0}", value);
                     }
                     case ePropertyTypes.ptDouble:
                     {
-                        // May be null. In that case the value falls back to the "N" format below.
+                        // May be null. In that case the value falls back to the "F" format below.
                         cFieldDef fldDef = GetFieldDef(context);
 
                         // Decimals acts as the upper limit on shown digits. With Decimals = 2 the
-                        // mask is "{0:#,##0.##}", so 1234.5 shows as "1,234.5" and 1234 shows as
-                        // "1,234", because trailing zeros are dropped.
+                        // mask is "{0:0.##}", so 1234.5 shows as "1234.5" and 1234 shows as
+                        // "1234", because trailing zeros are dropped.
                         if (fldDef != null && fldDef.Decimals > 0)
                         {
-                            string strMask = "{0:#,##0." + new string('#', fldDef.Decimals) + "}";
-                            return String.Format(strMask, value, culture);
+                            string strMask = "{0:0." + new string('#', fldDef.Decimals) + "}";
+                            return String.Format(culture, strMask, value);
                         }
                         
-                        // Reached when there is no field definition or Decimals is 0 or less. "N"
+                        // Reached when there is no field definition or Decimals is 0 or less. "F"
                         // uses the number format's default count of decimals.
-                        return String.Format("{0:N}", value, culture);
+                        return String.Format(culture, "{0:F}", value);
                     }
                     case ePropertyTypes.ptBool:
                     {
@@ -131,7 +133,7 @@ namespace LORVETEC.Graphics.GeomEngine
                         int iLen = aVal.GetLength(0);
                         string strRet = string.Empty;
                         for(int i=0; i < iLen; i++)
-                            strRet = strRet + string.Format("{0:#,##0};", aVal[i], culture);
+                            strRet = strRet + string.Format(culture, "{0:0};", aVal[i]);
 
                         return strRet;
                     }
@@ -146,14 +148,14 @@ namespace LORVETEC.Graphics.GeomEngine
                         // item gets the same decimal limit.
                         if (fldDef != null && fldDef.Decimals > 0)
                         {
-                            string strMask = "{0:#,##0." + new string('#', fldDef.Decimals) + "};";
+                            string strMask = "{0:0." + new string('#', fldDef.Decimals) + "};";
                             for (int i = 0; i < iLen; i++)
-                                strRet = strRet + string.Format(strMask, aVal[i], culture);
+                                strRet = strRet + string.Format(culture, strMask, aVal[i]);
                         }
                         else
                         {
                             for (int i = 0; i < iLen; i++)
-                                strRet = strRet + string.Format("{0:N};", aVal[i], culture);
+                                strRet = strRet + string.Format(culture, "{0:F};", aVal[i]);
                         }
 
                         return strRet; 
