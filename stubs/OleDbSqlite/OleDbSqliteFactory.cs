@@ -132,7 +132,8 @@ namespace OleDbSqlite
 			string sFile = FileName;
 			if (!File.Exists(sFile))
 				throw new InvalidOperationException(string.Format("No existe la base de datos '{0}' ({1}).", m_sCatalog.Length > 0 ? m_sCatalog : m_sDataSource, sFile));
-			SqliteConnection oInner = new SqliteConnection("Data Source=" + sFile + ";Version=3;FailIfMissing=True;");
+			// WAL: como en Jet, el lector abierto de una conexión no impide escribir a otra.
+			SqliteConnection oInner = new SqliteConnection("Data Source=" + sFile + ";Version=3;FailIfMissing=True;Journal Mode=Wal;");
 			oInner.Open();
 			m_oInner = oInner;
 			OnStateChange(new StateChangeEventArgs(ConnectionState.Closed, ConnectionState.Open));

@@ -278,6 +278,10 @@ namespace LORVETEC.Tests
 			Assert.True(oChild.UpdateElement(0, oChanged, null) >= 0);
 			Assert.True(oChild.DeleteElement(1));
 			Assert.True(oChild.AppendElement(Square(3, 40), null) >= 0);
+			// Like any recordset, the view keeps a row deleted in this session as an unreadable slot until it is opened again.
+			Assert.False(oChild.GetElementDef(1, new cElement()));
+			oChild.Close();
+			Assert.True(oChild.Open(sChild, false));
 			Assert.Equal(new object[] { 3, 10 }, Codes(oChild));
 			using (cGmdbFileIO oBase = new cGmdbFileIO())
 			{
