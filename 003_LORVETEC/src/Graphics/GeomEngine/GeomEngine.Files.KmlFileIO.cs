@@ -454,8 +454,10 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 				{
 					XmlNode node = AddNode(oSchemaNode, "SimpleField");
 					AddName(node, oField.Name);
-					// Integer-typed fields get no type node, so only these four types declare one.
-					if (oField.Type == ePropertyTypes.Boolean)
+					// Every normal type declares its KML type, Integer too (without one the reader drops the field).
+					if (oField.Type == ePropertyTypes.Integer)
+						AddNode(node, "type", "int");
+					else if (oField.Type == ePropertyTypes.Boolean)
 						AddNode(node, "type", "bool");
 					else if (oField.Type == ePropertyTypes.UInteger)
 						AddNode(node, "type", "uint");
@@ -798,39 +800,26 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 				oCoordinateNode = oCoordinateNode.SelectSingleNode(".//kml:coordinates", oNamespaceMgr);
 			if (oCoordinateNode != null)
 			{
-				// Coordinates are split on commas and line breaks only; tuples separated by spaces
-				// or tabs on one line stay joined and fail the count checks below.
-				string[] oSubItems, oTextItems = oCoordinateNode.Value.Trim().Split(new string[] { ",", System.Environment.NewLine }, System.StringSplitOptions.RemoveEmptyEntries);
-				// The count is tested for multiples of 3 before 2, so a count divisible by both
-				// (for example 6 items) is always read as x,y,z triples: 6 items give 2 points,
-				// never 3.
-				if ((oTextItems.Length % 3) == 0)  // 3 per coordinate => x, y and z
+				// KML tuples are separated by white space (spaces, tabs or line breaks) and their numbers by
+				// commas, "x,y" or "x,y,z", so each tuple says itself whether it has a z. Spaces around the
+				// commas are tolerated.
+				string sText = System.Text.RegularExpressions.Regex.Replace(oCoordinateNode.Value, @"\s*,\s*", ",");
+				string[] oTuples = sText.Split(new char[] { ' ', '\t', '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
+				ArrayList oList = new ArrayList(oTuples.Length);
+				foreach (string sTuple in oTuples)
 				{
-					int nPntCounter = oTextItems.Length / 3;
-					// When the item count is a multiple of neither 3 nor 2, null is returned and
-					// the caller drops that part.
-					oPoints = new tPoint3D[nPntCounter];// avoid ArrayList.ToArray() extra operations
-					for (int i = 0, j = 0; i < oTextItems.Length; i += 3, j++)
-					{
-						tPoint3D oPoint = tPoint3D.Empty;
-						oPoint.x = oTextItems[i].ToDouble();
-						oPoint.y = oTextItems[i + 1].ToDouble();
-						oPoint.z = oTextItems[i + 2].ToDouble();
-						oPoints[j] = oPoint;
-					}
+					// A tuple with fewer than two numbers is dropped.
+					string[] oTextItems = sTuple.Split(',');
+					if (oTextItems.Length < 2)
+						continue;
+					tPoint3D oPoint = tPoint3D.Empty;
+					oPoint.x = oTextItems[0].ToDouble();
+					oPoint.y = oTextItems[1].ToDouble();
+					if (oTextItems.Length > 2)
+						oPoint.z = oTextItems[2].ToDouble();
+					oList.Add(oPoint);
 				}
-				else if ((oTextItems.Length % 2) == 0) // 2 per coordinate => x, y
-				{
-					int nPntCounter = oTextItems.Length / 2;
-					oPoints = new tPoint3D[nPntCounter];// avoid ArrayList.ToArray() extra operations
-					for (int i = 0, j = 0; i < oTextItems.Length; i += 2, j++)
-					{
-						tPoint3D oPoint = tPoint3D.Empty;
-						oPoint.x = oTextItems[i].ToDouble();
-						oPoint.y = oTextItems[i + 1].ToDouble();
-						oPoints[j] = oPoint;
-					}
-				}
+				oPoints = (tPoint3D[])oList.ToArray(typeof(tPoint3D));
 			}
 			return oPoints;
 		}
@@ -848,12 +837,13 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 						if (oXmlElement.NodeType == XPathNodeType.Element)
 						{
 							string sFieldName = oXmlElement.LocalName;
-							// Geometry child tags are excluded so they do not become attribute
-							// fields; other non-attribute tags such as "name" or "styleUrl" are
-							// still added.
+							// Geometry child tags (KML's: Point, LineString, Polygon, MultiGeometry) are
+							// excluded so they do not become attribute fields; other non-attribute tags
+							// such as "name" or "styleUrl" are still added.
 							if (oTableDef[sFieldName] == null && (string.Compare(sFieldName, POINT_TAG_NAME, true) != 0
-								&& string.Compare(sFieldName, LINE_TAG_NAME, true) != 0
-								&& string.Compare(sFieldName, POLYGON_TAG_NAME, true) != 0))
+								&& string.Compare(sFieldName, "LineString", true) != 0
+								&& string.Compare(sFieldName, POLYGON_TAG_NAME, true) != 0
+								&& string.Compare(sFieldName, "MultiGeometry", true) != 0))
 								oTableDef.Add(new cFieldDef(sFieldName, cFieldDef.GetBasicType(oXmlElement.ValueType)));
 						}
 					}
@@ -880,6 +870,11 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 							// text that is not a whole number throws and stops the load.
 							oValue = Convert.ToInt32(oXmlValue.Value); break;
 
+						case ePropertyTypes.Integer:
+							// "shape" is Integer too, and its text (the geometry type's name) reads as
+							// 0 here; the loader sets it afterwards.
+							oValue = oXmlValue.Value.ToInt32(); break;
+
 						case ePropertyTypes.Float:
 							oValue = oXmlValue.Value.ToDouble(); break;
 
@@ -904,6 +899,7 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 							default:
 								oValue = string.Empty; break;
 							
+							case ePropertyTypes.Integer:
 							case ePropertyTypes.UInteger:
 								oValue = 0; break;
 
@@ -925,7 +921,9 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 		{
 			string sFType = GetChildNodeValue(oNode, "type", oNamespaceMgr);
 			sFType = sFType.ToLower();
-			if ((sFType == "uint") || (sFType == "int") || (sFType == "short") || (sFType == "ushort"))
+			if ((sFType == "int") || (sFType == "short"))
+				return ePropertyTypes.Integer;
+			else if ((sFType == "uint") || (sFType == "ushort"))
 				return ePropertyTypes.UInteger;
 			else if ((sFType == "float") || (sFType == "double"))
 				return ePropertyTypes.Float;

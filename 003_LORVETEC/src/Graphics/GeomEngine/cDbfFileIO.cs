@@ -1125,6 +1125,8 @@ namespace LORVETEC.Graphics.GeomEngine
 						td.SetFieldValue(oTableDef[c].Name,pNullObjects[c]);
 
 				td.SaveRecord();
+				// A deleted record stays deleted in the rebuilt table.
+				if(IsRecordDeleted())	td.DeleteRecord(j);
 			}
 			//-------------------
 			td.CodePage = CodePage>0 ? CodePage : 1252;
@@ -1233,6 +1235,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				}
 
 				td.SaveRecord();
+				if(IsRecordDeleted())	td.DeleteRecord(j);
 			}
 			//-------------------
 			td.CodePage = CodePage;
@@ -1390,8 +1393,13 @@ namespace LORVETEC.Graphics.GeomEngine
 			
 			SaveRecord();
 			// The current record is saved first. The index then points one past the last record,
-			// so the next SaveRecord appends.
+			// so the next SaveRecord appends. The new record starts blank and live, not as a copy
+			// of the record read last (its deletion flag included); array pointers start at zero.
 			m_iRecordIndex=m_iRecordCount;
+			ClassHelper.Memset(m_pRecordBuffer,0,m_iRecordLength,0x20);
+			for(int i=0;i<m_oFields.Count;i++)
+				if(m_oFields[i].Type==ePropertyTypes.ptIntArray || m_oFields[i].Type==ePropertyTypes.ptDoubleArray || m_oFields[i].Type==ePropertyTypes.ptStringArray)
+					ClassHelper.Memset(m_pRecordBuffer,m_pFieldsOffset[i],m_oFields[i].Width,0);
 
 			return true;
 		}

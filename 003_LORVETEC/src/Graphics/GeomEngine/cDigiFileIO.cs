@@ -681,7 +681,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			if ( m_oFstream == null )
 				return false;
 
-			bool bReturn_ = false;
+			bool bReturn_ = true;
 			if ( !SetCurrentFpos( index ) )	// (error en ReadFid_for_Open)
 				return false;
 
@@ -730,6 +730,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				{ 
 					// Buffer (overflow)
 					string sErr = e.Message;
+					bReturn_ = false;
 				}	
 			}
 			
@@ -737,8 +738,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			if ( bReadingProperties )
 				bReturn_ = GetElementProps( index, oElement );
 
-			// Without bReadingProperties the result is always false, even when the points were
-			// filled.
+			// Without bReadingProperties the result tells whether the points were read.
 			return bReturn_;
 		}
 
@@ -850,9 +850,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				TIPO_DAT.WriteBinInt32( m_oFwriter, oElement.idFeature, 6 );
 				m_oFwriter.Write( (byte) 0 );
 				
-				// This is written as a char, so it takes one byte under ASCII. The row count must
-				// stay within 0..127 to be read back unchanged.
-				m_oFwriter.Write( (char) iNumDataRows_ );
+				// One byte, written as a byte: as an ASCII char a count of 128 or more would turn into
+				// '?' (63). The row count must stay within 0..255.
+				m_oFwriter.Write( (byte) iNumDataRows_ );
 				// This is written as a short, so a part can hold at most 32767 points, text blocks
 				// included.
 				m_oFwriter.Write( (short) iNumPoints_ );

@@ -71,6 +71,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			// succeed, but no current record is set.
 			if (bOpenSomeFile == false) return false;
 
+			// The count is also the key the next appended element takes in the index.
+			m_iRecordCount = iRecordCount;
 			if (iRecordCount > 0) {
 				SetCurrentFpos(0);
 			}
@@ -144,6 +146,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			}
 			//liberacion de campos internos
 			m_mElmsIpos.Clear();
+			m_iRecordCount = 0;
+			m_iRecordIndex = -1;
+			m_oItemIpos = null;
 			m_sFileName = "";
 			m_oExtent.Dummy();
 		}

@@ -373,6 +373,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			if (m_oFields != null) { m_oFields.Clear(); m_oFields = null; }
 			if (m_oFwriter != null) { m_oFwriter.Close(); m_oFwriter = null; }
 			if (m_oFreader != null) { m_oFreader.Close(); m_oFreader = null; }
+			// The stream and the record positions go with the file, so the reader can open another one
+			m_oFstream = null;
+			m_mElmsIpos = null;
 			m_sFileName = string.Empty;
 			m_iRecordCount = m_iRecordIndex = 0;
 			m_oExtent.Dummy();
@@ -469,7 +472,8 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			// Scan count of records
 			long iPrevPos = m_oFstream.Position;
-			m_oFstream.Seek(0, SeekOrigin.Begin);
+			// From the start of the file and of the parser's buffer (a file opened before left its own)
+			SetFileFpos(0);
 
 			// Parser helper
 			long iFposCode = -1;
@@ -842,12 +846,13 @@ namespace LORVETEC.Graphics.GeomEngine
 					{
 						oElement.Type = eGeometryTypes.gvtPolyLine;
 						oElement.Geometry.NumPoints = 2;
-						oElement.pExtent.xLow = dxfparser_toDouble(10);
-						oElement.pExtent.yLow = dxfparser_toDouble(20);
-						oElement.pExtent.zLow = dxfparser_toDouble(30);
-						oElement.pExtent.xHigh = dxfparser_toDouble(11);
-						oElement.pExtent.yHigh = dxfparser_toDouble(21);
-						oElement.pExtent.zHigh = dxfparser_toDouble(31);
+						// The end point may lie left of, below or under the start point
+						oElement.pExtent.xLow = Math.Min(dxfparser_toDouble(10), dxfparser_toDouble(11));
+						oElement.pExtent.yLow = Math.Min(dxfparser_toDouble(20), dxfparser_toDouble(21));
+						oElement.pExtent.zLow = Math.Min(dxfparser_toDouble(30), dxfparser_toDouble(31));
+						oElement.pExtent.xHigh = Math.Max(dxfparser_toDouble(10), dxfparser_toDouble(11));
+						oElement.pExtent.yHigh = Math.Max(dxfparser_toDouble(20), dxfparser_toDouble(21));
+						oElement.pExtent.zHigh = Math.Max(dxfparser_toDouble(30), dxfparser_toDouble(31));
 						break;
 					}
 				case _cDxfParserInfo.DL_ENTITY_POLYLINE : // R10
@@ -858,6 +863,8 @@ namespace LORVETEC.Graphics.GeomEngine
 						// Increase Z for levelled entities
 						double dWeigth = dxfparser_toDouble(30);
 						dxfparser_read_dxfgroup();
+						// The vertices are counted from zero, also in an element reused from another record
+						oElement.Geometry.NumPoints = 0;
 						while (_cDxfParserInfo.GetEntityDxfType(m_oDxfParser.pDxfValues[0]) == _cDxfParserInfo.DL_ENTITY_VERTEX)
 						{
 							EnsureCoorsBuffer(oElement.Geometry.NumPoints + 1);
@@ -1125,11 +1132,11 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// <returns>Returns the assigned index of the record after modifications, or -1 is something goes wrong</returns>
 		public override int UpdateElement(int index, cElement oElement, cProperty[] oUseProperties)
 		{
-			if (index < 0 || index >= m_mElmsIpos.Count) return -1;
+			if (index < 0 || index >= m_mElmsIpos.Count || (int)m_mElmsIpos[index] == -1) return -1;
 			// Get rec fpos
 			int iOldRecFpos = (int)m_mElmsIpos[index];
 			// Get next rec fpos for offsetting in the new fpos
-			int iNextRecFpos = (index+1) < m_mElmsIpos.Count ? (int)m_mElmsIpos[index+1] : -1;
+			int iNextRecFpos = GetNextFpos(index);
 			// Write the element and save the new FPOS for this element
 			int iFpos = WriteElement(oElement, oUseProperties, index, iOldRecFpos, iNextRecFpos);
 			if (iFpos != -1)
@@ -1148,11 +1155,11 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// <returns>Returns a boolean indicating the success deleting the element from source</returns>
 		public override bool DeleteElement(int index)
 		{
-			if (index < 0 || index >= m_mElmsIpos.Count) return false;
+			if (index < 0 || index >= m_mElmsIpos.Count || (int)m_mElmsIpos[index] == -1) return false;
 			// Get rec fpos
 			int iOldRecFpos = (int)m_mElmsIpos[index];
 			// Get next rec fpos for offsetting in the new fpos
-			int iNextRecFpos = (index+1) < m_mElmsIpos.Count ? (int)m_mElmsIpos[index+1] : -1;
+			int iNextRecFpos = GetNextFpos(index);
 			int iFpos = WriteElement(null, null, index, iOldRecFpos, iNextRecFpos);
 			if (iFpos != -1)
 			{
@@ -1178,7 +1185,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				int iIndex;
 				// Check some required fields for entities
 				iIndex = oElement.IndexOfProperty("layer");
-				if (iIndex != -1 && pProps[iIndex].Value.ToString().Length <= 0) pProps[iIndex].Value = "0";
+				if (iIndex != -1 && (pProps[iIndex].Value == null || pProps[iIndex].Value.ToString().Length <= 0)) pProps[iIndex].Value = "0";
 				if ((oElement.State & eGeometryStates.Circled) != 0)
 				{
 					iIndex = oElement.IndexOfProperty("Radius");
@@ -1224,6 +1231,18 @@ namespace LORVETEC.Graphics.GeomEngine
 				return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		///		Gets where the first record after the given one that is not deleted starts
+		/// </summary>
+		/// <param name="index">The record index</param>
+		/// <returns>The fpos of that record, or -1 if there is none (the end of the entities section follows)</returns>
+		int GetNextFpos(int index)
+		{
+			for (int i=index+1; i<m_mElmsIpos.Count; i++)
+				if ((int)m_mElmsIpos[i] != -1) return (int)m_mElmsIpos[i];
+			return -1;
 		}
 
 		/// <summary>
@@ -1302,7 +1321,9 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			// Update all of the internal elements fposes of the FPOS array, and update
 			// also the latest operation that will follow to get out of the read-file buffer stage
-			for (int i=0; i<m_iRecordCount; i++) m_mElmsIpos[i] = (int)m_mElmsIpos[i] + iEndFpos;
+			// (deleted records keep their -1 mark, and the header's tail moves too)
+			for (int i=0; i<m_iRecordCount; i++) if ((int)m_mElmsIpos[i] != -1) m_mElmsIpos[i] = (int)m_mElmsIpos[i] + iEndFpos;
+			m_pGlbsFpos[1] += iEndFpos;
 			m_pGlbsFpos[3] += iEndFpos;
 			// Write the rest un-saved stuff
 			m_oFwriter.Write(pReadFileAfterInsertFpos);
@@ -1325,6 +1346,8 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// <returns>Returns the start point of the new record, -1 if something goes wrong</returns>
 		int WriteElement(cElement oElement, cProperty[] oUseProperties, int index, int iElemFpos, int iNextElemFpos)
 		{
+			// Without an ENTITIES section there is no place for elements (and position 0 is the file's start)
+			if (m_pGlbsFpos[3] == 0) return -1;
 			string sTypeName = null;
 			if (oElement != null)
 			{
@@ -1447,9 +1470,12 @@ namespace LORVETEC.Graphics.GeomEngine
 					m_oFwriter.Write(string.Format(ClassHelper.EngCultureInfo, " 40\n{0}\n", dRadius).ToCharArray());
 					if ((oElement.State & eGeometryStates.Arced) != 0)
 					{
-						// Angles are written in degrees
-						dStartAngle *= Math2._180overPI;
-						dEndAngle *= Math2._180overPI;
+						// Angles are written in degrees, from the x axis: GetArcDef measures them from the axes
+						// turned by the "rotation" property
+						i = cProperty.IndexOfProperty("rotation", oUseProperties);
+						double dAxes = i != -1 ? ClassHelper.ToDouble(oUseProperties[i].Value) : 0;
+						dStartAngle = dStartAngle * Math2._180overPI + dAxes;
+						dEndAngle = dEndAngle * Math2._180overPI + dAxes;
 						m_oFwriter.Write(string.Format(ClassHelper.EngCultureInfo, " 50\n{0}\n", dStartAngle).ToCharArray());
 						m_oFwriter.Write(string.Format(ClassHelper.EngCultureInfo, " 51\n{0}\n", dEndAngle).ToCharArray());
 					}
@@ -1490,7 +1516,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			iNextElemFpos = oElement != null ? (int)m_oFstream.Position - iNextElemFpos : iElemFpos - iNextElemFpos;
 			// Update all of the internal elements fposes of the FPOS array, and update
 			// also the latest operation that will follow to get out of the read-file buffer stage
-			if (index != -1) for (i=index+1; i<m_iRecordCount; i++) m_mElmsIpos[i] = (int)m_mElmsIpos[i] + iNextElemFpos;
+			// (deleted records keep their -1 mark)
+			if (index != -1) for (i=index+1; i<m_iRecordCount; i++) if ((int)m_mElmsIpos[i] != -1) m_mElmsIpos[i] = (int)m_mElmsIpos[i] + iNextElemFpos;
 			m_pGlbsFpos[3] += iNextElemFpos;
 			// Write the rest un-saved stuff
 			m_oFwriter.Write(pReadFileAfterInsertFpos);

@@ -118,10 +118,12 @@ namespace LORVETEC.Graphics.GeomEngine
 							// test in ReadVerticesFromFile. This is the inverse of reading: file =
 							// div * (world - org), so 1002.5 with origin 1000 and divisor 100 is
 							// written as 250.
-							swOutput.WriteLine(String.Format(" {3} {0:##0.000} {1:##0.000} {2:##0.000}",
-								Convert.ToString(m_dDivToUOR * (oPoint.x - m_oOrgToUOR.x), System.ClassHelper.EngCultureInfo),
-								Convert.ToString(m_dDivToUOR * (oPoint.y - m_oOrgToUOR.y), System.ClassHelper.EngCultureInfo),
-								Convert.ToString(m_dDivToUOR * (oPoint.z - m_oOrgToUOR.z), System.ClassHelper.EngCultureInfo),
+							// The numbers go to the format as numbers (as strings it would not apply), with a
+							// decimal point: 3 decimals, never an exponent.
+							swOutput.WriteLine(String.Format(System.ClassHelper.EngCultureInfo, " {3} {0:##0.000} {1:##0.000} {2:##0.000}",
+								m_dDivToUOR * (oPoint.x - m_oOrgToUOR.x),
+								m_dDivToUOR * (oPoint.y - m_oOrgToUOR.y),
+								m_dDivToUOR * (oPoint.z - m_oOrgToUOR.z),
 								sId ));
 						}
 					}
@@ -136,10 +138,10 @@ namespace LORVETEC.Graphics.GeomEngine
 						oPoint.z = oVertex.z;
 						if( !oPoint.IsDummy() )
 						{
-							swOutput.WriteLine(String.Format(" {0:##0.000} {1:##0.000} {2:##0.000}",
-								Convert.ToString(m_dDivToUOR * (oPoint.x - m_oOrgToUOR.x), System.ClassHelper.EngCultureInfo),
-								Convert.ToString(m_dDivToUOR * (oPoint.y - m_oOrgToUOR.y), System.ClassHelper.EngCultureInfo),
-								Convert.ToString(m_dDivToUOR * (oPoint.z - m_oOrgToUOR.z), System.ClassHelper.EngCultureInfo) ));
+							swOutput.WriteLine(String.Format(System.ClassHelper.EngCultureInfo, " {0:##0.000} {1:##0.000} {2:##0.000}",
+								m_dDivToUOR * (oPoint.x - m_oOrgToUOR.x),
+								m_dDivToUOR * (oPoint.y - m_oOrgToUOR.y),
+								m_dDivToUOR * (oPoint.z - m_oOrgToUOR.z) ));
 						}
 					}
 				}
@@ -616,13 +618,13 @@ namespace LORVETEC.Graphics.GeomEngine
 				cProperty[] aProperties = oUseProperties==null ? oElement.pProperties : oUseProperties;
 				
 				string sId = null;
-				// The id is the first normal-typed property other than Feature and mslink.
-				// aProperties must not be null.
+				// The id is the first normal-typed property other than Feature and mslink (a null
+				// value is an empty id). aProperties must not be null.
 				foreach( cProperty p in aProperties )
 				{
 					if( cFieldDef.IsNormalType(p.Type) && String.Compare(p.Name, "Feature", true)!=0 && String.Compare(p.Name, "mslink", true)!=0 )
 					{
-						sId = p.Value.ToString();
+						sId = Convert.ToString(p.Value);
 						break;
 					}
 				}
@@ -660,7 +662,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				{
 					if( cFieldDef.IsNormalType(p.Type) && String.Compare(p.Name, "Feature", true)!=0 && String.Compare(p.Name, "mslink", true)!=0 )
 					{
-						sId = p.Value.ToString();
+						sId = Convert.ToString(p.Value);
 						break;
 					}
 				}

@@ -5,7 +5,7 @@ namespace LORVETEC.Graphics.GeomEngine.Digi
 
     /// <summary>
     /// Record header; SizeOf of 12 matches the bytes Serialize consumes: 2 type, 6 code, 1 skipped,
-    /// 1 char, 2 count.
+    /// 1 attribute count, 2 point count.
     /// </summary>
     internal struct TIPO_DAT
     {
@@ -28,9 +28,9 @@ namespace LORVETEC.Graphics.GeomEngine.Digi
             this.cod = ReadBinInt32(oFreader, 6).ToString();
             // Skips one byte so the attribute and point count land at their fixed offsets.
             oFreader.ReadByte();
-            // ReadChar decodes per the reader's encoding, so it may consume more than one byte if
-            // the attribute byte is not a single-byte character.
-            this.atr = (short) oFreader.ReadChar();
+            // The attribute row count is one byte (0..255); read as an ASCII char, 128 or more
+            // would come back as '?'.
+            this.atr = oFreader.ReadByte();
             this.npuntos = oFreader.ReadInt16();
         }
         public static void WriteBinInt32(BinaryWriter oFwriter, int value, int iBitFieldLength)
