@@ -418,7 +418,7 @@ namespace LORVETEC.Tests
 			Assert.Equal(new[] { "p1", "p3" }, Ids(oFile.Search(new cExtent(-95, 5, -75, 45, 0, 0), eSearchingModes.INTERSECTS, "")));
 			oFile.Save();
 			oFile.Close();
-			Assert.Contains(File.ReadAllLines(sXyz), s => s.Trim() == "p3 450020 4500040 3");
+			Assert.Contains(File.ReadAllLines(sXyz), s => s.Trim() == "p3 450020.000 4500040.000 3.000");
 
 			// Another file takes these transforms over; the saved index (in source coordinates) is loaded and moved.
 			cGisFile oOther = new cGisFile();

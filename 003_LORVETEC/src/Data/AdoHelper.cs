@@ -34,30 +34,25 @@ namespace LORVETEC.Data
 		}
 
 		/// <summary>
-		/// La fábrica del proveedor: la registrada con ese nombre en la sección system.data de la
-		/// configuración (DbProviderFactories pone delante sus propios OleDb, SqlClient... y descarta
-		/// los configurados con el mismo nombre) o, si no la hay o no se puede cargar, la del sistema.
+		/// La fábrica del proveedor: la registrada con ese nombre en la sección system.data del archivo
+		/// de configuración de la aplicación (Mono pone delante sus propios OleDb, SqlClient... y descarta
+		/// los configurados con el mismo nombre) o, si no la hay, la del sistema.
 		/// </summary>
 		private static DbProviderFactory GetFactory(string sInvariantName)
 		{
-			DataSet oSection = System.Configuration.ConfigurationManager.GetSection("system.data") as DataSet;
-			DataTable oFactories = oSection != null ? oSection.Tables["DbProviderFactories"] : null;
-			if (oFactories != null && oFactories.Columns.Contains("InvariantName"))
+			string sConfigFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+			if (sConfigFile != null && System.IO.File.Exists(sConfigFile))
 			{
-				foreach (DataRow oRow in oFactories.Rows)
+				System.Xml.XmlDocument oConfig = new System.Xml.XmlDocument();
+				oConfig.Load(sConfigFile);
+				foreach (System.Xml.XmlElement oAdd in oConfig.SelectNodes("/configuration/system.data/DbProviderFactories/add"))
 				{
-					if (string.Compare(Convert.ToString(oRow["InvariantName"]), sInvariantName, true) != 0)
+					if (string.Compare(oAdd.GetAttribute("invariant"), sInvariantName, true) != 0)
 						continue;
-					try
-					{
-						return DbProviderFactories.GetFactory(oRow);
-					}
-					catch (InvalidOperationException)
-					{
-					}
-					catch (ArgumentException)
-					{
-					}
+					Type tFactory = Type.GetType(oAdd.GetAttribute("type"));
+					System.Reflection.FieldInfo oInstance = tFactory != null ? tFactory.GetField("Instance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static) : null;
+					if (oInstance != null && oInstance.GetValue(null) is DbProviderFactory)
+						return (DbProviderFactory)oInstance.GetValue(null);
 				}
 			}
 			return DbProviderFactories.GetFactory(sInvariantName);
