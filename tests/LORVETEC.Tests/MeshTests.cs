@@ -331,5 +331,37 @@ namespace LORVETEC.Tests
 		}
 
 		#endregion
+
+		[Fact]
+		public void MeshFile_ReadsBinaryStlAndFailsOnBadFiles()
+		{
+			// Two facets sharing the edge (1,0)-(0,1): 4 vertices after merging.
+			string sPath = Path.Combine(m_sFolder, "quad.stl");
+			using (BinaryWriter w = new BinaryWriter(File.Create(sPath)))
+			{
+				w.Write(new byte[80]);
+				w.Write(2u);
+				foreach (float[] f in new[] { new float[] { 0, 0, 0, 1, 0, 1, 0, 1, 2 }, new float[] { 1, 0, 1, 1, 1, 3, 0, 1, 2 } })
+				{
+					w.Write(new byte[12]);
+					foreach (float v in f)
+						w.Write(v);
+					w.Write((ushort)0);
+				}
+			}
+			cMesh oMesh = cMesh.CreateMesh(sPath);
+			Assert.Equal(4, oMesh.NumVertices);
+			Assert.Equal(new[] { 0, 1, 2, 1, 3, 2 }, oMesh.Indexes);
+			Assert.Equal(P(1, 1, 3), oMesh.Vertices[3]);
+			Assert.Equal(5, oMesh.Boundary.Geometry.NumPoints);
+
+			string sBad = Path.Combine(m_sFolder, "bad.node");
+			File.WriteAllText(sBad, "2 2 1 0\n0 1.5 2 3\n1 abc 2 3\n");
+			Assert.Equal(eGeometryTypes.error, new cMesh(sBad).GeometryType);
+			File.WriteAllText(sBad, "1 2 1 0\n0 1 2 3\n");
+			File.WriteAllText(Path.ChangeExtension(sBad, ".ele"), "1 3 0\n0 0 1 5\n");
+			Assert.Equal(eGeometryTypes.error, new cMesh(sBad).GeometryType);
+			Assert.Equal(eGeometryTypes.error, new cMesh(Path.Combine(m_sFolder, "missing.smesh")).GeometryType);
+		}
 	}
 }
