@@ -478,7 +478,8 @@ namespace LORVETEC.Tests
 			cElement oElement = new cElement();
 			oElement.pProperties = new cProperty[] {
 				new cProperty("nombre", ePropertyTypes.String, "Río"), new cProperty("altura", ePropertyTypes.Double, 1234.5),
-				new cProperty("codigo", ePropertyTypes.Integer, 12000), new cProperty("visible", ePropertyTypes.Boolean, true) };
+				new cProperty("codigo", ePropertyTypes.Integer, 12000), new cProperty("visible", ePropertyTypes.Boolean, true),
+				new cProperty("cotas", ePropertyTypes.IntegerP, new[] { 3, 5 }) };
 			cElementPropertyTabComponent oComponent = new cElementPropertyTabComponent(null, oElement);
 			using (Form oForm = new Form())
 			{
@@ -489,7 +490,7 @@ namespace LORVETEC.Tests
 
 				oGrid.SelectedObject = oComponent;
 				Dictionary<string, GridItem> pItems = GridItems(oGrid);
-				Assert.Equal(new[] { "altura", "codigo", "nombre", "visible" }, pItems.Keys.OrderBy(s => s).ToArray());
+				Assert.Equal(new[] { "altura", "codigo", "cotas", "nombre", "visible" }, pItems.Keys.OrderBy(s => s).ToArray());
 				// Cada valor vuelve del texto que muestra la rejilla, también con coma decimal.
 				System.Globalization.CultureInfo oCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
 				try
@@ -511,7 +512,7 @@ namespace LORVETEC.Tests
 				}
 				Edit(pItems["altura"], oComponent, "17.25");
 				Edit(pItems["codigo"], oComponent, "15");
-				Assert.Equal(new object[] { "Río", 17.25, 15, true }, oElement.pProperties.Select(p => p.Value).ToArray());
+				Assert.Equal(new object[] { "Río", 17.25, 15, true, new[] { 3, 5 } }, oElement.pProperties.Select(p => p.Value).ToArray());
 
 				cSample oSample = new cSample { Origin = new tPoint3D(1, 2.5, -3), Extent = new cExtent(), Properties = oElement.pProperties };
 				oGrid.SelectedObject = oSample;
@@ -524,7 +525,7 @@ namespace LORVETEC.Tests
 				Assert.Equal("0 0 0 10 20 5", Text(pItems["Extent"]));
 				Assert.Equal(20, oSample.Extent.yHigh);
 				// La lista de propiedades se muestra ordenada por nombre, una por línea.
-				Assert.Equal(string.Join("", new[] { "altura: 17.25", "codigo: 15", "nombre: Río", "visible: True" }.Select(s => s + Environment.NewLine)),
+				Assert.Equal(string.Join("", new[] { "altura: 17.25", "codigo: 15", "cotas: 3" + Environment.NewLine + "5" + Environment.NewLine, "nombre: Río", "visible: True" }.Select(s => s + Environment.NewLine)),
 					Text(pItems["Properties"]));
 			}
 		}

@@ -169,7 +169,7 @@ namespace LORVETEC.Graphics.GeomEngine
 					string[] oSValues = oValue.Split(new char[] {' ', ';'});
 					for (int iIndex=0, iCount=oSValues.GetLength(0); iIndex<iCount; iIndex++)
 					{
-						if (oSValues.Length > 0)
+						if (oSValues[iIndex].Length > 0)
 							oValues.Add(ClassHelper.ToInt32(oSValues[iIndex]));
 					}
 					return (int[])oValues.ToArray(typeof(int));
@@ -180,7 +180,7 @@ namespace LORVETEC.Graphics.GeomEngine
 					string[] oSValues = oValue.Split(new char[] {' ', ';'});
 					for (int iIndex=0, iCount=oSValues.GetLength(0); iIndex<iCount; iIndex++)
 					{
-						if (oSValues.Length > 0)
+						if (oSValues[iIndex].Length > 0)
 							oValues.Add(ClassHelper.ToDouble(oSValues[iIndex]));
 					}
 					return (double[])oValues.ToArray(typeof(double));
@@ -191,7 +191,7 @@ namespace LORVETEC.Graphics.GeomEngine
 					string[] oSValues = oValue.Split(new char[] {';'});
 					for (int iIndex=0, iCount=oSValues.GetLength(0); iIndex<iCount; iIndex++)
 					{
-						if (oSValues.Length > 0)
+						if (oSValues[iIndex].Length > 0)
 							oValues.Add(oSValues[iIndex]);
 					}
 					return (string[])oValues.ToArray(typeof(string));
