@@ -123,6 +123,16 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
+		public void GisFile_CreatesAPointFileNotAMultipointOne()
+		{
+			string sPath = Path.Combine(m_sFolder, "puntos.shp");
+			cGisFile oFile = new cGisFile();
+			Assert.True(oFile.Create(sPath, eShapeFileType.Point, new cFieldsDef(new cFieldDef("Codigo", ePropertyTypes.Integer, 9)), null));
+			Assert.Equal(eShapeFileType.Point, oFile.Recordset.GetShapeType());
+			oFile.Close();
+		}
+
+		[Fact]
 		public void UpdateAndDelete_RewriteInPlaceOrAtTheEnd_AndDeletedRecordsDropOnReopen()
 		{
 			string sPath = Write("editar", eShapeFileType.PolyLine, Element(eGeometryTypes.Line, 1, Pts(0, 0, 0, 1, 1)),

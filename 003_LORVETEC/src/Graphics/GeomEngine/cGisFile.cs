@@ -322,6 +322,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			if(IGisRecordset.IsPointType(eShapeType))
 			{
 				oElementDef.Type = eGeometryTypes.GEOM_POINT;
+				// A point definition keeps one point of the sample, or it would read as a multipoint.
+				oElementDef.Geometry.NumPoints = 1;
 			}
 			else if(IGisRecordset.IsLineType(eShapeType))
 			{
