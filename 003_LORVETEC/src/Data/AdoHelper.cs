@@ -33,6 +33,9 @@ namespace LORVETEC.Data
 			return oConnection;
 		}
 
+		/// <summary>Las fábricas ya resueltas, por nombre invariante: la configuración no cambia en la sesión.</summary>
+		private static readonly Dictionary<string, DbProviderFactory> ms_oFactories = new Dictionary<string, DbProviderFactory>(StringComparer.OrdinalIgnoreCase);
+
 		/// <summary>
 		/// La fábrica del proveedor: la registrada con ese nombre en la sección system.data del archivo
 		/// de configuración de la aplicación (Mono pone delante sus propios OleDb, SqlClient... y descarta
@@ -40,6 +43,10 @@ namespace LORVETEC.Data
 		/// </summary>
 		private static DbProviderFactory GetFactory(string sInvariantName)
 		{
+			DbProviderFactory oFactory;
+			lock (ms_oFactories)
+				if (ms_oFactories.TryGetValue(sInvariantName, out oFactory))
+					return oFactory;
 			string sConfigFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
 			if (sConfigFile != null && System.IO.File.Exists(sConfigFile))
 			{
@@ -51,11 +58,16 @@ namespace LORVETEC.Data
 						continue;
 					Type tFactory = Type.GetType(oAdd.GetAttribute("type"));
 					System.Reflection.FieldInfo oInstance = tFactory != null ? tFactory.GetField("Instance", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static) : null;
-					if (oInstance != null && oInstance.GetValue(null) is DbProviderFactory)
-						return (DbProviderFactory)oInstance.GetValue(null);
+					oFactory = oInstance != null ? oInstance.GetValue(null) as DbProviderFactory : null;
+					if (oFactory != null)
+						break;
 				}
 			}
-			return DbProviderFactories.GetFactory(sInvariantName);
+			if (oFactory == null)
+				oFactory = DbProviderFactories.GetFactory(sInvariantName);
+			lock (ms_oFactories)
+				ms_oFactories[sInvariantName] = oFactory;
+			return oFactory;
 		}
 
 		/// <summary>
