@@ -50,7 +50,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			double dSweep = tPoint3D.GetNormalizedAngle(a1 - a0);
 			if (dSweep == 0)
 				dSweep = 2 * Math.PI;
-			cElement oArc = CreateCurve(c, r, a0, dSweep, eGeometryTypes.Line);
+			cElement oArc = CreateCurve(c, r, r, 0, a0, dSweep, eGeometryTypes.Line);
 			oArc.State |= eGeometryStates.Arced;
 			return oArc;
 		}
@@ -58,20 +58,25 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// <summary>Círculo cerrado de centro c y radio r, como polígono (bAsPolygon) o línea, marcado Ellipse.</summary>
 		public static cElement CreateCircle(tPoint3D c, double r, bool bAsPolygon)
 		{
-			cElement oCircle = CreateCurve(c, r, 0, 2 * Math.PI, bAsPolygon ? eGeometryTypes.Polygon : eGeometryTypes.Line);
+			cElement oCircle = CreateCurve(c, r, r, 0, 0, 2 * Math.PI, bAsPolygon ? eGeometryTypes.Polygon : eGeometryTypes.Line);
 			oCircle.Geometry.pPoints[oCircle.Geometry.NumPoints - 1] = oCircle.Geometry.pPoints[0];
 			oCircle.State |= eGeometryStates.Ellipse;
 			return oCircle;
 		}
 
-		private static cElement CreateCurve(tPoint3D c, double r, double a0, double dSweep, eGeometryTypes eType)
+		/// <summary>
+		/// Curva de la elipse de centro c y semiejes a y b, girada dRotation radianes, desde el ángulo a0 (en sus
+		/// ejes) a lo largo de dSweep radianes; con a igual a b, un arco de círculo.
+		/// </summary>
+		internal static cElement CreateCurve(tPoint3D c, double a, double b, double dRotation, double a0, double dSweep, eGeometryTypes eType)
 		{
 			int n = Math.Max(2, (int)Math.Ceiling(dSweep * m_iCircleSegments / (2 * Math.PI)));
+			double dCos = Math.Cos(dRotation), dSin = Math.Sin(dRotation);
 			tPoint3D[] p = new tPoint3D[n + 1];
 			for (int i = 0; i <= n; i++)
 			{
-				double a = a0 + dSweep * i / n;
-				p[i] = new tPoint3D(c.x + r * Math.Cos(a), c.y + r * Math.Sin(a), c.z);
+				double t = a0 + dSweep * i / n, u = a * Math.Cos(t), v = b * Math.Sin(t);
+				p[i] = new tPoint3D(c.x + u * dCos - v * dSin, c.y + u * dSin + v * dCos, c.z);
 			}
 			cElement oElement = new cElement();
 			oElement.Type = eType;

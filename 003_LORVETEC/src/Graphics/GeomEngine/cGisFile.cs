@@ -2344,16 +2344,8 @@ namespace LORVETEC.Graphics.GeomEngine
 					return Search(new cEllipse(c, a), eSearchingMode, sSQLWhere, mConvAttrToFdNames);
 				cProperty oRotation = oSrcElement.GetProperty("rotation");
 				double dRotation = Math2.ToRadians(oRotation != null ? ClassHelper.ToDouble(oRotation.Value) : 0);
-				tPoint3D[] pOutline = new tPoint3D[73];
-				for (int i = 0; i < 72; i++)
-				{
-					double t = i * Math.PI / 36, u = a * Math.Cos(t), v = b * Math.Sin(t);
-					pOutline[i] = new tPoint3D(c.x + u * Math.Cos(dRotation) - v * Math.Sin(dRotation), c.y + u * Math.Sin(dRotation) + v * Math.Cos(dRotation), c.z);
-				}
-				pOutline[72] = pOutline[0];
-				oSrcElement = new cElement();
-				oSrcElement.Type = eGeometryTypes.GEOM_POLYGON;
-				oSrcElement.Geometry.Add(pOutline, true);
+				oSrcElement = cEllipse.CreateCurve(c, a, b, dRotation, 0, 2 * Math.PI, eGeometryTypes.GEOM_POLYGON);
+				oSrcElement.Geometry.pPoints[oSrcElement.Geometry.NumPoints - 1] = oSrcElement.Geometry.pPoints[0];
 			}
 			// Returns early when the search area misses the file bounds, avoiding any load.
 			if (!m_oBounds.Overlaps2D(oSrcElement.GetExtent()))
