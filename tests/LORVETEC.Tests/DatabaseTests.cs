@@ -11,6 +11,7 @@ using System.Xml.Linq;
 using LORVETEC.Data;
 using LORVETEC.Graphics.GeomEngine;
 using Xunit;
+using static LORVETEC.Tests.TestPoints;
 
 namespace LORVETEC.Tests
 {
@@ -37,14 +38,6 @@ namespace LORVETEC.Tests
 		}
 
 		#region Helpers
-
-		private static tPoint3D[] Pts(double z, params double[] xy)
-		{
-			tPoint3D[] p = new tPoint3D[xy.Length / 2];
-			for (int i = 0; i < p.Length; i++)
-				p[i] = new tPoint3D(xy[2 * i], xy[2 * i + 1], z);
-			return p;
-		}
 
 		private static cElement Element(eGeometryTypes eType, int iCode, params tPoint3D[][] pParts)
 		{

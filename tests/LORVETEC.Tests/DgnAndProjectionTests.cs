@@ -5,6 +5,7 @@ using System.Linq;
 using LORVETEC.Data;
 using LORVETEC.Graphics.GeomEngine;
 using Xunit;
+using static LORVETEC.Tests.TestPoints;
 
 namespace LORVETEC.Tests
 {
@@ -23,14 +24,6 @@ namespace LORVETEC.Tests
 		#region Helpers
 
 		private string PathOf(string sName) { return Path.Combine(m_sFolder, sName); }
-
-		private static tPoint3D[] Pts(double z, params double[] xy)
-		{
-			tPoint3D[] p = new tPoint3D[xy.Length / 2];
-			for (int i = 0; i < p.Length; i++)
-				p[i] = new tPoint3D(xy[2 * i], xy[2 * i + 1], z);
-			return p;
-		}
 
 		/// <summary>An element with its feature, mslink and level, the parts given, and other properties as name/value pairs.</summary>
 		private static cElement Elem(eGeometryTypes eType, eGeometryStates eState, int iMslink, tPoint3D[][] pParts, params object[] pProps)

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using LORVETEC.Graphics.GeomEngine;
 using Xunit;
+using static LORVETEC.Tests.TestPoints;
 
 namespace LORVETEC.Tests
 {
@@ -22,15 +23,6 @@ namespace LORVETEC.Tests
 		#region Helpers
 
 		private string PathOf(string sName) { return Path.Combine(m_sFolder, sName); }
-
-		/// <summary>Points from x,y pairs, all at height z.</summary>
-		private static tPoint3D[] Pts(double z, params double[] xy)
-		{
-			tPoint3D[] p = new tPoint3D[xy.Length / 2];
-			for (int i = 0; i < p.Length; i++)
-				p[i] = new tPoint3D(xy[2 * i], xy[2 * i + 1], z);
-			return p;
-		}
 
 		private static cElement Element(eGeometryTypes eType, eGeometryStates eState, cProperty[] pProperties, params tPoint3D[][] pParts)
 		{

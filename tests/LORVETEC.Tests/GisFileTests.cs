@@ -29,10 +29,7 @@ namespace LORVETEC.Tests
 
 		private static tPoint3D[] Pts(params double[] xy)
 		{
-			tPoint3D[] p = new tPoint3D[xy.Length / 2];
-			for (int i = 0; i < p.Length; i++)
-				p[i] = new tPoint3D(xy[2 * i], xy[2 * i + 1], 0);
-			return p;
+			return TestPoints.Pts(0, xy);
 		}
 
 		/// <summary>A closed square ring of side d from (x, y).</summary>

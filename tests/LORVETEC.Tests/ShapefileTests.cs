@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using LORVETEC.Graphics.GeomEngine;
 using Xunit;
+using static LORVETEC.Tests.TestPoints;
 
 namespace LORVETEC.Tests
 {
@@ -15,15 +16,6 @@ namespace LORVETEC.Tests
 		public void Dispose() { Directory.Delete(m_sFolder, true); }
 
 		#region Helpers
-
-		/// <summary>Points from x,y pairs, all at height z.</summary>
-		private static tPoint3D[] Pts(double z, params double[] xy)
-		{
-			tPoint3D[] p = new tPoint3D[xy.Length / 2];
-			for (int i = 0; i < p.Length; i++)
-				p[i] = new tPoint3D(xy[2 * i], xy[2 * i + 1], z);
-			return p;
-		}
 
 		private static cElement Element(eGeometryTypes eType, int iCode, params tPoint3D[][] pParts)
 		{
