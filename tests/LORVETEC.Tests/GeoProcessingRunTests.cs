@@ -74,7 +74,13 @@ namespace LORVETEC.Tests
 			{
 				return new cFieldsDef(new cFieldDef("Codigos", ePropertyTypes.NT_INTEGERS), new cFieldDef("Minimo", ePropertyTypes.NT_INTEGER),
 					new cFieldDef("Factor", ePropertyTypes.NT_REAL), new cFieldDef("Campo", ePropertyTypes.NT_STRING), new cFieldDef("Activo", ePropertyTypes.NT_BOOLEAN),
-					new cFieldDef("Capas", ePropertyTypes.NT_STRINGS), new cFieldDef("EcfObject", ePropertyTypes.NT_STRING));
+					new cFieldDef("Capas", ePropertyTypes.NT_STRINGS), new cFieldDef("EcfObject", ePropertyTypes.NT_STRING), new cFieldDef("Fuente", ePropertyTypes.NT_INTEGER));
+			}
+
+			/// <summary>With a Fuente, the program works on that output node's results instead of its input.</summary>
+			protected override bool OutputDataWorkingAsParameter(cGpcOutputData oGpcNode)
+			{
+				return oGpcNode.id.Equals(GetParameter("Fuente").Value);
 			}
 
 			public override void InitializeParameters()
@@ -85,6 +91,8 @@ namespace LORVETEC.Tests
 			public override cGpcResult[] DoProcess(cGpcResult[] pGpcResults, cEcfConfiguration oEcfContext, cGpcProgressDlg oProgressDlg)
 			{
 				ProgressDlg = oProgressDlg;
+				if (GetParameter("Fuente").Value != null)
+					pGpcResults = GetResultFromOutputDataWorkingAsParameter((int)GetParameter("Fuente").Value);
 				return DoBruteProcess(pGpcResults, oEcfContext, oProgressDlg, new object[] { GetParameter("Codigos").Value, GetParameter("Minimo").Value }, true);
 			}
 
@@ -93,7 +101,8 @@ namespace LORVETEC.Tests
 			{
 				if (GetParameter("Campo").Value == null)
 					return base.CheckBruteElement(oElement, oOwnerFile, pParameters);
-				Progress.Add(ProgressDlg.PercentDone);
+				if (ProgressDlg != null)
+					Progress.Add(ProgressDlg.PercentDone);
 				int iTipo = (int)oElement.GetProperty((string)GetParameter("Campo").Value).Value;
 				bool bKept = ((int[])pParameters[0]).Contains(iTipo) && iTipo >= (int)pParameters[1];
 				if (bKept)
@@ -231,31 +240,95 @@ namespace LORVETEC.Tests
 			}
 		}
 
-		[Fact]
-		public void Program_DoProcessKeepsTheCheckedElements_ReportingMessagesAndProgress()
+		/// <summary>
+		/// Programs 9 and 2 (tipo 1 and 3; tipo 2) from the input into a groupper, then a junction into the
+		/// outputs "Tipo 1" (a parameter) and "Resto"; program 7, first in the file, works on "Tipo 1" and
+		/// a cloner junction keeps its results in "Copia".
+		/// </summary>
+		private static string Diagram(string sRightLinks)
+		{
+			string sProgram = "<GpcNode Type='Program' id='{0}' Rect='0;{1};40;40' LeftLink='-9999' RightLink='{2}' Assembly='"
+				+ typeof(cFilterProgram).Assembly.Location + "' Class='" + typeof(cFilterProgram).FullName + "'><GpcParameters Minimo='0' {3}>"
+				+ "<ObjectPersistency Name='Codigos' Type='System.Int32[]'><ArrayOfInt>{4}</ArrayOfInt></ObjectPersistency></GpcParameters></GpcNode>";
+			return "<GeoProcessor GridSize='10'>" + string.Format(sProgram, 7, 200, 16, "Fuente='5'", "<int>1</int>")
+				+ string.Format(sProgram, 9, 0, 10, "", "<int>1</int><int>3</int>") + string.Format(sProgram, 2, 60, 11, "", "<int>2</int>")
+				+ "<GpcNode Type='Grouper' id='3' Rect='100;30;40;40' LeftLinks='10;11;' RightLink='12'/>"
+				+ "<GpcNode Type='Junction' id='4' Rect='200;30;40;40' LeftLink='12' RightLinks='" + sRightLinks + "' Filters_4='tipo = 1;[resto];'/>"
+				+ "<GpcNode Type='Output' id='5' Rect='300;0;60;40' LeftLink='13' Description='Tipo 1' WorkAsParameter='True'/>"
+				+ "<GpcNode Type='Output' id='6' Rect='300;80;60;40' LeftLink='14' Description='Resto'/>"
+				+ "<GpcNode Type='Junction' id='15' Rect='100;200;40;40' LeftLink='16' RightLinks='17;' Filters_15='[clonar];'/>"
+				+ "<GpcNode Type='Output' id='8' Rect='200;200;60;40' LeftLink='17' Description='Copia'/>"
+				+ "<GpcNode Type='Link' id='10' From='40;20' To='100;50'/><GpcNode Type='Link' id='11' From='40;80' To='100;50'/>"
+				+ "<GpcNode Type='Link' id='12' From='140;50' To='200;50'/><GpcNode Type='Link' id='13' From='240;50' To='300;20'/>"
+				+ "<GpcNode Type='Link' id='14' From='240;50' To='300;100'/><GpcNode Type='Link' id='16' From='40;220' To='100;220'/>"
+				+ "<GpcNode Type='Link' id='17' From='140;220' To='200;220'/></GeoProcessor>";
+		}
+
+		private static cGeoProcessorCtrl Load(string sXml)
 		{
 			cGeoProcessorCtrl oCtrl = new cGeoProcessorCtrl();
-			List<string> pEvents = new List<string>();
-			oCtrl.OnReportMessage += (oSender, sMessage) => pEvents.Add(oSender.GetTitle());
-			cFilterProgram p = NewProgram(oCtrl);
-			p.GetParameter("Codigos").Value = new[] { 2, 3 };
-			p.GetParameter("Minimo").Value = 3;
-			cGpcResult[] r;
+			oCtrl.Serialize(new XmlTextReader(new StringReader(sXml)));
+			return oCtrl;
+		}
+
+		/// <summary>Each output's description and results, in the order of the outputs' descriptions.</summary>
+		private static string Outputs(System.Collections.Hashtable oResults)
+		{
+			return string.Join(" ", oResults.Keys.Cast<cGpcOutputData>().OrderBy(o => o.Description)
+				.Select(o => o.Description + "=" + string.Join("|", ((cGpcResult[])oResults[o]).Select(Names))));
+		}
+
+		[Fact]
+		public void Diagram_RunsTheCallersProgramsOnAShapefile_ThroughGroupperAndJunctionToTheOutputs()
+		{
+			string sFolder = Path.Combine(Path.GetTempPath(), "gpc_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(sFolder);
+			string sPath = Path.Combine(sFolder, "puntos.shp");
+			using (cShpFileIO oShp = new cShpFileIO())
+			{
+				Assert.True(oShp.Create(sPath, eShapeFileType.Point));
+				oShp.AddField("tipo", ePropertyTypes.Integer, 9, 0);
+				oShp.AddField("nombre", ePropertyTypes.String, 20, 0);
+				int[] pTipos = { 1, 2, 3, 1, 3, 2 };
+				for (int i = 0; i < pTipos.Length; i++)
+				{
+					cElement o = new cElement();
+					o.Type = eGeometryTypes.Point;
+					o.Geometry.Add(new[] { new tPoint3D(i, 10 * i, 0) }, true);
+					o.pProperties = new[] { new cProperty("tipo", ePropertyTypes.Integer, pTipos[i]), new cProperty("nombre", ePropertyTypes.String, "e" + i) };
+					oShp.AppendElement(o, null);
+				}
+			}
+			cGisFile oInput = new cGisFile();
+			Assert.True(oInput.Open(sPath, true, false));
+
+			cGeoProcessorCtrl oCtrl = Load(Diagram("13;14;"));
+			string sExpected = "Copia=0:e0,1:e3| Resto=0:e2,1:e4|0:e1,1:e5 Tipo 1=0:e0,1:e3|";
+			cFilterProgram p1 = (cFilterProgram)((cGpcProgramNode)oCtrl.m_oProcessorNodes.GetNode(9)).Program;
 			using (cGpcProgressDlg oDlg = new cGpcProgressDlg(false, true))
 			{
 				oDlg.Show();
-				r = p.MyProcess(new[] { Input(1, 2, 3, 3), Input(3) }, false, false, null, oDlg);
+				Assert.Equal(sExpected, Outputs(oCtrl.DoProcess(new[] { new cGpcResult(oInput, sFolder, "salida", null) }, false, false, oDlg)));
 				Assert.Equal(ResourceHelper.GetString("GeoProcessing.PromptFinalFinished"), oDlg.Message);
 				Assert.Equal(100, oDlg.PercentDone);
 			}
-			// Each layer's slots, one per input element, close up around the elements left out.
-			Assert.Equal(new[] { "0:e2,1:e3", "0:e0" }, r.Select(Names));
-			Assert.Equal(new[] { 0, 0, 25, 50, 75 }, p.Progress);
-			Assert.Equal(new[] { "e2", "e3", "e0" }.Select(s => "Filtro:  tipo=3          nombre=" + s.PadRight(10)), oCtrl.Messages.Cast<string>());
-			Assert.Equal(3, pEvents.Count);
+			// Program 7 waited for "Tipo 1"; every program was finalized.
+			Assert.Equal(new[] { "e0", "e2", "e3", "e4", "e1", "e5", "e0", "e3" }, oCtrl.Messages.Cast<string>().Select(s => s.Substring(s.IndexOf("nombre=") + 7).Trim()));
+			Assert.Equal(new[] { 0, 0, 16, 33, 50, 66 }, p1.Progress);
+			Assert.True(p1.Finalized);
 
-			p.MyFinalize();
-			Assert.True(p.Finalized);
+			// Saved and read back, the diagram keeps its programs and their parameters.
+			StringWriter oText = new StringWriter();
+			using (XmlTextWriter oWriter = new XmlTextWriter(oText))
+				oCtrl.Serialize(oWriter);
+			Assert.Equal(sExpected, Outputs(Load(oText.ToString()).DoProcess(new[] { new cGpcResult(oInput, sFolder, "salida", null) }, false, false, null)));
+
+			// A junction that lost a branch is refused with the messages of its nodes.
+			Exception e = Assert.Throws<Exception>(() => Load(Diagram("13;")).DoProcess(new[] { new cGpcResult(oInput, (cGpcResult)null) }, false, false, null));
+			Assert.Equal(ResourceHelper.GetString("GeoProcessor.PromptNullFilter") + Environment.NewLine + ResourceHelper.GetString("GeoProcessor.PromptNullLeftLK") + Environment.NewLine, e.Message);
+			oInput.Close();
+			oCtrl.Dispose();
+			Directory.Delete(sFolder, true);
 		}
 
 		[Fact]

@@ -23,6 +23,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			Junction = 2,
 			Link = 3,
 			Output = 4,
+			Program = 5,
 		}
 
 		/// <summary>Nombre del elemento XML de cada nodo.</summary>

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Xml;
 using LORVETEC.Catalog.GeoModel;
 using LORVETEC.Graphics.GeomEngine.GeoProcessor;
+using LORVETEC.Graphics.GeomEngine.GpcPrograms;
 
 namespace LORVETEC.Graphics.GeomEngine
 {
@@ -33,6 +34,13 @@ namespace LORVETEC.Graphics.GeomEngine
 		private cEcfConfiguration m_oEcfContext;
 		private int m_iGridSize = 10;
 		private int m_iLastNodeId;
+
+		// Lo que dura una ejecución (DoProcess): los modos de los buffers, el avance y los programas que
+		// esperan a que un nodo de salida que toman como parámetro tenga sus resultados.
+		private bool m_bBufferToFile;
+		private bool m_bMakeCopy;
+		private cGpcProgressDlg m_oProgressDlg;
+		private ArrayList m_oWaitingPrograms = new ArrayList();
 
 		public cGeoProcessorCtrl()
 		{
@@ -156,6 +164,117 @@ namespace LORVETEC.Graphics.GeomEngine
 			Invalidate();
 		}
 
+		/// <summary>
+		/// Ejecuta el diagrama sobre los resultados de entrada: cada programa al que no llega ninguna unión
+		/// los toma, y los resultados siguen las uniones por las bifurcaciones (una rama por filtro) y los
+		/// agrupadores (cuando les han llegado todas sus entradas) hasta los nodos de salida. Un programa
+		/// que toma como parámetro un nodo de salida espera a que éste tenga sus resultados. Devuelve
+		/// m_oExecutingPrms, los resultados de cada nodo de salida. Los que salen de una bifurcación valen
+		/// hasta que se libera el diagrama o se lee otro; los que salen directamente de un programa se
+		/// liberan con sus buffers al acabar (MyFinalize). Un diagrama que no es válido se rechaza con los
+		/// mensajes de Validate de sus nodos.
+		/// </summary>
+		public Hashtable DoProcess(cGpcResult[] pGpcResults, bool bBufferToFile, bool bMakeCopy, cGpcProgressDlg oProgressDlg)
+		{
+			string sErrors = string.Empty, sMessage;
+			foreach (IGeoProcessorNode oNode in m_oProcessorNodes)
+			{
+				if (!oNode.Validate(out sMessage))
+					sErrors += sMessage;
+			}
+			if (sErrors.Length > 0)
+				throw new Exception(sErrors);
+
+			m_bBufferToFile = bBufferToFile;
+			m_bMakeCopy = bMakeCopy;
+			m_oProgressDlg = oProgressDlg;
+			m_oExecutingPrms.Clear();
+			m_oWaitingPrograms.Clear();
+			IGeoProcessorNode[] pNodes = (IGeoProcessorNode[])m_oProcessorNodes.ToArray(typeof(IGeoProcessorNode));
+			foreach (IGeoProcessorNode oNode in pNodes)
+				oNode.NotifyInitiatingProcess();
+			try
+			{
+				foreach (IGeoProcessorNode oNode in pNodes)
+				{
+					cGpcProgramNode oProgramNode = oNode as cGpcProgramNode;
+					if (oProgramNode != null && oProgramNode.LeftLink == null)
+						Forward(oProgramNode, pGpcResults);
+				}
+				if (oProgressDlg != null)
+				{
+					oProgressDlg.Message = LORVETEC.Data.ResourceHelper.GetString("GeoProcessing.PromptFinalFinished");
+					oProgressDlg.PercentDone = 100;
+				}
+			}
+			finally
+			{
+				foreach (IGeoProcessorNode oNode in pNodes)
+				{
+					if (oNode is cGpcProgramNode)
+						((cGpcProgramNode)oNode).Program.MyFinalize();
+					oNode.NotifyFinalizingProcess();
+				}
+				m_oWaitingPrograms.Clear();
+				m_oProgressDlg = null;
+			}
+			return m_oExecutingPrms;
+		}
+
+		/// <summary>Entrega los resultados al nodo, que los procesa y los pasa a los siguientes.</summary>
+		private void Forward(IGeoProcessorNode oNode, cGpcResult[] pResults)
+		{
+			if (oNode is cGpcLink)
+				Forward(((cGpcLink)oNode).RightLink, pResults);
+			else if (oNode is cGpcProgramNode)
+			{
+				cGpcProgramNode oProgramNode = (cGpcProgramNode)oNode;
+				if (!ParametersReady(oProgramNode.Program))
+					m_oWaitingPrograms.Add(new object[] { oProgramNode, pResults });
+				else
+					Forward(oProgramNode.RightLink, oProgramNode.Program.MyProcess(pResults, m_bBufferToFile, m_bMakeCopy, m_oEcfContext, m_oProgressDlg));
+			}
+			else if (oNode is cGpcJunction)
+			{
+				cGpcJunction oJunction = (cGpcJunction)oNode;
+				for (int i = 0; i < oJunction.RightLinks.Count; i++)
+					Forward((cGpcLink)oJunction.RightLinks[i], oJunction.MyProcess(pResults, i, m_bBufferToFile, m_bMakeCopy, m_oProgressDlg));
+			}
+			else if (oNode is cGpcGroupper)
+			{
+				cGpcGroupper oGroupper = (cGpcGroupper)oNode;
+				if (oGroupper.UnresolvedLeftLinks == int.MinValue)
+				{
+					oGroupper.UnresolvedLeftLinks = oGroupper.LeftLinks.Count;
+					oGroupper.ResolvedBuffer.Clear();
+				}
+				oGroupper.ResolvedBuffer.AddRange(pResults);
+				if (--oGroupper.UnresolvedLeftLinks == 0)
+					Forward(oGroupper.RightLink, (cGpcResult[])oGroupper.ResolvedBuffer.ToArray(typeof(cGpcResult)));
+			}
+			else if (oNode is cGpcOutputData)
+			{
+				m_oExecutingPrms[oNode] = pResults;
+				// Los que esperaban vuelven a probar; el que aún no puede vuelve a la lista.
+				object[] pWaiting = m_oWaitingPrograms.ToArray();
+				m_oWaitingPrograms.Clear();
+				foreach (object[] oWaiting in pWaiting)
+					Forward((IGeoProcessorNode)oWaiting[0], (cGpcResult[])oWaiting[1]);
+			}
+		}
+
+		/// <summary>Si ya tienen resultados todos los nodos de salida que el programa toma como parámetro.</summary>
+		private bool ParametersReady(IGpcProgram oProgram)
+		{
+			foreach (IGeoProcessorNode oNode in m_oProcessorNodes)
+			{
+				cGpcOutputData oOutput = oNode as cGpcOutputData;
+				if (oOutput != null && oOutput.WorkAsParameter && oProgram.MyOutputDataWorkingAsParameter(oOutput) && !m_oExecutingPrms.ContainsKey(oOutput))
+					return false;
+			}
+			return true;
+		}
+
 		private IGeoProcessorNode CreateNode(string sType)
 		{
 			IGeoProcessorNode.eGeoProcessorTypes eType;
@@ -171,6 +290,8 @@ namespace LORVETEC.Graphics.GeomEngine
 					return new cGpcLink(this);
 				case IGeoProcessorNode.eGeoProcessorTypes.Output:
 					return new cGpcOutputData(this);
+				case IGeoProcessorNode.eGeoProcessorTypes.Program:
+					return new cGpcProgramNode(this);
 			}
 			return null;
 		}
