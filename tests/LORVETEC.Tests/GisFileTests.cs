@@ -454,6 +454,75 @@ namespace LORVETEC.Tests
 			oFile.Close();
 		}
 
+		/// <summary>The 8 triangles of a 20 x 20 terrain at heights z = 600 + 0.3 x + 0.4 y, each a closed ring.</summary>
+		private static tPoint3D[][] Terrain()
+		{
+			Func<double, double, tPoint3D> p = (x, y) => new tPoint3D(x, y, 600 + 0.3 * x + 0.4 * y);
+			List<tPoint3D[]> oTriangles = new List<tPoint3D[]>();
+			for (int x = 0; x < 20; x += 10)
+				for (int y = 0; y < 20; y += 10)
+				{
+					oTriangles.Add(new[] { p(x, y), p(x + 10, y), p(x + 10, y + 10), p(x, y) });
+					oTriangles.Add(new[] { p(x, y), p(x + 10, y + 10), p(x, y + 10), p(x, y) });
+				}
+			return oTriangles.ToArray();
+		}
+
+		/// <summary>The source reopened: its element count, total area and height at (12, 18).</summary>
+		private static string Reopened(string sPath)
+		{
+			cGisFile oFile = new cGisFile();
+			Assert.True(oFile.Open(sPath, true, false));
+			cFeatureCursor fc = oFile.FeatureCursor;
+			double z;
+			oFile.SearchMdtZ(12, 18, out z);
+			string s = fc.NumElements + " " + Enumerable.Range(0, fc.NumElements).Sum(i => Math.Abs(fc.GetElement(i, true).GetArea())) + " " + Math.Round(z, 3);
+			oFile.Close();
+			return s;
+		}
+
+		[Fact]
+		public void Mdt_AnAppendTheWriterRefuses_LeavesTheFileAsItWas()
+		{
+			string sMdt = Path.Combine(m_sDir, "terreno.mdt");
+			cGisFile oFile = new cGisFile();
+			Assert.True(oFile.Create(sMdt, new IMemRecordset(new cElements(), false, null), null));
+			foreach (tPoint3D[] t in Terrain())
+				oFile.AppendElement(oFile.MakePolygon(t), false);
+			tPoint3D[] pSquare = Terrain()[0].Take(3).Concat(new[] { new tPoint3D(0, 10, 604), new tPoint3D(0, 0, 600) }).ToArray();
+			Assert.Throws<Exception>(() => oFile.AppendElement(oFile.MakePolygon(pSquare), true));
+			Assert.Equal(8, oFile.FeatureCursor.NumElements);
+			Assert.True(oFile.Save());
+			oFile.Close();
+			Assert.Equal("8 400 610.8", Reopened(sMdt));
+		}
+
+		[Fact]
+		public void DigiAndMdt_ElementsOfSeveralParts_ReadBackEveryPart()
+		{
+			// DIGI writes one record a part: the terrain's last two triangles as one element, and a square with a hole.
+			string sMdt = Path.Combine(m_sDir, "terreno.mdt"), sBin = Path.Combine(m_sDir, "parcela.bin");
+			cGisFile oFile = new cGisFile();
+			Assert.True(oFile.Create(sMdt, new IMemRecordset(new cElements(), false, null), null));
+			tPoint3D[][] pTerrain = Terrain();
+			for (int i = 0; i < 6; i++)
+				oFile.AppendElement(oFile.MakePolygon(pTerrain[i]), false);
+			cElement oTwo = oFile.MakePolygon(pTerrain[6]);
+			oTwo.Geometry.Add(pTerrain[7], true);
+			oFile.AppendElement(oTwo, false);
+			Assert.True(oFile.Save());
+			oFile.Close();
+			Assert.Equal("8 400 610.8", Reopened(sMdt));
+
+			Assert.True(oFile.Create(sBin, new IMemRecordset(new cElements(), false, null), null));
+			cElement oHoled = oFile.MakePolygon(Square(0, 0, 10));
+			oHoled.Geometry.Add(Pts(4, 4, 6, 4, 6, 6, 4, 6, 4, 4), true);
+			oFile.AppendElement(oHoled, false);
+			Assert.True(oFile.Save());
+			oFile.Close();
+			Assert.StartsWith("2 104 ", Reopened(sBin));
+		}
+
 		#endregion
 
 		#region Plug-in sources

@@ -902,7 +902,9 @@ namespace LORVETEC.Graphics.GeomEngine
 	
 			if (bFlushToDisk)
 			{
-				this.MyFlushAppendElement(index, oElement, false);
+				// A write the source refuses takes its slot back, so the cursor keeps one slot a record.
+				try { this.MyFlushAppendElement(index, oElement, false); }
+				catch { m_oFeatureCursor.m_oElements.RemoveAt(index); throw; }
 				oElement.State |= eGeometryStates.GEOMSTATE_UPDATED;
 				State |= eGeometryStates.GEOMSTATE_MODIFIED;
 			}
@@ -1698,11 +1700,15 @@ namespace LORVETEC.Graphics.GeomEngine
 			cQuadRoot oQuadRoot = bThereisDeleted ? m_oFeatureCursor.QuadTree.Clone() : m_oFeatureCursor.QuadTree;
 			try
 			{
-				FileStream oStream = new FileStream(sIxFileName, FileMode.Create, FileAccess.ReadWrite);
-				BinaryWriter oWriter = new BinaryWriter(oStream);
 				int[] pOldMapping = null;
 				if (!m_oRecordset.LoadFposArray(ref pOldMapping, true))
 					throw new Exception(String.Format("Error de carga de índices Fpos de Elementos de '{0}'", m_sSourceName));
+				// A source that wrote more records than the cursor has elements (DIGI writes one record
+				// a part) gets no index, so that it is read whole when it is opened again.
+				if (pOldMapping.GetLength(0) != m_oFeatureCursor.NumElements)
+					return false;
+				FileStream oStream = new FileStream(sIxFileName, FileMode.Create, FileAccess.ReadWrite);
+				BinaryWriter oWriter = new BinaryWriter(oStream);
 
 				int[] pIdFtElements = null;
 				if(m_oFeatureCursor.m_oIdFtElements != null)
