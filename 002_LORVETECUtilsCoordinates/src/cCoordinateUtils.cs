@@ -489,8 +489,8 @@ namespace LORVETEC.Utils.Coordinates
                 // N_LAT 3600 and LAT_INC 300 give 1 + 12 = 13 rows.
                 RecI[j] = (int)(1.0 + (Math.Round((sub_1[j].N_LAT - sub_1[j].S_LAT) / sub_1[j].LAT_INC)));
                 RecJ[j] = (int)(1.0 + (Math.Round((sub_1[j].W_LONG - sub_1[j].E_LONG) / sub_1[j].LONG_INC)));
-                mm[j] = 1 + Fix((latED50 - sub_1[j].S_LAT) / sub_1[j].LAT_INC);
-                num_sube[j] = 1 + Fix((lonED50 - sub_1[j].E_LONG) / sub_1[j].LONG_INC);
+                mm[j] = 1 + (int)Math.Floor((latED50 - sub_1[j].S_LAT) / sub_1[j].LAT_INC);
+                num_sube[j] = 1 + (int)Math.Floor((lonED50 - sub_1[j].E_LONG) / sub_1[j].LONG_INC);
                 // A subgrid qualifies only if the point's cell, with its neighbour row and column,
                 // lies inside it. Among those, the one with the smallest LAT_INC (the finest)
                 // wins. Every header is still read, because the next one starts after this

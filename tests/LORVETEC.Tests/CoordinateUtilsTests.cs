@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using LORVETEC.Utils.Coordinates;
 using Xunit;
@@ -134,10 +135,20 @@ namespace LORVETEC.Tests
 		[Fact]
 		public void ShiftsThroughTheGridWhenItCanBeRead()
 		{
+			// Less than a cell south (3.5 W 39.95 N) or east (2.95 W 40.5 N) of the grid: the formula, as with no grid.
+			double[][] pOutside = { new[] { -12600.0, 143820.0 }, new[] { -10620.0, 145800.0 } };
+			double[][] pFormula = pOutside.Select(p => { double x = 0, y = 0; cCoordinateUtils.ED50ToETRS89(p[0], p[1], ref x, ref y); return new[] { x, y }; }).ToArray();
 			string sGrid = GridPath;
 			WriteGrid(sGrid);
 			try
 			{
+				for (int i = 0; i < pOutside.Length; i++)
+				{
+					double x = 0, y = 0;
+					cCoordinateUtils.ED50ToETRS89(pOutside[i][0], pOutside[i][1], ref x, ref y);
+					Assert.Equal(pFormula[i], new[] { x, y });
+				}
+
 				double dLonEd50 = -13320.0, dLatEd50 = 145440.0; // -3.7, 40.4 degrees
 				double dLon = 0, dLat = 0;
 				cCoordinateUtils.ED50ToETRS89(dLonEd50, dLatEd50, ref dLon, ref dLat);

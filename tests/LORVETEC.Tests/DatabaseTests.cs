@@ -234,6 +234,10 @@ namespace LORVETEC.Tests
 				for (int i = 0; i < 2; i++)
 					AssertSame(pElements[i], Read(oDbms, i));
 			}
+			// Made again under another case, the layer is the one there is: it is not registered twice.
+			using (cShpFileIO oSeed = Seed(eShapeFileType.PolygonZ))
+			using (cDbmsFileIO oDbms = new cDbmsFileIO())
+				Assert.True(oDbms.Create(cDbmsFileIO.GetFeatureConnectionName("srv", "car", "usuario", "clave", "car.Parcelas"), oSeed, null));
 			Assert.Equal(new[] { "car.parcelas" }, cDbmsFileIO.AvailableFeatures("srv", "car", "usuario", "clave"));
 		}
 

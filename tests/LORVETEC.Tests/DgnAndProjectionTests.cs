@@ -313,6 +313,22 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
+		public void DgnV8_ElementsMadeByGisFileWithoutProperties_AndA2DDesignGivesNoZ()
+		{
+			string sPath = PathOf("plano.dgnv8");
+			cGisFile oFile = Create(sPath, null, null);
+			oFile.AppendElement(oFile.MakePoint(new tPoint3D(1, 2, 7)), true);
+			oFile.AppendElement(oFile.MakeLine(new tPoint3D(0, 0, 7), new tPoint3D(5, 5, 7)), true);
+			oFile.Close();
+
+			oFile = Open(Path.ChangeExtension(sPath, ".dgn"));
+			cElements oRead = oFile.ToElements();
+			Assert.Equal(new[] { new tPoint3D(1, 2, 0), new tPoint3D(0, 0, 0), new tPoint3D(5, 5, 0) }, oRead.Cast<cElement>().SelectMany(o => o.Geometry.pPoints));
+			Assert.Equal(0, oFile.pBounds.zHigh);
+			oFile.Close();
+		}
+
+		[Fact]
 		public void DgnV8_FieldsByPosition_AndAppendReturnsTheNewIndex()
 		{
 			string sPath = PathOf("v8.dgnv8");

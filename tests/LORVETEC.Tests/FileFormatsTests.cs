@@ -303,8 +303,8 @@ namespace LORVETEC.Tests
 				oLonger.SetProperty("layer", "Nueva");
 				oFile.UpdateElement(iSeed + 2, oLonger, false);
 				Assert.True(oFile.DeleteElement(iSeed + 1, false));
-				// An element with the fields' default values goes to layer "0".
-				cElement oAdded = Element(eGeometryTypes.Point, 0, oFile.GetTableDef().ToProperties(), Pts(0, 7, 7));
+				// A text made with the fields' default values goes to layer "0", as a TEXT in code page 1252.
+				cElement oAdded = oFile.MakeText("Peñalara", new tPoint3D(7, 7, 0), 30, 2.5, 7);
 				oFile.AppendElement(oAdded, false);
 				Assert.True(oFile.Save());
 				oFile.Close();
@@ -317,7 +317,7 @@ namespace LORVETEC.Tests
 				for (int i = 3; i < pElements.Length; i++)
 					AssertGeometry(pElements[i], pRead[iSeed + i - 1]);
 				AssertGeometry(oAdded, pRead[iSeed + pElements.Length - 1]);
-				AssertProperties(pRead[iSeed + pElements.Length - 1], "layer", "0");
+				AssertProperties(pRead[iSeed + pElements.Length - 1], "layer", "0", "text", "Peñalara", "height", 2.5, "rotation", 30.0);
 			}
 		}
 
@@ -589,7 +589,7 @@ namespace LORVETEC.Tests
 		public void Kml_FromOtherWriters_SpaceSeparatedAnd2DTuplesAndNoSchema()
 		{
 			string sPath = PathOf("otro.kml");
-			File.WriteAllText(sPath, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><kml xmlns=\"http://www.opengis.net/kml/2.2\"><Document>" +
+			File.WriteAllText(sPath, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><kml xmlns:gx=\"http://www.google.com/kml/ext/2.2\" xmlns=\"http://www.opengis.net/kml/2.2\"><Document>" +
 				"<Placemark><name>ruta</name><LineString><coordinates>1,2 3,4\n5,6</coordinates></LineString></Placemark>" +
 				"<Placemark><name>zona</name><Polygon><outerBoundaryIs><LinearRing><coordinates>0,0,1 10,0,1 10,10,1 0,10,1 0,0,1</coordinates></LinearRing></outerBoundaryIs>" +
 				"<innerBoundaryIs><LinearRing><coordinates>2,2 2,4 4,4 4,2 2,2</coordinates></LinearRing></innerBoundaryIs></Polygon></Placemark>" +
@@ -602,6 +602,35 @@ namespace LORVETEC.Tests
 			AssertGeometry(Element(eGeometryTypes.Line, 0, null, Pts(0, 1, 2, 3, 4, 5, 6)), pRead[0]);
 			AssertGeometry(Element(eGeometryTypes.Polygon, 0, null, Pts(1, 0, 0, 0, 10, 10, 10, 10, 0, 0, 0), Pts(0, 2, 2, 4, 2, 4, 4, 2, 4, 2, 2)), pRead[1]);
 			AssertProperties(pRead[1], "name", "zona", "mslink", 1);
+		}
+
+		#endregion
+
+		#region Names without a folder
+
+		[Fact]
+		public void BareNames_AreMadeAndReadInTheCurrentFolder_WithTheirSidecars()
+		{
+			string sCurrent = Directory.GetCurrentDirectory();
+			Directory.SetCurrentDirectory(m_sFolder);
+			try
+			{
+				cGisFile oFile = new cGisFile();
+				Assert.True(oFile.Create("parcelas.shp", eShapeFileType.Polygon, null, null));
+				oFile.Close();
+				Assert.True(oFile.Create("red.dvs", eShapeFileType.PolyLine, null, null));
+				oFile.AppendElement(oFile.MakeLine(new tPoint3D(0, 0, 0), new tPoint3D(5, 5, 0)), true);
+				oFile.Close();
+				Assert.Single(ReadAll("red.dvs"));
+				// Without a seed, as the other formats; the origin beside it is read too.
+				Assert.True(oFile.Create("puntos.xyz", (IGisRecordset)null, null));
+				oFile.AppendElement(oFile.MakePoint(new tPoint3D(1, 2, 3)), true);
+				oFile.Close();
+				File.WriteAllText("puntos.xyzorg", "100\n200\n0\n1\n");
+				AssertGeometry(Element(eGeometryTypes.Point, 0, null, new[] { new tPoint3D(101, 202, 3) }), ReadAll("puntos.xyz")[0]);
+				Assert.Equal(new[] { "parcelas.shp", "puntos.xyz", "puntos.xyzorg", "red.dvs", "redln.shp", "redtx.shp" }, Directory.GetFiles(m_sFolder).Select(Path.GetFileName).Where(s => !s.EndsWith(".dbf") && !s.EndsWith(".shx")).OrderBy(s => s, StringComparer.Ordinal));
+			}
+			finally { Directory.SetCurrentDirectory(sCurrent); }
 		}
 
 		#endregion

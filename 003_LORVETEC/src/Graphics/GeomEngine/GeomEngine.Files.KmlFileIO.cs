@@ -230,10 +230,9 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 		// could contain an unknown number of attribute fields.
 
 		XmlNamespaceManager oXmlNamespaceMgr = new XmlNamespaceManager(oKmlDocument.NameTable);
-		// The namespace is taken from the first attribute of the root element, so the default
-		// namespace declaration must come first on the root; every XPath query below uses the
-		// "kml" prefix bound here.
-		oXmlNamespaceMgr.AddNamespace("kml", oKmlDocument.DocumentElement.Attributes[0].Value);
+		// The namespace is the root element's own; every XPath query below uses the "kml" prefix
+		// bound here.
+		oXmlNamespaceMgr.AddNamespace("kml", oKmlDocument.DocumentElement.NamespaceURI);
 
 		XPathNavigator oXPathNavigator = oKmlDocument.CreateNavigator();
 		XPathNodeIterator oKmlSchemaNodes = oXPathNavigator.Select("//kml:Schema", oXmlNamespaceMgr);

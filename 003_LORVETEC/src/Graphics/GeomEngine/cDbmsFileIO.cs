@@ -52,7 +52,7 @@ namespace LORVETEC.Graphics.GeomEngine
             string sDbmsFeature = string.Empty;
             GetDatabaseName(sSourceName, ref sDbmsConnection, ref sDbmsDatabase, ref sDbmsFeature);
             InitSdeLayersInfo(sDbmsConnection);
-            if (ms_oSdeLayers[sDbmsFeature] == null)
+            if (ms_oSdeLayers[sDbmsFeature.ToLower()] == null)
             {
                 IDbConnection pDbConnection = AdoHelper.OpenConnection(sDbmsConnection);
                 PrepareFeatureDef(pDbConnection, sDbmsFeature, oSeedRecordset);

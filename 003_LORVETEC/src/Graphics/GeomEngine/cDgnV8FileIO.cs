@@ -542,6 +542,10 @@ namespace LORVETEC.Graphics.GeomEngine
 								oElement.Geometry.pPoints[i].y = IGisRecordset.BUFFER_POINTS[j++];
 								oElement.Geometry.pPoints[i].z = IGisRecordset.BUFFER_POINTS[j++];
 							}
+							// A 2D design has no z, as its extent says.
+							if (DGNV8GetDimension(this.m_oFstream) != 3)
+								for (i = 0; i < iNumPoints; i++)
+									oElement.Geometry.pPoints[i].z = 0;
 
 							if(oElement.Type == eGeometryTypes.Polygon)
 							{
@@ -885,11 +889,11 @@ namespace LORVETEC.Graphics.GeomEngine
 			iProp = cProperty.IndexOfProperty("weight",oUseProperties);
 			pAttribs.weight = (iProp != -1?Convert.ToInt32(oUseProperties[iProp].Value):0);			
 			iProp = cProperty.IndexOfProperty("text",oUseProperties);
-			pAttribs.text = (iProp != -1?(oUseProperties[iProp].Value).ToString().Trim():string.Empty);	
+			pAttribs.text = (iProp != -1 && oUseProperties[iProp].Value != null?(oUseProperties[iProp].Value).ToString().Trim():string.Empty);	
 			iProp = cProperty.IndexOfProperty("height",oUseProperties);
 			pAttribs.height = (iProp != -1?Convert.ToDouble(oUseProperties[iProp].Value):10.0);			
 			iProp = cProperty.IndexOfProperty("font",oUseProperties);
-			pAttribs.font = (iProp != -1?(oUseProperties[iProp].Value).ToString():"Arial");					
+			pAttribs.font = (iProp != -1 && oUseProperties[iProp].Value != null?(oUseProperties[iProp].Value).ToString():"Arial");					
 			iProp = cProperty.IndexOfProperty("rotation",oUseProperties);
 			// Rotation is stored in degrees in the properties and sent to the native side in
 			// radians, so 90 becomes about 1.5708. The read path converts it back.
@@ -899,7 +903,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			iProp = cProperty.IndexOfProperty("rgbcolor",oUseProperties);
 			pAttribs.rgbcolor = (iProp != -1?Convert.ToInt32(oUseProperties[iProp].Value):0);			
 			iProp = cProperty.IndexOfProperty("symbol",oUseProperties);
-			pAttribs.symbol = (iProp != -1? (oUseProperties[iProp].Value).ToString():string.Empty);			
+			pAttribs.symbol = (iProp != -1 && oUseProperties[iProp].Value != null? (oUseProperties[iProp].Value).ToString():string.Empty);			
 			iProp = cProperty.IndexOfProperty("xscale",oUseProperties);
 			pAttribs.xscale = (iProp != -1?Convert.ToDouble(oUseProperties[iProp].Value):1.0);			
 			iProp = cProperty.IndexOfProperty("yscale",oUseProperties);
@@ -910,7 +914,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			pAttribs.endAngle = 2.0 * System.Math.PI;
 			pAttribs.attributesSize = 0;
 			iProp = cProperty.IndexOfProperty("attributes",oUseProperties);
-			if (iProp != -1) 
+			if (iProp != -1 && oUseProperties[iProp].Value != null) 
 			{
 				int[] pAttributesArray = (int[]) oUseProperties[iProp].Value;					
 				// The array is always created here with the fixed length 256 that the marshaller

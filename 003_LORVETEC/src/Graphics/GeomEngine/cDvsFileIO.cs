@@ -50,7 +50,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			m_pShpFiles = new cShpFileIO[4];
 			// The suffix is appended straight to the base name. For example, maps\roads.dvs gives
 			// maps\roadspt.shp and maps\roadsln.shp.
-			String sFullName = Path.GetDirectoryName(sSourceName) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(sSourceName);
+			String sFullName = Path.Combine(Path.GetDirectoryName(sSourceName), Path.GetFileNameWithoutExtension(sSourceName));
 			for (int i = 0, kindCount = m_pShpFiles.GetLength(0); i < kindCount; i++) {
 				if (File.Exists(sFullName + m_pShpSuffixes[i] + ".shp")) {
 					int iShape, shapeCount;
@@ -96,7 +96,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			m_pShpFiles = new cShpFileIO[4];
 			bool bHas3D = IGisRecordset.Is3D(eShapeType);
 			eShapeFileType eShapeTextType = bHas3D ? eShapeFileType.PointZ : eShapeFileType.Point;
-			string sFullName = Path.GetDirectoryName(sSourceName) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(sSourceName);
+			string sFullName = Path.Combine(Path.GetDirectoryName(sSourceName), Path.GetFileNameWithoutExtension(sSourceName));
 			// Each single kind gets its own file plus a text file. The text file is a 3D point
 			// file when the requested type is 3D.
 			if (IGisRecordset.IsPointType(eShapeType)) {
@@ -326,7 +326,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			int iFile = this.GetFileIndex(oElement);
 			cShpFileIO oFile = m_pShpFiles[iFile];
 			if (oFile == null) {
-				string sFullName = Path.GetDirectoryName(m_sFileName) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(m_sFileName);
+				string sFullName = Path.Combine(Path.GetDirectoryName(m_sFileName), Path.GetFileNameWithoutExtension(m_sFileName));
 				// The kind file is created on first append. If creation fails, -1 is returned.
 				oFile = m_pShpFiles[iFile] = this.CreateFile(sFullName + m_pShpSuffixes[iFile] + ".shp", oElement);
 			}

@@ -116,7 +116,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			public static string GetEntityDxfNameType(cElement oElement)
 			{
-				if ((oElement.State & eGeometryStates.Labeled) != 0)  return "TEXT";
+				if ((oElement.State & (eGeometryStates.Labeled | eGeometryStates.Text)) != 0)  return "TEXT";
 				if ((oElement.State & eGeometryStates.Pointed) != 0) return "TEXT";
 				if ((oElement.State & eGeometryStates.Arced) != 0) return "ARC";
 				if ((oElement.State & eGeometryStates.Circled) != 0) return "CIRCLE";
@@ -289,7 +289,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			{
 				m_oFstream = new FileStream(sSourceName, FileMode.Open, bReadOnly ? FileAccess.Read : FileAccess.ReadWrite);
 				m_oFreader = new BinaryReader(m_oFstream, Encoding.ASCII);
-				if (!bReadOnly) m_oFwriter = new BinaryWriter(m_oFstream, Encoding.ASCII);
+				if (!bReadOnly) m_oFwriter = new BinaryWriter(m_oFstream, Encoding.GetEncoding(1252));
 				m_sFileName = sSourceName;
 
 				// Count all of the records and the extent
@@ -1198,7 +1198,7 @@ namespace LORVETEC.Graphics.GeomEngine
 					iIndex = oElement.IndexOfProperty("yscale");
 					if (iIndex != -1 && ClassHelper.ToInt32(pProps[iIndex].Value) <= 0) pProps[iIndex].Value = 1.0;
 				}
-				if ((oElement.State & eGeometryStates.Labeled) != 0)
+				if ((oElement.State & (eGeometryStates.Labeled | eGeometryStates.Text)) != 0)
 				{
 					iIndex = oElement.IndexOfProperty("justification");
 					if (iIndex != -1 && ClassHelper.ToInt32(pProps[iIndex].Value) <= 0) pProps[iIndex].Value = 7;
@@ -1409,7 +1409,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				}
 
 				// Deltas
-				if ((oElement.State & eGeometryStates.Labeled) != 0)
+				if ((oElement.State & (eGeometryStates.Labeled | eGeometryStates.Text)) != 0)
 				{
 					i = cProperty.IndexOfProperty("text", oUseProperties);
 					string sText = i != -1 ? oUseProperties[i].Value.ToString() : "<- ??? ->";

@@ -278,7 +278,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			if (IGisRecordset.IsKindOfSourceFile(eSourceType))
 			{
 				String sDir = Path.GetDirectoryName(sSourceName);
-				if (!Directory.Exists(sDir))
+				if (sDir.Length > 0 && !Directory.Exists(sDir))
 					Directory.CreateDirectory(sDir);
 			}
 

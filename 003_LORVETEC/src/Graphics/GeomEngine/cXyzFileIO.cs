@@ -283,8 +283,8 @@ namespace LORVETEC.Graphics.GeomEngine
 				throw new Exception( "Ya existe un fichero XYZ abierto. Ciérrelo antes de abrir otro." );
 
 			//	Abrir el fichero org
-			string sOrgName = System.IO.Path.GetDirectoryName(sSourceName) + System.IO.Path.DirectorySeparatorChar +
-				System.IO.Path.GetFileNameWithoutExtension(sSourceName) + ".xyzorg";
+			string sOrgName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(sSourceName),
+				System.IO.Path.GetFileNameWithoutExtension(sSourceName) + ".xyzorg");
 			// The origin and divisor must be loaded before the vertices, because
 			// ReadVerticesFromFile applies them while parsing.
 			if( System.IO.File.Exists(sOrgName) )
@@ -335,14 +335,14 @@ namespace LORVETEC.Graphics.GeomEngine
 		public override bool Create( string sSourceName, IGisRecordset oSeedRecordset, Hashtable oUserParameters )
 		{
 			// An empty file cannot reveal its layout. The id column is therefore decided from the
-			// seed's fields after opening. oSeedRecordset must not be null.
+			// seed's fields after opening; without a seed there is none.
 			SaveVerticesToFile( sSourceName, new System.Collections.ArrayList() );
 
 			//	>> 05-10-2012
 			if( Open( sSourceName, false ) )
 			{
 				m_bHasGIDs = false;
-				foreach( cFieldDef oField in oSeedRecordset.GetTableDef() )
+				foreach( cFieldDef oField in (oSeedRecordset != null ? oSeedRecordset.GetTableDef() : new cFieldsDef()) )
 				{
 					if( oField.IsNormalType() && String.Compare(oField.Name, "Feature", true)!=0 && String.Compare(oField.Name, "mslink", true)!=0 )
 					{
