@@ -243,7 +243,7 @@ namespace LORVETEC.Tests
 		/// <summary>
 		/// Programs 9 and 2 (tipo 1 and 3; tipo 2) from the input into a groupper, then a junction into the
 		/// outputs "Tipo 1" (a parameter) and "Resto"; program 7, first in the file, works on "Tipo 1" and
-		/// a cloner junction keeps its results in "Copia".
+		/// gives its results straight to "Copia".
 		/// </summary>
 		private static string Diagram(string sRightLinks)
 		{
@@ -256,12 +256,10 @@ namespace LORVETEC.Tests
 				+ "<GpcNode Type='Junction' id='4' Rect='200;30;40;40' LeftLink='12' RightLinks='" + sRightLinks + "' Filters_4='tipo = 1;[resto];'/>"
 				+ "<GpcNode Type='Output' id='5' Rect='300;0;60;40' LeftLink='13' Description='Tipo 1' WorkAsParameter='True'/>"
 				+ "<GpcNode Type='Output' id='6' Rect='300;80;60;40' LeftLink='14' Description='Resto'/>"
-				+ "<GpcNode Type='Junction' id='15' Rect='100;200;40;40' LeftLink='16' RightLinks='17;' Filters_15='[clonar];'/>"
-				+ "<GpcNode Type='Output' id='8' Rect='200;200;60;40' LeftLink='17' Description='Copia'/>"
+				+ "<GpcNode Type='Output' id='8' Rect='100;200;60;40' LeftLink='16' Description='Copia'/>"
 				+ "<GpcNode Type='Link' id='10' From='40;20' To='100;50'/><GpcNode Type='Link' id='11' From='40;80' To='100;50'/>"
 				+ "<GpcNode Type='Link' id='12' From='140;50' To='200;50'/><GpcNode Type='Link' id='13' From='240;50' To='300;20'/>"
-				+ "<GpcNode Type='Link' id='14' From='240;50' To='300;100'/><GpcNode Type='Link' id='16' From='40;220' To='100;220'/>"
-				+ "<GpcNode Type='Link' id='17' From='140;220' To='200;220'/></GeoProcessor>";
+				+ "<GpcNode Type='Link' id='14' From='240;50' To='300;100'/><GpcNode Type='Link' id='16' From='40;220' To='100;220'/></GeoProcessor>";
 		}
 
 		private static cGeoProcessorCtrl Load(string sXml)
@@ -312,16 +310,20 @@ namespace LORVETEC.Tests
 				Assert.Equal(ResourceHelper.GetString("GeoProcessing.PromptFinalFinished"), oDlg.Message);
 				Assert.Equal(100, oDlg.PercentDone);
 			}
-			// Program 7 waited for "Tipo 1"; every program was finalized.
+			// Program 7 waited for "Tipo 1"; the programs keep their buffers, and so the outputs' results, until the next run.
 			Assert.Equal(new[] { "e0", "e2", "e3", "e4", "e1", "e5", "e0", "e3" }, oCtrl.Messages.Cast<string>().Select(s => s.Substring(s.IndexOf("nombre=") + 7).Trim()));
 			Assert.Equal(new[] { 0, 0, 16, 33, 50, 66 }, p1.Progress);
-			Assert.True(p1.Finalized);
+			Assert.False(p1.Finalized);
 
-			// Saved and read back, the diagram keeps its programs and their parameters.
+			// Saved and read back, the diagram keeps its programs and their parameters; the same in file mode.
 			StringWriter oText = new StringWriter();
 			using (XmlTextWriter oWriter = new XmlTextWriter(oText))
 				oCtrl.Serialize(oWriter);
-			Assert.Equal(sExpected, Outputs(Load(oText.ToString()).DoProcess(new[] { new cGpcResult(oInput, sFolder, "salida", null) }, false, false, null)));
+			cGeoProcessorCtrl oCtrl2 = Load(oText.ToString());
+			Assert.Equal(sExpected, Outputs(oCtrl2.DoProcess(new[] { new cGpcResult(oInput, sFolder, "salida", null) }, true, false, null)));
+			oCtrl2.Dispose();
+			oCtrl.DoProcess(new[] { new cGpcResult(oInput, sFolder, "salida", null) }, false, false, null);
+			Assert.True(p1.Finalized);
 
 			// A junction that lost a branch is refused with the messages of its nodes.
 			Exception e = Assert.Throws<Exception>(() => Load(Diagram("13;")).DoProcess(new[] { new cGpcResult(oInput, (cGpcResult)null) }, false, false, null));

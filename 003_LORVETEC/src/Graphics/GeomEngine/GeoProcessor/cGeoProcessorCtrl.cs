@@ -41,6 +41,8 @@ namespace LORVETEC.Graphics.GeomEngine
 		private bool m_bMakeCopy;
 		private cGpcProgressDlg m_oProgressDlg;
 		private ArrayList m_oWaitingPrograms = new ArrayList();
+		/// <summary>Si los programas guardan aún los buffers de la última ejecución.</summary>
+		private bool m_bProgramsToFinalize;
 
 		public cGeoProcessorCtrl()
 		{
@@ -125,6 +127,7 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// </summary>
 		public void Serialize(XmlTextReader oXreader)
 		{
+			FinalizePrograms();
 			for (int i = m_oProcessorNodes.Count - 1; i >= 0; i--)
 			{
 				IGeoProcessorNode oNode = (IGeoProcessorNode)m_oProcessorNodes[i];
@@ -169,10 +172,9 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// los toma, y los resultados siguen las uniones por las bifurcaciones (una rama por filtro) y los
 		/// agrupadores (cuando les han llegado todas sus entradas) hasta los nodos de salida. Un programa
 		/// que toma como parámetro un nodo de salida espera a que éste tenga sus resultados. Devuelve
-		/// m_oExecutingPrms, los resultados de cada nodo de salida. Los que salen de una bifurcación valen
-		/// hasta que se libera el diagrama o se lee otro; los que salen directamente de un programa se
-		/// liberan con sus buffers al acabar (MyFinalize). Un diagrama que no es válido se rechaza con los
-		/// mensajes de Validate de sus nodos.
+		/// m_oExecutingPrms, los resultados de cada nodo de salida, que valen hasta que el diagrama se
+		/// ejecuta de nuevo, lee otro o se libera: entonces los programas liberan sus buffers (MyFinalize).
+		/// Un diagrama que no es válido se rechaza con los mensajes de Validate de sus nodos.
 		/// </summary>
 		public Hashtable DoProcess(cGpcResult[] pGpcResults, bool bBufferToFile, bool bMakeCopy, cGpcProgressDlg oProgressDlg)
 		{
@@ -188,11 +190,13 @@ namespace LORVETEC.Graphics.GeomEngine
 			m_bBufferToFile = bBufferToFile;
 			m_bMakeCopy = bMakeCopy;
 			m_oProgressDlg = oProgressDlg;
+			FinalizePrograms();
 			m_oExecutingPrms.Clear();
 			m_oWaitingPrograms.Clear();
 			IGeoProcessorNode[] pNodes = (IGeoProcessorNode[])m_oProcessorNodes.ToArray(typeof(IGeoProcessorNode));
 			foreach (IGeoProcessorNode oNode in pNodes)
 				oNode.NotifyInitiatingProcess();
+			m_bProgramsToFinalize = true;
 			try
 			{
 				foreach (IGeoProcessorNode oNode in pNodes)
@@ -210,15 +214,25 @@ namespace LORVETEC.Graphics.GeomEngine
 			finally
 			{
 				foreach (IGeoProcessorNode oNode in pNodes)
-				{
-					if (oNode is cGpcProgramNode)
-						((cGpcProgramNode)oNode).Program.MyFinalize();
 					oNode.NotifyFinalizingProcess();
-				}
 				m_oWaitingPrograms.Clear();
 				m_oProgressDlg = null;
 			}
 			return m_oExecutingPrms;
+		}
+
+		/// <summary>Los programas liberan los buffers de la última ejecución, y con ellos sus resultados.</summary>
+		private void FinalizePrograms()
+		{
+			if (m_bProgramsToFinalize)
+			{
+				foreach (IGeoProcessorNode oNode in m_oProcessorNodes)
+				{
+					if (oNode is cGpcProgramNode)
+						((cGpcProgramNode)oNode).Program.MyFinalize();
+				}
+			}
+			m_bProgramsToFinalize = false;
 		}
 
 		/// <summary>Entrega los resultados al nodo, que los procesa y los pasa a los siguientes.</summary>
@@ -341,6 +355,7 @@ namespace LORVETEC.Graphics.GeomEngine
 		{
 			if (disposing)
 			{
+				FinalizePrograms();
 				foreach (IGeoProcessorNode oNode in m_oProcessorNodes)
 					oNode.Dispose();
 				m_oProcessorNodes.Clear();
