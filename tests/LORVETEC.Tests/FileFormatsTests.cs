@@ -628,7 +628,16 @@ namespace LORVETEC.Tests
 				oFile.Close();
 				File.WriteAllText("puntos.xyzorg", "100\n200\n0\n1\n");
 				AssertGeometry(Element(eGeometryTypes.Point, 0, null, new[] { new tPoint3D(101, 202, 3) }), ReadAll("puntos.xyz")[0]);
-				Assert.Equal(new[] { "parcelas.shp", "puntos.xyz", "puntos.xyzorg", "red.dvs", "redln.shp", "redtx.shp" }, Directory.GetFiles(m_sFolder).Select(Path.GetFileName).Where(s => !s.EndsWith(".dbf") && !s.EndsWith(".shx")).OrderBy(s => s, StringComparer.Ordinal));
+				// DIGI takes its symbols and its palette from beside it.
+				File.WriteAllText("lineas.tab", "210 1 2 0 3 0 0\n");
+				File.WriteAllText("lineas.pal", "0 0 0\n10 10 10\n200 100 50\n");
+				Assert.True(oFile.Create("lineas.bin", eShapeFileType.PolyLine, null, null));
+				cElement oLine = oFile.MakeLine(new tPoint3D(0, 0, 0), new tPoint3D(5, 5, 0));
+				oLine.SetProperty("feature", 210);
+				oFile.AppendElement(oLine, true);
+				oFile.Close();
+				AssertProperties(ReadAll("lineas.bin")[0], "color", 2, "weight", 3, "rgbcolor", ClassHelper.ToRGB(200, 100, 50));
+				Assert.Equal(new[] { "lineas.bin", "lineas.binorg", "lineas.pal", "lineas.tab", "parcelas.shp", "puntos.xyz", "puntos.xyzorg", "red.dvs", "redln.shp", "redtx.shp" }, Directory.GetFiles(m_sFolder).Select(Path.GetFileName).Where(s => !s.EndsWith(".dbf") && !s.EndsWith(".shx")).OrderBy(s => s, StringComparer.Ordinal));
 			}
 			finally { Directory.SetCurrentDirectory(sCurrent); }
 		}

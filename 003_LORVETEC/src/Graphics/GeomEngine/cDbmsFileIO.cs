@@ -181,9 +181,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				GetDatabaseName(sSourceName, ref sDbmsConnection, ref sDbmsDatabase, ref sDbmsFeature);
                 InitSdeLayersInfo(sDbmsConnection);
 
-                if (ms_oSdeLayers.ContainsKey(sDbmsFeature))
+                if (ms_oSdeLayers.ContainsKey(sDbmsFeature.ToLower()))
 				{
-                    cSdeLayer pSdeLayer = (cSdeLayer)ms_oSdeLayers[sDbmsFeature];
+                    cSdeLayer pSdeLayer = (cSdeLayer)ms_oSdeLayers[sDbmsFeature.ToLower()];
 					if( pSdeLayer.sr != null )
 						iSRS = pSdeLayer.sr.SystemSRS;
 				}

@@ -1053,9 +1053,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				// This tries <name>.pal, then digi.pal in the same directory. Each line is "R G B"
 				// separated by single spaces. At most 256 lines are read, and a malformed line
 				// throws.
-				orgFile = Path.GetDirectoryName( m_sFileName ) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension( m_sFileName ) + ".pal";
+				orgFile = Path.Combine( Path.GetDirectoryName( m_sFileName ), Path.GetFileNameWithoutExtension( m_sFileName ) + ".pal" );
 				if ( !File.Exists( orgFile ) )
-					orgFile = Path.GetDirectoryName( m_sFileName ) + Path.DirectorySeparatorChar + "digi.pal";
+					orgFile = Path.Combine( Path.GetDirectoryName( m_sFileName ), "digi.pal" );
 			}
 			else
 				orgFile = sRdrColorsFile;
@@ -1120,9 +1120,9 @@ namespace LORVETEC.Graphics.GeomEngine
 				// This tries <name>.tab, then digi.tab. Fields are separated by single spaces or
 				// quotes. Doubled separators give empty fields, the conversion fails and the line
 				// is dropped. For a duplicate code, the first entry wins.
-				orgFile = Path.GetDirectoryName( m_sFileName ) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension( m_sFileName ) + ".tab";
+				orgFile = Path.Combine( Path.GetDirectoryName( m_sFileName ), Path.GetFileNameWithoutExtension( m_sFileName ) + ".tab" );
 				if ( !File.Exists( orgFile ) )
-					orgFile = Path.GetDirectoryName( m_sFileName ) + Path.DirectorySeparatorChar + "digi.tab";
+					orgFile = Path.Combine( Path.GetDirectoryName( m_sFileName ), "digi.tab" );
 			}
 			else
 				orgFile = sRdrSymbolFile;
