@@ -74,14 +74,6 @@ namespace LORVETEC.Tests
 			return oElement;
 		}
 
-		private static void AssertSame(cElement oExpected, cElement oRead)
-		{
-			Assert.Equal(oExpected.Type, oRead.Type);
-			Assert.True(oExpected.Geometry.AreEquals(oRead.Geometry));
-			foreach (cProperty oProperty in oExpected.pProperties)
-				Assert.Equal(oProperty.Value, oRead.GetProperty(oProperty.Name).Value);
-		}
-
 		/// <summary>A geodatabase class "Parcelas" with the elements; returns its source name.</summary>
 		private string Geodatabase(string sName, params cElement[] pElements)
 		{

@@ -53,14 +53,6 @@ namespace LORVETEC.Tests
 			return oElement;
 		}
 
-		private static void AssertSame(cElement oExpected, cElement oRead)
-		{
-			Assert.Equal(oExpected.Type, oRead.Type);
-			Assert.True(oExpected.Geometry.AreEquals(oRead.Geometry));
-			foreach (cProperty oProperty in oExpected.pProperties)
-				Assert.Equal(oProperty.Value, oRead.GetProperty(oProperty.Name).Value);
-		}
-
 		#endregion
 
 		[Fact]
