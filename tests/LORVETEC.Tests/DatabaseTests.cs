@@ -234,6 +234,31 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
+		public void SdeLayer_LayersOfTwoCatalogsAreMadeAndReadWithTheirOwnMetadata()
+		{
+			SdeCatalog("srv", "obras");
+			SdeCatalog("srv", "riegos");
+			string[] pSources = { cDbmsFileIO.GetFeatureConnectionName("srv", "obras", "usuario", "clave", "obras.parcelas"),
+				cDbmsFileIO.GetFeatureConnectionName("srv", "riegos", "usuario", "clave", "riegos.balsas") };
+			cElement[] pElements = { Square(1, 500000), Square(2, 450000) };
+			for (int i = 0; i < 2; i++)
+				using (cShpFileIO oSeed = Seed(eShapeFileType.Polygon))
+				using (cDbmsFileIO oDbms = new cDbmsFileIO())
+				{
+					Assert.True(oDbms.Create(pSources[i], oSeed, null));
+					Assert.True(oDbms.AppendElement(pElements[i], null) > 0);
+				}
+			// A listing that fails drops the metadata read so far, as a new process starts without it.
+			Assert.ThrowsAny<Exception>(() => cDbmsFileIO.AvailableFeatures("srv", "nada", "usuario", "clave"));
+			for (int i = 0; i < 2; i++)
+				using (cDbmsFileIO oDbms = new cDbmsFileIO())
+				{
+					Assert.True(oDbms.Open(pSources[i], true));
+					AssertSame(pElements[i], Read(oDbms, 0));
+				}
+		}
+
+		[Fact]
 		public void VersionedTable_ChildEditedReadAndCombinedWithParent()
 		{
 			string sBase = Geodatabase("versiones", Square(1, 0), Square(2, 20));

@@ -17,6 +17,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
 		static Hashtable ms_oSdeLayers;		// of cSdeLayer; feature_name->cSdeLayer of all known feature classes
 		static cSdeSpatialReferences ms_oSdeSpatialIDs;
+		static string ms_sSdeConnection;	// connection the two tables above were read from
 		cSdeLayer		m_oSdeLayer;
 
 		#endregion
@@ -744,10 +745,11 @@ namespace LORVETEC.Graphics.GeomEngine
         private void InitSdeLayersInfo(string sSdeConnection)
 		{
 			string sSdeAltConn = string.Empty;
-			// Layer and spatial-reference metadata are loaded once per process and shared by all
-			// instances; a non-empty table means it is already loaded.
-			if( ms_oSdeLayers != null && ms_oSdeLayers.Count>0 )
+			// Layer and spatial-reference metadata are loaded once per connection and shared by all
+			// instances; a non-empty table read from the same connection means it is already loaded.
+			if( ms_oSdeLayers != null && ms_oSdeLayers.Count>0 && sSdeConnection == ms_sSdeConnection )
                 return;
+			ms_sSdeConnection = sSdeConnection;
 
 			ms_oSdeLayers = new Hashtable();
 			ms_oSdeSpatialIDs = new cSdeSpatialReferences();
