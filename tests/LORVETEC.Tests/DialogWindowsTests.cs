@@ -436,6 +436,14 @@ namespace LORVETEC.Tests
 				oGrid.CurrentCell = new DataGridCell(0, 0);
 				Assert.Equal(3, oFields.Rows[1]["Type"]);
 				Assert.Equal("Texto", oColumn.GetColumnTextAtRow(oManager, 1));
+
+				// Las columnas de consulta se eligen por sus nombres, no por su orden.
+				DataTable oSwapped = new DataTable("Tipos");
+				oSwapped.Columns.Add("Description", typeof(string));
+				oSwapped.Columns.Add("Type", typeof(int));
+				oSwapped.Rows.Add("Texto", 3);
+				oColumn.DataSource = oSwapped;
+				Assert.Equal("Texto", oColumn.GetColumnTextAtRow(oManager, 1));
 			}
 		}
 

@@ -251,8 +251,9 @@ namespace LORVETEC.Controls.WinFormsUI
         
         /// <summary>
         /// Finds the label shown for a stored code by scanning the lookup table row by row. The
-        /// first column of each lookup row is compared with the cell value and the second column is
-        /// returned. The display and value member properties play no part here. A null cell or a
+        /// value member column of each lookup row is compared with the cell value and the display
+        /// member column is returned. When a member is not set, the first or second column is used
+        /// instead. A null cell or a
         /// missing lookup table returns the raw value unchanged, and so does a code with no match.
         /// </summary>
         public virtual object  GetColumnTextAtRow( CurrencyManager Source, int RowNum)
@@ -272,7 +273,9 @@ namespace LORVETEC.Controls.WinFormsUI
                     // Equals compares boxed values, so the lookup code column and the grid column
                     // must share a type. For example, an int 5 never matches a long 5, and the raw
                     // code is shown instead.
-                    if( aValues[ 0 ].Equals( oObject ) ) return aValues[ 1 ] ;
+                    object oCode = ( this.ValueMember.Length > 0 ) ? oDataRow[ this.ValueMember ] : aValues[ 0 ] ;
+                    if( oCode.Equals( oObject ) )
+                        return ( this.DisplayMember.Length > 0 ) ? oDataRow[ this.DisplayMember ] : aValues[ 1 ] ;
                 }
                                
             }
