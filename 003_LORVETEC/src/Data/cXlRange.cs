@@ -54,15 +54,15 @@ namespace LORVETEC.Data
         //==========================================================================================
         public string GetValueSTR()
         {
-            // An empty cell returns a null Value, so ToString throws instead of returning an empty
+            // An empty cell returns a null Value, which Convert.ToString turns into an empty
             // string.
-            return m_oComType.InvokeMember(
+            return Convert.ToString(m_oComType.InvokeMember(
                 "Value",
                 BindingFlags.GetProperty,
                 null,
                 m_oComObject,
                 null
-            ).ToString();
+            ));
         }
 
         //==========================================================================================
