@@ -184,6 +184,7 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// box also reports dirty.
 		/// </summary>
 		public override bool IsDirty() {
+			if(m_oRefObject == null) return false;
 			return (String.Compare(m_oRefObject.TableName , this.txtSourceName.Text) != 0 ||
 				String.Compare(m_oRefObject.Description , this.txtDescription.Text) != 0);
 		}
