@@ -347,14 +347,21 @@ namespace LORVETEC.Graphics.GeomEngine
 			double tmpMinutes;
 			double tmpDegrees = SystemConverter.Fix(angle);
 
-			// Works on magnitudes so minutes and seconds stay non-negative and only degrees carry
-			// the sign. Example: -12.5 gives -12 degrees, 30 minutes, 0 seconds.
+			// Works on magnitudes so only degrees carry the sign, or below one degree the first
+			// non-zero of minutes and seconds. Example: -12.5 gives -12 degrees, 30 minutes, 0 seconds.
 			tmpMinutes = (Math.Abs(angle) - Math.Abs(tmpDegrees)) * 60.0;
 			double tmpSeconds = (tmpMinutes - SystemConverter.Fix(tmpMinutes)) * 60.0;
 
 			degrees = Convert.ToInt32(tmpDegrees);
 			minutes = SystemConverter.Fix(tmpMinutes);
 			seconds = tmpSeconds;
+			if (degrees == 0 && angle < 0)
+			{
+				if (minutes != 0)
+					minutes = -minutes;
+				else
+					seconds = -seconds;
+			}
 		}
 
 		/// <summary>
