@@ -408,6 +408,10 @@ namespace LORVETEC.Tests
 			oMoved.Geometry = new cParts();
 			oMoved.Geometry.Add(Utm(1, 1, 1, 2, 2, 2), true);
 			oFile.UpdateElement(0, oMoved, false);
+			// Without properties to write, the update is refused and the old record stays.
+			cElement oBare = pRead[2].Clone();
+			oBare.pProperties = null;
+			Assert.Equal(-1, oFile.Recordset.UpdateElement(2, oBare, null));
 			Assert.True(oFile.DeleteElement(1, false));
 			Assert.True(oFile.Save());
 			oFile.Close();

@@ -945,7 +945,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			int iIdx_, iCnt_;
 
 			// Borrar el elemento en la posición indicada.
-			if ( DeleteElement( index ) )
+			if ( (oUseProperties != null || oElement.pProperties != null) && DeleteElement( index ) )
 			{
 				// Guaradar partes del elemento a actualizar al final del fichero.
 				if ( (iFilePos_=AppendElement( oElement, oUseProperties )) != -1 )
