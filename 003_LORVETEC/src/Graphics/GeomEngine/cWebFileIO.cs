@@ -229,11 +229,10 @@ namespace LORVETEC.Graphics.GeomEngine
 
 			if(!SetCurrentFpos(index)) return false;
 
-				// Members that are null on the cached element are not cleared, so oElement keeps
-				// what it held from an earlier call. The result below can then be true because of
-				// an earlier point array.
-				if(m_oCurrElement.Geometry.pIxParts!=null) oElement.Geometry.pIxParts = m_oCurrElement.Geometry.pIxParts;
-				if(m_oCurrElement.Geometry.pPoints!=null) oElement.Geometry.pPoints = m_oCurrElement.Geometry.pPoints;
+				// The point and part arrays are always replaced from the cached element, so
+				// oElement keeps nothing of them from an earlier call.
+				oElement.Geometry.pIxParts = m_oCurrElement.Geometry.pIxParts;
+				oElement.Geometry.pPoints = m_oCurrElement.Geometry.pPoints;
 				if(bReadingProperties) oElement.pProperties = m_oCurrElement.pProperties;
 
 			return oElement.Geometry.pPoints!=null;
