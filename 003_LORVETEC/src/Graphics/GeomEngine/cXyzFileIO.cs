@@ -244,12 +244,13 @@ namespace LORVETEC.Graphics.GeomEngine
 			SaveVerticesToFile( sOutputSourceName, m_oVtxPoints );
 
 			//	Guardar org en disco si es no es el neutro
+			string sOrgName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(sOutputSourceName),
+				System.IO.Path.GetFileNameWithoutExtension(sOutputSourceName) + ".xyzorg");
 			if( !m_oOrgToUOR.IsEmpty() || m_dDivToUOR!=1 )
 			{
-				// The name is the data file name plus "org". Open looks for the name without
-				// extension plus ".xyzorg", so the two only coincide when the data file ends in
-				// ".xyz".
-				using( StreamWriter swOutput = new StreamWriter(sOutputSourceName+"org") )
+				// The name is built the same way as in Open: the name without extension plus
+				// ".xyzorg".
+				using( StreamWriter swOutput = new StreamWriter(sOrgName) )
 				{
 					swOutput.WriteLine(Convert.ToString(m_oOrgToUOR.x, System.ClassHelper.EngCultureInfo));
 					swOutput.WriteLine(Convert.ToString(m_oOrgToUOR.y, System.ClassHelper.EngCultureInfo));
@@ -259,8 +260,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			}
 			else
 			{
-				if(System.IO.File.Exists(sOutputSourceName+"org") )
-					System.IO.File.Delete(sOutputSourceName+"org");
+				if(System.IO.File.Exists(sOrgName) )
+					System.IO.File.Delete(sOrgName);
 			}
 
 			return true;
