@@ -786,6 +786,7 @@ namespace LORVETEC.Catalog.GeoModel
 		}
 		public override bool IsDirty()
 		{
+			if (m_oRefObject == null) return false;
 			// Source names and palette path compare case-insensitively, the rest exactly. Point
 			// size is compared after clamping, so a stored size below 1 always reports dirty.
 			return (m_oRefObject.ErrorsHandler.SerializingMode != SelectedSerializingMode || 
