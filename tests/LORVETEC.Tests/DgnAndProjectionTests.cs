@@ -117,7 +117,7 @@ namespace LORVETEC.Tests
 
 		#endregion
 
-		#region Job 1: DGN V7
+		#region DGN V7
 
 		[Fact]
 		public void DgnV7_ElementsOfEachKind_RoundTripThenUpdateAndDelete()
@@ -259,7 +259,7 @@ namespace LORVETEC.Tests
 
 		#endregion
 
-		#region Job 2: DGN V8
+		#region DGN V8
 
 		[Fact]
 		public void DgnV8_ElementsOfEachKind_RoundTripThenUpdateAndDelete()
@@ -356,7 +356,7 @@ namespace LORVETEC.Tests
 
 		#endregion
 
-		#region Job 3: SystemConverter over PROJ
+		#region SystemConverter over PROJ
 
 		[Fact]
 		public void SystemConverter_TransformsPointsArraysExtentsAndElements()
@@ -436,7 +436,7 @@ namespace LORVETEC.Tests
 
 		#endregion
 
-		#region Job 4: MicroStation on Close
+		#region MicroStation on Close
 
 		[Fact]
 		public void DgnV7_CloseRunsUstationWithTheMdlPrograms()

@@ -76,7 +76,7 @@ namespace LORVETEC.Tests
 		#region Jobs
 
 		[Fact]
-		public void Job1_CreateMeshFromPoints_CoversTheHullWithItsBoundary()
+		public void CreateMeshFromPoints_CoversTheHullWithItsBoundary()
 		{
 			// A hull with a point in the middle of its bottom side, an inner point given twice.
 			tPoint3D[] p = { P(0, 0, 0), P(4, 0, 8), P(8, 0, 16), P(8, 4, 20), P(0, 4, 4), P(2, 2, 6), P(6, 1, 13), P(2, 2, 6) };
@@ -100,7 +100,7 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
-		public void Job2_CreateMeshFromElements_KeepsBreaklinesOutOfTheHole()
+		public void CreateMeshFromElements_KeepsBreaklinesOutOfTheHole()
 		{
 			// Square 0..20 with a U-shaped counter-clockwise hole, whose centroid (10, 9.43) falls in its notch.
 			tPoint3D[] pHole = { P(4, 4), P(16, 4), P(16, 16), P(12, 16), P(12, 8), P(8, 8), P(8, 16), P(4, 16), P(4, 4) };
@@ -139,7 +139,7 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
-		public void Job3_EditConvertAndMoveAMesh()
+		public void EditConvertAndMoveAMesh()
 		{
 			cMesh oMesh = cMesh.CreateMesh("", new[] { P(0, 0, 0), P(10, 0, 10), P(0, 10, 10), P(10, 10, 20) });
 			Assert.Equal(10, oMesh.GetExtent().xHigh);
@@ -191,7 +191,7 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
-		public void Job4_SaveAsEachMeshFormatAndReadBackEqual()
+		public void SaveAsEachMeshFormatAndReadBackEqual()
 		{
 			// Two triangles over the square 0..10 and one added with vertices of its own.
 			cMesh oMesh = cMesh.CreateMesh("", new[] { P(0, 0, 0), P(10, 0, 10), P(0, 10, 10), P(10, 10, 20) });
@@ -215,7 +215,7 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
-		public void Job5_HeightLookupOverTheMeshSavedAsAnMdt()
+		public void HeightLookupOverTheMeshSavedAsAnMdt()
 		{
 			// Points on the plane z = 100 + x / 2 + y / 4 (x, y from the origin), triangulated and saved as MDT
 			// triangles. The recordset writes them: cGisFile.Create would give the new file a cTempTree.
