@@ -253,8 +253,8 @@ namespace LORVETEC.Controls.WinFormsUI
         /// Finds the label shown for a stored code by scanning the lookup table row by row. The
         /// value member column of each lookup row is compared with the cell value and the display
         /// member column is returned. When a member is not set, the first or second column is used
-        /// instead. A null cell or a
-        /// missing lookup table returns the raw value unchanged, and so does a code with no match.
+        /// instead. A null cell or a missing lookup table returns the raw value unchanged, and so
+        /// does a code with no match.
         /// </summary>
         public virtual object  GetColumnTextAtRow( CurrencyManager Source, int RowNum)
         {
