@@ -160,6 +160,49 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
+		public void Dbf_AnEmptyTableIsRestructured_AndEditingRightAfterOpeningChangesTheFirstRecord()
+		{
+			string sEmpty = PathOf("vacia.dbf"), sPath = PathOf("datos.dbf");
+			using (cDbfFileIO oDbf = new cDbfFileIO())
+			{
+				Assert.True(oDbf.Create(sEmpty));
+				oDbf.AddField("Codigo", ePropertyTypes.Integer, 9, 0);
+			}
+			using (cDbfFileIO oDbf = new cDbfFileIO())
+			{
+				Assert.True(oDbf.Open(sEmpty, false));
+				Assert.True(oDbf.AppendField("Nombre", ePropertyTypes.String, 10, 0));
+				Assert.True(oDbf.DeleteField("Codigo"));
+				Assert.Equal(new[] { "Nombre" }, oDbf.GetTableDef().GetFieldNames());
+				Assert.Equal(0, oDbf.GetRecordCount());
+			}
+
+			using (cDbfFileIO oDbf = new cDbfFileIO())
+			{
+				Assert.True(oDbf.Create(sPath));
+				oDbf.AddField("Codigo", ePropertyTypes.Integer, 9, 0);
+				oDbf.AddField("Nombre", ePropertyTypes.String, 10, 0);
+				Assert.True(oDbf.CreateRecord());
+				oDbf.SetFieldValue("Codigo", 1);
+				oDbf.SetFieldValue("Nombre", "uno");
+				Assert.True(oDbf.SaveRecord());
+			}
+			using (cDbfFileIO oDbf = new cDbfFileIO())
+			{
+				Assert.True(oDbf.Open(sPath, false));
+				Assert.True(oDbf.EditRecord());
+				oDbf.SetFieldValue("Codigo", 2);
+				Assert.True(oDbf.SaveRecord());
+			}
+			using (cDbfFileIO oDbf = new cDbfFileIO())
+			{
+				Assert.True(oDbf.Open(sPath, true));
+				oDbf.MoveFirst();
+				Assert.Equal(new object[] { 2, "uno" }, new[] { oDbf.GetFieldValue(0), oDbf.GetFieldValue(1) });
+			}
+		}
+
+		[Fact]
 		public void Shapefile_AttributesOfEachDbfType_RoundTripThroughGisFile_AndUpdateAndDelete()
 		{
 			string sPath = PathOf("atributos.shp");
@@ -255,6 +298,17 @@ namespace LORVETEC.Tests
 			cExtent oBounds = oFile.pBounds;
 			Assert.Equal(new[] { 10.0, 10, 0, 102, 200, 5 }, new[] { oBounds.xLow, oBounds.yLow, oBounds.zLow, oBounds.xHigh, oBounds.yHigh, oBounds.zHigh });
 			oFile.Close();
+		}
+
+		[Fact]
+		public void Dxf_AnEntityWithoutAColourGroup_TakesItsLayersColour()
+		{
+			string sPath = PathOf("capa.dxf");
+			File.WriteAllText(sPath, Dxf("0|SECTION|2|TABLES|0|TABLE|2|LAYER|0|LAYER|2|vias|70|0|62|1|6|CONTINUOUS|0|ENDTAB|0|ENDSEC|" +
+				"0|SECTION|2|ENTITIES|0|LINE|8|vias|10|0|20|0|30|0|11|5|21|5|31|0|0|ENDSEC|0|EOF"));
+			cElement[] pRead = ReadAll(sPath);
+			Assert.Single(pRead);
+			AssertProperties(pRead[0], "layer", "vias", "rgbcolor", ClassHelper.ToRGB(255, 0, 0));
 		}
 
 		[Fact]
@@ -587,6 +641,35 @@ namespace LORVETEC.Tests
 			Assert.Equal(2, pRead.Length);
 			AssertGeometry(oMoved, pRead.Single(o => o.Type == eGeometryTypes.Point), 5);
 			AssertGeometry(pElements[2], pRead.Single(o => o.Type == eGeometryTypes.Polygon), 5);
+		}
+
+		[Fact]
+		public void Kml_ANamedCounterclockwiseRing_AndABooleanLeftEmpty_SurviveTwoSaves()
+		{
+			string sSeed = PathOf("semilla.shp"), sPath = PathOf("parcela.kml");
+			IGisRecordset oKml = IGisRecordset.RcstOfSource(sPath);
+			using (cShpFileIO oSeed = new cShpFileIO())
+			{
+				Assert.True(oSeed.Create(sSeed, eShapeFileType.Polygon));
+				oSeed.AddField("Activo", ePropertyTypes.Boolean, 1, 0);
+				Assert.True(oKml.Create(sPath, oSeed, null));
+			}
+			cElement oRing = Element(eGeometryTypes.Polygon, 0, Props("name", "parcela"), Pts(0, 0, 0, 1, 0, 1, 1, 0, 1, 0, 0));
+			Assert.True(oRing.Geometry[0].IsCCW());
+			Assert.NotEqual(-1, oKml.AppendElement(oRing, null));
+			oKml.Close();
+
+			cGisFile oFile;
+			for (int i = 0; i < 2; i++)
+			{
+				cElement[] pRead = ReadAll(sPath, out oFile, false);
+				Assert.Single(pRead);
+				Assert.Equal(5, pRead[0].Geometry.NumPoints);
+				AssertProperties(pRead[0], "name", "parcela", "Activo", false);
+				oFile.UpdateElement(0, pRead[0].Clone(), false);
+				Assert.True(oFile.Save());
+				oFile.Close();
+			}
 		}
 
 		[Fact]

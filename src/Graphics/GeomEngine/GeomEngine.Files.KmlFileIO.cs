@@ -519,6 +519,10 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 				return;
 			
 			XmlNode oPlacemarkNode = AddNode(oParentNode, SCHEMA_ITEM_NAME); 
+			// A named element gives the placemark its name, the first that a reload reads; others
+			// take the geometry's tag name.
+			cProperty oName = oElement.GetProperty("name");
+			string sName = (oName != null) && (oName.Value != null) && (oName.Value.ToString() != string.Empty) ? oName.Value.ToString() : null;
             
 			// Process Geometry
 			if (oElement.Type == eGeometryTypes.TcPoint2D)
@@ -533,9 +537,8 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 				}
 				else
 				{
-					// The point tag name is written as the placemark name so a plain point gets a
-					// name and shows with the point style.
-					AddName(oPlacemarkNode, POINT_TAG_NAME); // required to invoke "default Icon" 
+					// A plain point gets a name and shows with the point style.
+					AddName(oPlacemarkNode, sName ?? POINT_TAG_NAME); // required to invoke "default Icon" 
 					AddNode(oPlacemarkNode, "styleUrl", "#" + POINT_STYLE_NAME);
 				}
 				XmlNode oPointNode = AddNode(oPlacemarkNode, POINT_TAG_NAME);
@@ -545,7 +548,7 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 			{
 				XmlNode oKMLParentNode = oPlacemarkNode;
 				int numParts = oElement.Geometry.GetSafeNumParts();
-				AddName(oPlacemarkNode, LINE_TAG_NAME);
+				AddName(oPlacemarkNode, sName ?? LINE_TAG_NAME);
 				if (numParts > 1)
 				{
 					XmlNode oMultiGeometryNode = AddNode(oPlacemarkNode, "MultiGeometry");
@@ -565,7 +568,7 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 			{
 				XmlNode oKMLParentNode = oPlacemarkNode;
 				int numParts = oElement.Geometry.GetSafeNumParts();
-				AddName(oPlacemarkNode, POLYGON_TAG_NAME);
+				AddName(oPlacemarkNode, sName ?? POLYGON_TAG_NAME);
 				if (cElement_Geometry_IsMultiPart(oElement))
 				{
 					XmlNode oMultiGeometryNode = AddNode(oPlacemarkNode, "MultiGeometry");
@@ -576,10 +579,10 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 				for (int i = 0; i < numParts; i++)
 				{
 					cPart part = oElement.Geometry[i];
-					// A clockwise part starts a new Polygon with an outer boundary; each
-					// counterclockwise part becomes a hole of the most recent Polygon, so a hole
-					// before any shell has no Polygon to attach to.
-					if (!part.IsCCW())
+					// A clockwise part, or the first part whatever its turn, starts a new Polygon
+					// with an outer boundary; each later counterclockwise part becomes a hole of
+					// the most recent Polygon.
+					if (!part.IsCCW() || oPlacemarkPolygonNode == null)
 					{
 						oPlacemarkPolygonNode = AddNode(oKMLParentNode, POLYGON_TAG_NAME);
 						oPlacemarkPolygonOuterIsNode = AddNode(oPlacemarkPolygonNode, "outerBoundaryIs");
@@ -906,8 +909,7 @@ internal abstract class cKmlFileIO_base : IMemRecordset, IDisposable
 								oValue = 0.0; break;
 
 							case ePropertyTypes.Boolean:
-								// A missing boolean is stored as the integer 0, not as false.
-								oValue = 0; break;
+								oValue = false; break;
 						}
 					}
 				}

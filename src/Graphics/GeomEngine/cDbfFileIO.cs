@@ -1371,9 +1371,9 @@ namespace LORVETEC.Graphics.GeomEngine
 			if(m_oFwriter==null)
 				return false;
 			
-			// Editing starts at the first record when none is selected yet.
+			// Editing starts at the first record, read in, when none is selected yet.
 			if(m_iRecordIndex<0 && m_iRecordCount>0)
-				m_iRecordIndex=0;
+				MoveTo(0);
 
 			return true;
 		}
@@ -1749,6 +1749,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			{
 				if(m_oFstream==null || m_oFwriter==null)
 					return;
+				// A table with no records yet has no header on disk to change.
+				if(m_bNoHeader)	WriteHeader(false);
 
 				long lpos=m_oFstream.Position;
 				m_oFstream.Position=0;

@@ -649,7 +649,8 @@ namespace LORVETEC.Graphics.GeomEngine
 					{
 						// rgbcolor
 						int r = 0, g = 0, b = 0;
-						int iClr = dxfparser_toInt32(62);
+						// No colour group means BYLAYER (256), the layer's colour.
+						int iClr = dxfparser_toInt32(62, 256);
 						if (iClr == 256)
 						{
 							_cDxfLayer lay = m_mDxfLayers[dxfparser_toString(8)] as _cDxfLayer;
