@@ -249,6 +249,42 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
+		public void DgnV7_OneReaderOpensAnotherDesign_AndAnUpdateIsReadBackOrKeepsTheRecordItCannotReplace()
+		{
+			string sOne = PathOf("uno.dgn"), sTwo = PathOf("dos.dgn");
+			cGisFile oFile = Create(sOne, null, new Hashtable { { "SeedFile", Template() } });
+			oFile.AppendElement(Elem(eGeometryTypes.Line, 0, 1, new[] { Pts(0, 0, 0, 5, 5) }), true);
+			oFile.Close();
+			oFile = Create(sTwo, null, new Hashtable { { "SeedFile", Template() } });
+			oFile.AppendElement(Elem(eGeometryTypes.Point, 0, 2, new[] { Pts(0, 1, 1) }), true);
+			oFile.AppendElement(Elem(eGeometryTypes.Point, 0, 3, new[] { Pts(0, 2, 2) }), true);
+			oFile.Close();
+
+			IGisRecordset oDgn = IGisRecordset.RcstOfSource(sOne);
+			Assert.True(oDgn.Open(sOne, false));
+			oDgn.Close();
+			Assert.True(oDgn.Open(sTwo, false));
+			cElement oRead = new cElement();
+			oRead.pExtent = new cExtent();
+			Assert.True(oDgn.GetElementDef(1, oRead));
+			oRead.Geometry.pPoints = new tPoint3D[oRead.Geometry.NumPoints];
+			Assert.True(oDgn.GetElement(1, oRead, true));
+			AssertPoints(Pts(0, 2, 2), oRead);
+
+			oRead.Geometry.pPoints[0] = new tPoint3D(7, 7, 0);
+			Assert.NotEqual(-1, oDgn.UpdateElement(1, oRead, null));
+			Assert.True(oDgn.GetElement(1, oRead, true));
+			AssertPoints(Pts(0, 7, 7), oRead);
+			oRead.Type = eGeometryTypes.Unknown;
+			Assert.Equal(-1, oDgn.UpdateElement(1, oRead, null));
+			oDgn.Close();
+
+			oFile = Open(sTwo);
+			Assert.Equal(new[] { 2, 3 }, oFile.ToElements().Cast<cElement>().Select(o => Convert.ToInt32(o.GetProperty("mslink").Value)).OrderBy(i => i));
+			oFile.Close();
+		}
+
+		[Fact]
 		public void Dgn_AFileThatIsNoDesign_IsNotOpened()
 		{
 			string sPath = PathOf("texto.dgn");
@@ -335,6 +371,7 @@ namespace LORVETEC.Tests
 			cGisFile oFile = Create(sPath, null, null);
 			Assert.IsType<cDgnV8FileIO>(oFile.Recordset);
 			oFile.AppendElement(Elem(eGeometryTypes.Point, eGeometryStates.Symbol, 1, new[] { Pts(0, 5, 5) }, "symbol", "POSTE", "xscale", 2.0, "yscale", 3.0), true);
+			oFile.AppendElement(Elem(eGeometryTypes.Point, eGeometryStates.Symbol, 2, new[] { Pts(0, 6, 6) }, "symbol", "POSTE", "xscale", 0.5, "yscale", 0.25), true);
 			oFile.Close();
 
 			string sDgn = Path.ChangeExtension(sPath, ".dgn");
@@ -346,6 +383,10 @@ namespace LORVETEC.Tests
 			Assert.True(oRecordset.GetElementProps(0, oProps));
 			Assert.Equal(2.0, oProps.GetProperty("xscale").Value);
 			Assert.Equal(3.0, oProps.GetProperty("yscale").Value);
+			// A scale below one is kept as it is.
+			cElement oSmall = new cElement();
+			Assert.True(oRecordset.GetElementProps(1, oSmall));
+			Assert.Equal(new object[] { 0.5, 0.25 }, new[] { oSmall.GetProperty("xscale").Value, oSmall.GetProperty("yscale").Value });
 
 			int index = oRecordset.AppendElement(Elem(eGeometryTypes.Line, 0, 2, new[] { Pts(0, 0, 0, 1, 1) }), null);
 			cElement oDef = new cElement();

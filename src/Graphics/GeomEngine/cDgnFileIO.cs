@@ -399,6 +399,8 @@ namespace LORVETEC.Graphics.GeomEngine
 			
 			m_sFileName = string.Empty;
 			m_iRecordCount = m_iRecordIndex = 0;
+			// The record positions go with the file; the next one read makes its own.
+			m_mElmsIpos = null;
 			m_oExtent.Dummy();
 		}
 
@@ -1148,11 +1150,13 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// <param name="oUseProperties">If defined with array of values, be use these values as properties. In another case, be use current <c>cFeature.pProperties</c></param>
 		public override int UpdateElement(int index, cElement oElement, cProperty[] oUseProperties)
 		{
-			if (index < 0 || index >= m_mElmsIpos.Count || !DeleteElement(index))
+			if (index < 0 || index >= m_mElmsIpos.Count || (int)m_mElmsIpos[index] == -1)
 				return -1;
 
+			// The new element is written before the old one is deleted, so one that cannot be
+			// written leaves the record as it was.
 			int		iFpos = UpdateElement(oElement, oUseProperties);
-			if (iFpos != -1)
+			if (iFpos != -1 && DeleteElement(index))
 			{
 				m_mElmsIpos[index] = iFpos;
 				m_oExtent.Add ( oElement.GetExtent() );
@@ -1171,6 +1175,8 @@ namespace LORVETEC.Graphics.GeomEngine
 				 ((int)m_mElmsIpos[index]) != -1 &&
 				 DGNDeleteElement2 ( m_oFstream, (int)m_mElmsIpos[index]) != 0)
 			{
+				// The element read last may be this one; it is read again from its new place.
+				FreeCurrentElement();
 				m_mElmsIpos[index] = -1; // MUST REMOVE FROM QUADTREE INDEX
 				return true;
 			}

@@ -779,7 +779,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				if ((oElement.State & eGeometryStates.kIsEllipse)!=0) 
 				{
 					i = oElement.IndexOfProperty("xscale");
-					if (i != -1 && System.ClassHelper.ToInt32(props[i].Value) <= 0) 
+					if (i != -1 && System.ClassHelper.ToDouble(props[i].Value) <= 0) 
 					{
 						props[i].Value = 1.0;
 					}
@@ -787,7 +787,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				if ((oElement.State & eGeometryStates.kIsEllipse)!=0) 
 				{
 					i = oElement.IndexOfProperty("yscale");
-					if (i != -1 && System.ClassHelper.ToInt32(props[i].Value) <= 0) 
+					if (i != -1 && System.ClassHelper.ToDouble(props[i].Value) <= 0) 
 					{
 						props[i].Value = 1.0;
 					}
@@ -795,12 +795,12 @@ namespace LORVETEC.Graphics.GeomEngine
 				if ((oElement.State & eGeometryStates.kIsCell)!=0) 	
 				{
 					i = oElement.IndexOfProperty("xscale");
-					if (i != -1 && System.ClassHelper.ToInt32(props[i].Value) <= 0) 
+					if (i != -1 && System.ClassHelper.ToDouble(props[i].Value) <= 0) 
 					{
 						props[i].Value = 1.0;
 					}
 					i = oElement.IndexOfProperty("yscale");
-					if (i != -1 && System.ClassHelper.ToInt32(props[i].Value) <= 0) 
+					if (i != -1 && System.ClassHelper.ToDouble(props[i].Value) <= 0) 
 					{
 						props[i].Value = 1.0;
 					}
