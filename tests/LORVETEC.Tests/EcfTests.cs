@@ -260,6 +260,10 @@ namespace LORVETEC.Tests
 				// The layer stands in for the level; colour, style and weight still count.
 				Assert.Equal(1, oEcf.GetFeature(Symbology(eGeometryTypes.Polygon, 0, 9, 3, 5, 9, Prop("layer", "edif"))).id);
 				Assert.Null(oEcf.GetFeature(Symbology(eGeometryTypes.Polygon, 0, 9, 4, 5, 9, Prop("layer", "edif"))));
+				// An element with a layer and no level, as a DXF gives it.
+				cElement oNoLevel = Symbology(eGeometryTypes.Polygon, 0, 9, 3, 5, 9, Prop("layer", "edif"));
+				oNoLevel.pProperties = oNoLevel.pProperties.Skip(1).ToArray();
+				Assert.Equal(1, oEcf.GetFeature(oNoLevel).id);
 				Assert.Equal(2, oEcf.GetFeature(Symbology(eGeometryTypes.Point, eGeometryStates.Symbol, 1, 0, 0, 0, Prop("symbol", "arbol"))).id);
 				Assert.Equal(3, oEcf.GetFeature(Symbology(eGeometryTypes.Point, eGeometryStates.Text, 10, 0, 0, 0, Prop("height", 2.5), Prop("idfont", 2), Prop("justification", 3))).id);
 				Assert.Null(oEcf.GetFeature(Symbology(eGeometryTypes.Point, eGeometryStates.Text, 10, 0, 0, 0, Prop("height", 3.0), Prop("idfont", 2), Prop("justification", 3))));

@@ -434,7 +434,8 @@ namespace LORVETEC.Catalog.GeoModel
 		/// </summary>
 		private cFeature GetFeatureMS(LORVETEC.Graphics.GeomEngine.cElement oElement, string sOptionalLayer)
 		{
-			LORVETEC.Graphics.GeomEngine.cProperty oEcfLevel = oElement.GetProperty("level");
+			// An element with a layer and no level (a DXF one) takes level -1, in no level set.
+			LORVETEC.Graphics.GeomEngine.cProperty oEcfLevel = oElement.GetProperty("level") ?? new LORVETEC.Graphics.GeomEngine.cProperty("level", LORVETEC.Graphics.GeomEngine.ePropertyTypes.Integer, -1);
 			LORVETEC.Graphics.GeomEngine.cProperty oEcfColor = oElement.GetProperty("color");
 			LORVETEC.Graphics.GeomEngine.cProperty oEcfStyle = oElement.GetProperty("style");
 			LORVETEC.Graphics.GeomEngine.cProperty oEcfWeight = oElement.GetProperty("weight");
