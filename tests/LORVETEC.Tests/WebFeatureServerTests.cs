@@ -155,6 +155,26 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
+		public void Search_InLocalCoordinates_SendsTheSourcesAndLeavesTheCallersExtentAndElementAsTheyWere()
+		{
+			tPoint3D oOrigin = new tPoint3D(1000, 2000, 0);
+			cGisFile oRemote = new cGisFile(o => { o.ApplyGorgTransform(0, 0, oOrigin); return o; }, o => { o.ResetGorgTransform(0, 0, oOrigin); return o; });
+			try
+			{
+				Assert.True(oRemote.Open(Source("parcelas"), true, false));
+				cExtent oExtent = new cExtent(-995, -1995, -975, -1975, 0, 0);
+				Assert.Equal(new[] { 1, 2 }, Codes(oRemote.Search(oExtent, eSearchingModes.INTERSECTS, null)));
+				Assert.Equal(new[] { -995.0, -1995, -975, -1975 }, new[] { oExtent.xLow, oExtent.yLow, oExtent.xHigh, oExtent.yHigh });
+				cElement oLine = new cElement();
+				oLine.Type = eGeometryTypes.Line;
+				oLine.Geometry.Add(new[] { new tPoint3D(-955, -2005, 0), new tPoint3D(-955, -1985, 0) }, true);
+				Assert.Equal(new[] { 3 }, Codes(oRemote.Search(oLine, eSearchingModes.INTERSECTS, null)));
+				Assert.Equal(new tPoint3D(-955, -2005, 0), oLine.Geometry.pPoints[0]);
+			}
+			finally { oRemote.Close(); }
+		}
+
+		[Fact]
 		public void AvailableWebFeatures_ListsTheServedFeature()
 		{
 			byte[] pNames = cWebFileIO.AvailableWebFeatures(string.Empty, string.Empty, string.Format("http://127.0.0.1:{0}/WebFeatureService.asmx", m_iPort));

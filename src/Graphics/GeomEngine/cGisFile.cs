@@ -2361,7 +2361,10 @@ namespace LORVETEC.Graphics.GeomEngine
 			if (ClassHelper.IsDerivedOfType(m_oRecordset, typeof(cWebFileIO)))
 			{
 				cWebFileIO oWebRecordset = (cWebFileIO)m_oRecordset;
-				oElements = oWebRecordset.SearchRemote((cElement)ResetTransform(oSrcElement), eSearchingMode, sSQLWhere);
+				// A copy goes back to the source's coordinates, its cached extent too; the caller's stays.
+				cElement oRemoteElement = oSrcElement.Clone();
+				this.ResetTransformToElement(oRemoteElement);
+				oElements = oWebRecordset.SearchRemote(oRemoteElement, eSearchingMode, sSQLWhere);
 				this.FixRemoteElements(oElements);
 			}
 			else if (m_oFeatureCursor.QuadTree == null && m_oFeatureCursor.TempTree == null && m_oRecordset.CanResolveSpatialSQLs())
@@ -2424,7 +2427,7 @@ namespace LORVETEC.Graphics.GeomEngine
 			if (ClassHelper.IsDerivedOfType(m_oRecordset, typeof(cWebFileIO)))
 			{
 				cWebFileIO oWebRecordset = (cWebFileIO)m_oRecordset;
-				oElements = oWebRecordset.SearchRemote((cExtent)ResetTransform(oSrcExtent), eSearchingMode, sSQLWhere);
+				oElements = oWebRecordset.SearchRemote((cExtent)ResetTransform(oSrcExtent.Clone()), eSearchingMode, sSQLWhere);
 				this.FixRemoteElements(oElements);
 			}
 			else if (m_oFeatureCursor.QuadTree == null && m_oFeatureCursor.TempTree == null && m_oRecordset.CanResolveSpatialSQLs())
