@@ -125,6 +125,20 @@ namespace LORVETEC.Tests
 		}
 
 		[Fact]
+		public void SpatialIndex_BuiltWithItsMaxima_GivesTheMostPointsAndTheMostPartsOfAnyElement()
+		{
+			cGisFile oFile = new cGisFile(new cElements(), false, new cFieldsDef(new cFieldDef("id", ePropertyTypes.String, 32, 0)), false);
+			oFile.AppendElement(oFile.MakeLine(Enumerable.Range(0, 10).Select(i => new tPoint3D(i, i % 2, 0)).ToArray()), false);
+			cElement oTwoParts = oFile.MakeLine(new tPoint3D(0, 5, 0), new tPoint3D(1, 5, 0));
+			oTwoParts.Geometry.Add(new[] { new tPoint3D(2, 5, 0), new tPoint3D(3, 5, 0) }, true);
+			oFile.AppendElement(oTwoParts, false);
+			int iMaxGeometry, iMaxPoints, iMaxParts;
+			Assert.True(oFile.FeatureCursor.BuildQuadTree(oFile.pBounds, 10, false, out iMaxGeometry, out iMaxPoints, out iMaxParts));
+			Assert.Equal(new[] { 10, 2 }, new[] { iMaxPoints, iMaxParts });
+			oFile.Close();
+		}
+
+		[Fact]
 		public void EditingSession_IndexFollowsRemovedAndDeletedElements_ThroughSaveAndReload()
 		{
 			string sXyz = Path.Combine(m_sDir, "nuevo.xyz"), sIndex = sXyz + ".tl3x";

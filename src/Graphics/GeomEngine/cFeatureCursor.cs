@@ -298,6 +298,8 @@ public void ReleaseElements()
 			catch (Exception e)
 			{
 				string sError = e.Message;
+				// A failed build returns false and leaves QuadTree null, as the overload below does.
+				oQuadTree = null;
 			}
 
 			if (oProgressDlg != null)
@@ -362,8 +364,8 @@ public void ReleaseElements()
 					// get max number of vertex per geometry
 					if (oElement.Geometry.NumPoints > pMaxNumPoints || oElement.Geometry.NumParts > pMaxNumParts)
 					{
-						pMaxNumPoints = oElement.Geometry.NumPoints;
-						pMaxNumParts  = oElement.Geometry.NumParts;
+						pMaxNumPoints = Math.Max(pMaxNumPoints, oElement.Geometry.NumPoints);
+						pMaxNumParts  = Math.Max(pMaxNumParts, oElement.Geometry.NumParts);
 						pMaxGeometry  = i;
 					}
 
