@@ -54,10 +54,12 @@ namespace LORVETEC.Graphics.GeomEngine
 			for (int i = 0, kindCount = m_pShpFiles.GetLength(0); i < kindCount; i++) {
 				if (File.Exists(sFullName + m_pShpSuffixes[i] + ".shp")) {
 					int iShape, shapeCount;
-					cShpFileIO oFileIO = m_pShpFiles[i] = new cShpFileIO();
+					// A kind file takes its place only once it is open.
+					cShpFileIO oFileIO = new cShpFileIO();
 					if (oFileIO.Open(sFullName + m_pShpSuffixes[i] + ".shp", bReadOnly) == false) {
 						continue;
 					}
+					m_pShpFiles[i] = oFileIO;
 					//formar indice informacion sobre los objetos de todos los ficheros
 					for (iShape = 0, shapeCount = oFileIO.GetRecordCount(); iShape < shapeCount; iShape++) {
 						m_mElmsIpos.Add(iRecordCount++, new _cItemIpos(iShape, oFileIO));
@@ -67,9 +69,9 @@ namespace LORVETEC.Graphics.GeomEngine
 					bOpenSomeFile = true;
 				}
 			}
-			// This fails only when no kind file opened. Opened files with zero records still
-			// succeed, but no current record is set.
-			if (bOpenSomeFile == false) return false;
+			// This fails only when no kind file opened, and leaves the source closed. Opened files
+			// with zero records still succeed, but no current record is set.
+			if (bOpenSomeFile == false) { m_pShpFiles = null; return false; }
 
 			// The count is also the key the next appended element takes in the index.
 			m_iRecordCount = iRecordCount;
