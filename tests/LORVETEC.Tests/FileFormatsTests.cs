@@ -745,6 +745,10 @@ namespace LORVETEC.Tests
 			Assert.Equal("No ha sido posible abrir el fichero BIN (" + sBin + ")\nError=Formato de fichero BIN '" + sBin + "' incorrecto", oError.Message);
 			oError = Assert.Throws<Exception>(() => new cGisFile().Open("", true, false));
 			Assert.Equal("IO de formato CAD/GIS para  no implementado todavía", oError.Message);
+			// A DVS name with none of its shapefiles opens nothing and stays closed.
+			IGisRecordset oDvs = IGisRecordset.RcstOfSource(PathOf("solo.dvs"));
+			Assert.False(oDvs.Open(PathOf("solo.dvs"), true));
+			Assert.False(oDvs.IsOpen());
 
 			// A DXF without an ENTITIES section opens empty and takes no element: nothing is written over its header.
 			string sText = Dxf("0|SECTION|2|HEADER|9|$ACADVER|1|AC1009|0|ENDSEC|0|EOF");
