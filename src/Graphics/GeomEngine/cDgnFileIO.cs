@@ -1175,7 +1175,7 @@ namespace LORVETEC.Graphics.GeomEngine
 				 ((int)m_mElmsIpos[index]) != -1 &&
 				 DGNDeleteElement2 ( m_oFstream, (int)m_mElmsIpos[index]) != 0)
 			{
-				// The element read last may be this one; it is read again from its new place.
+				// The element read last is released, so the next read of this index goes to the file.
 				FreeCurrentElement();
 				m_mElmsIpos[index] = -1; // MUST REMOVE FROM QUADTREE INDEX
 				return true;
