@@ -1276,7 +1276,7 @@ namespace LORVETEC.Catalog.GeoModel
 						IC = Convert.ToInt32(pFields[field++]);
 						field++;
 						IO = Convert.ToInt32(pFields[field++]);
-						oEcfContext.AddGroup(IO, pFields[field++]);
+						oEcfContext.AddObject(IO, pFields[field++]);
 						m_sGraphicAttribute = pFields[field++].ToUpper();
 						cEcfConfiguration.cFeature.ParseStringToArray(pFields[field++], false, ',', m_pMainEnumID);
 						MainEnumTEXT = pFields[field++];
