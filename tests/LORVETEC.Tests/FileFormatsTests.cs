@@ -395,6 +395,7 @@ namespace LORVETEC.Tests
 			oRead.pExtent = new cExtent();
 			Assert.True(oDxf.GetElementDef(2, oRead));
 			Assert.Equal(3, oRead.pExtent.xHigh);
+			Assert.False(oDxf.GetElementDef(1, oRead));
 			oDxf.Close();
 			Assert.Contains("$EXTMIN\n 10\n-1\n 20\n-1\n 30\n0\n  9\n$EXTMAX\n 10\n3\n 20\n3\n 30\n0\n  9\n$HANDLING\n", File.ReadAllText(sPath));
 

@@ -1222,7 +1222,7 @@ namespace LORVETEC.Graphics.GeomEngine
 		/// <returns>Returns A boolean indicating the success on such this metod</returns>
 		bool SetCurrentFpos(int index)
 		{
-			if (m_oFstream != null)
+			if (m_oFstream != null && (int)m_mElmsIpos[index] != -1)
 			{
 				int iFpos = (int)m_mElmsIpos[index];
 				m_iRecordIndex = index;
