@@ -213,6 +213,11 @@ namespace LORVETEC.Tests
 				Assert.Equal("capa" + 2 * i, oRead[i].GetProperty("layer").Value);
 				Assert.Equal(2 * i + 1, oRead[i].GetProperty("color").Value);
 			}
+			// An element whose extent was asked for before its read still takes its definition.
+			cElement oUnread = new cElement();
+			oUnread.GetExtent();
+			Assert.True(oFile.LoadElement(oUnread, 1, true));
+			Assert.Equal(new[] { 2.0, 0, 22, 5 }, new[] { oUnread.pExtent.xLow, oUnread.pExtent.yLow, oUnread.pExtent.xHigh, oUnread.pExtent.yHigh });
 			oFile.Close();
 		}
 

@@ -750,7 +750,7 @@ namespace LORVETEC.Graphics.GeomEngine
 
 		public bool LoadExtent(cElement oElement, int index)
 		{
-			if (oElement.pExtent != null) return true;
+			if (oElement.pExtent != null && !oElement.pExtent.IsDummy()) return true;
 			// A new empty extent marks the element as loaded before the read, so concurrent
 			// callers do not load it twice. If the read fails, the element keeps an empty extent.
 			oElement.pExtent = new cExtent();		/* Marcar Como Cargado */
